@@ -1,0 +1,8 @@
+namespace Ralsanix.Common.SimuResource
+{
+    public class ProgramToken
+    {
+        public string Name { get; set; }
+    }
+
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Ralsanix.Common.SimuResource
+{
+    public class RFTelegram
+    {
+        public List<RFTeleMappingFeature> RFTeleMappingFeatures;
+    }
+}
