@@ -13,7 +13,6 @@ using System.Linq;
 using System.Numerics;
 using System.Reflection;
 using System.Resources;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
@@ -501,7 +500,7 @@ namespace Ralsanix.Common
         /// To convert a byte array to a hex string
         /// </summary>
         /// <param name="ba"></param>
-        public static string ByteArrayToHexString(byte[] ba)
+        public static string ByteArrayToHexString(this byte[] ba)
         {
             StringBuilder hex = new StringBuilder(ba.Length * 2);
 
@@ -513,7 +512,7 @@ namespace Ralsanix.Common
             return hex.ToString();
         }
 
-        public static string ReverseHex(string hex)
+        public static string ReverseHex(this string hex)
         {
             var sb = new StringBuilder();
             // Reverses byte order, not characters: "A1B2C3" becomes "C3B2A1". A trailing odd
@@ -622,7 +621,7 @@ namespace Ralsanix.Common
         /// Yields matches in pre-order, a parent before its descendants, and searches inside
         /// matched elements too.
         /// </summary>
-        public static IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
+        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject depObj) where T : DependencyObject
         {
             if (depObj != null)
             {
@@ -820,6 +819,21 @@ namespace Ralsanix.Common
         {
         }
 
+        public static void StopBleDeviceWatcher()
+        {
+            if (DeviceWatcher != null)
+            {
+                DeviceWatcher.Added -= DeviceWatcher_Added;
+                DeviceWatcher.Removed -= DeviceWatcher_Removed;
+
+                if (DeviceWatcher.Status == DeviceWatcherStatus.Started || DeviceWatcher.Status == DeviceWatcherStatus.EnumerationCompleted)
+                {
+                    DeviceWatcher.Stop();
+                }
+                DeviceWatcher = null;
+            }
+        }
+
         public static bool GetBit(byte thebyte, int position)
         {
             // Position 0 is the lowest bit. GetBit(0x04, 2) is true.
@@ -834,7 +848,7 @@ namespace Ralsanix.Common
             // The checksum is the two's complement of the low byte of the byte sum. For example,
             // bytes 01 02 03 sum to 6, and (256 - 6) & 255 = FA. For END_HEX_FILE the bytes 00 00
             // 00 01 sum to 1, giving FF. A sum whose low byte is 0 gives "00", not "100".
-            int sum = SoapHexBinary.Parse(hexString).Value.Aggregate(0, (s, b) =>
+            int sum = Convert.FromHexString(hexString).Aggregate(0, (s, b) =>
             {
                 return s + b;
             }) & 0xFF;

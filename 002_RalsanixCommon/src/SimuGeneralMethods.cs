@@ -646,7 +646,7 @@ namespace Ralsanix.Common
 			return !string.Equals(SimuGeneralMethods.LastSavedFileHash, currentHash, StringComparison.Ordinal);
 		}
 
-		public static string ComputeSHA256Hash(string input)
+		public static string ComputeSHA256Hash(this string input)
 		{
 			using (var sha256 = SHA256.Create())
 			{

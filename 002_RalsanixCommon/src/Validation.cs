@@ -12,6 +12,14 @@ using Ralsanix.Interfaces;
 namespace Ralsanix.Common
 {
     /// <summary>
+    /// Base of the validation rules; ErrorMessage is the text shown when a rule fails.
+    /// </summary>
+    public abstract class ValidationRuleBase : ValidationRule
+    {
+        public string ErrorMessage { get; set; }
+    }
+
+    /// <summary>
     /// Fails on null or on a string that is empty after trimming. Non-string values always pass.
     /// </summary>
     public class RequiredValidationRule : ValidationRuleBase

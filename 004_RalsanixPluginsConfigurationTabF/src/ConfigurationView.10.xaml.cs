@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using Ralsanix.Common;
 using Ralsanix.Common.ErrorProvider;
-using Ralsanix.Common.Events;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
@@ -228,6 +227,23 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
         }
 
+        /// <summary>
+        /// BSAC counterpart of SetTmac: the BSAC address boxes are editable only in BSAC mode
+        /// (field 23).
+        /// </summary>
+        private void SetBsac()
+        {
+            var sacMode = FieldList.FirstOrDefault(f => f.Id == 23u);
+            if (sacMode == null || string.IsNullOrEmpty(sacMode.Value))
+                return;
+            bool bsac = sacMode.Value.Equals(mResourceManager.GetString("BSAC_MODE"));
+            foreach (var item in FieldList.Where(f => ConfigGeneralMethods.BsacParams.Exists(b => b.Id == f.Id)))
+            {
+                if (FindName(mResourceManager.GetString("CTRL_VALUE") + item.Id) is TextBox tb)
+                    tb.IsEnabled = bsac;
+            }
+        }
+
         private void SetAssociationKey(string selectedTmac)
         {
             // FirstOrDefault can return null, and fcsmode.Value is read without a check, so field
@@ -368,7 +384,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             ck.IsChecked = false;
                             mConfigurationPlugin.Result(EnumLogLevel.Error,
                                 mResourceManager.GetString("ERRMSG_ADD_HS_INVALID"),
-                                showMessage: true);
+                                displayRequired: true);
                             return;
                         }
                     }
@@ -406,7 +422,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         ck.IsChecked = false;
                         mConfigurationPlugin.Result(EnumLogLevel.Error,
                             string.Format(mResourceManager.GetString("ERRMSG_LRELAY_INVALID"), actArr[1]),
-                            showMessage: true);
+                            displayRequired: true);
                     }
                 }
                 else
@@ -442,7 +458,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         {
                             if (GeneralMethods.DeviceType == ConfigDeviceType.xPlus && configNum == 590u)
                             {
-                                HandleLatchedRelay(uint.Parse(actArr[1]));
+                                HandleLatchedRelay(uint.Parse(actArr[1]), false);
                             }
                         }
                     }

@@ -11,23 +11,12 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Ralsanix.Common;
-using Ralsanix.Common.CommandLibrary;
-using Ralsanix.Common.DataObjects;
-using Ralsanix.Common.Diagnostics;
 using Ralsanix.Common.ErrorProvider;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Common.RadioLibrary;
-using Ralsanix.Common.RadioLibrary.Bs20X;
-using Ralsanix.Common.RadioLibrary.Bs21X;
-using Ralsanix.Common.Settings;
-using Ralsanix.Common.Utility;
 using Ralsanix.Device;
-using Ralsanix.Device.Services;
-using Ralsanix.Device.Types;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
 using ObjectsComparer;
-using Controls = Ralsanix.Common.Controls;
 using UserControl = System.Windows.Controls.UserControl;
 
 #endregion

@@ -375,7 +375,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             // reused.
                             if (!ConfigParamChildSequence.Keys.Contains(config.Id))
                             {
-                                LoadChildParameters(config);
+                                LoadChildParameters(config, true);
                             }
                             uint previousByte = 0;
                             uint index = 0;

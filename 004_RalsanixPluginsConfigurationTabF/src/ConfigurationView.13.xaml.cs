@@ -9,7 +9,6 @@ using System.Resources;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.PluginLoader;
 using Ralsanix.Device;
-using Ralsanix.Device.Devices;
 using System.Text;
 using Ralsanix.Interfaces;
 using Ralsanix.Common;
@@ -32,7 +31,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             CleanConfigSets(ConfigDeviceType.Set1);
             cmb_DefaultConfigSet.SelectedIndex = 0;
-            SetDefaultConfig(cmb_DefaultConfigSet.SelectedIndex.ToString());
+            SetDefaultConfig(cmb_DefaultConfigSet.SelectedItem.ToString());
             cmb_ConfigSet.SelectedIndex = 0;
             cmb_ParentConfigSet.SelectedIndex = 0;
 
@@ -529,6 +528,33 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // The panel is looked up by the same name twice, first on the tab and then inside the
             // panel that was found. The second lookup can return null.
             return multiPanel.FindName(panelName) as WrapPanel;
+        }
+
+        /// <summary>
+        /// The tab of a master type, or null; AddTabItems inserts the current tabs first.
+        /// </summary>
+        private TabItem GetTab(string masterType)
+        {
+            return tabConfigParam.Items.OfType<TabItem>().FirstOrDefault(t => masterType.Equals(t.Header));
+        }
+
+        private WrapPanel GetGroupPanel(string masterType, string groupBoxName, string panelName)
+        {
+            var groupBox = GetSinglePanel(masterType)?.FindName(groupBoxName) as GroupBox;
+            return groupBox?.FindName(panelName) as WrapPanel;
+        }
+
+        /// <summary>
+        /// Keeps the PTX switch number inside the field's range and stores it.
+        /// </summary>
+        private uint SetSwitchState(ConfigFieldsItem item, uint value, bool update)
+        {
+            uint valid = (uint)Math.Min(Math.Max(value, item.MinValue), item.MaxValue);
+            if (update || valid == value)
+            {
+                item.Value = valid.ToString();
+            }
+            return valid;
         }
         #endregion
 

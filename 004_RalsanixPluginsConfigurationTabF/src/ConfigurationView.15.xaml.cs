@@ -11,7 +11,6 @@ using Ralsanix.Common;
 using Ralsanix.Common.ErrorProvider;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Device;
-using Ralsanix.Device.Common;
 using Ralsanix.PluginLoader;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature

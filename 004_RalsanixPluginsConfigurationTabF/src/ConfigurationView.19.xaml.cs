@@ -13,20 +13,10 @@ using System.Windows.Input;
 using System.ComponentModel.Design;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Common.ErrorProvider;
-using Ralsanix.Common.Device.CustomEventArgs;
 using Ralsanix.Common;
-using Ralsanix.Common.TraceCommon;
-using Ralsanix.Common.Device;
-using Ralsanix.Device.RalsanixSerial;
 using Ralsanix.PluginLoader;
-using Ralsanix.Common.UserManagement.DataModel;
-using Ralsanix.PluginLoader.Controller.Menu;
 using ObjectsComparer;
-using Ralsanix.Plugins.ConfigurationTabFeature.Infrastructure;
-using Ralsanix.Common.Resources.Language;
-using Ralsanix.Common.Resources;
 using System.Text;
-using Ralsanix.Common.Device.Transciever;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
 {
@@ -596,7 +586,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                 // Legacy mode holds only when field 705 exists, is
                                                 // not empty, and equals the legacy option text.
                                                 bool isLegacyMode = FieldList.Any(f => f.Id == 705) && !string.IsNullOrEmpty(FieldList.First(f => f.Id == 705).Value) ? FieldList.First(f => f.Id == 705).Value.Equals(mResourceManager.GetString("OPTION_LEGACY_MODE")) : false;
-                                                SetTelegramRange(telegram, isLegacyMode);
+                                                SetTelegramRange(telegram, isLegacyMode, null);
                                             }
                                             continue;
                                         }

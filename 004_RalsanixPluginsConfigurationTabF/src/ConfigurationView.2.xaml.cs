@@ -1,5 +1,4 @@
 using Ralsanix.Common;
-using Ralsanix.Common.Enums;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;

@@ -336,7 +336,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 // If no option matches both values, nothing is selected and an
                                 // error is shown to the user.
                                 battryTypeComboBox.SelectedIndex = -1;
-                                mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_INVALID_BATTERYTYPE"), show: true);
+                                mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_INVALID_BATTERYTYPE"), displayRequired: true);
                             }
                         }
                         else

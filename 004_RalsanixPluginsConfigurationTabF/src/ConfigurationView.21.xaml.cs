@@ -445,9 +445,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             size += (int)((t.Length + 7) / 8);
                             break;
                         case ConfigDataType.UnsignedByte:
-                        case ConfigDataType.Byte:
                         case ConfigDataType.Short:
-                        case ConfigDataType.UnsignedShort:
                         case ConfigDataType.Integer:
                             size += (int)t.Length;
                             break;

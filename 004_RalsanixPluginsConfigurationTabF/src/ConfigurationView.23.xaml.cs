@@ -1,11 +1,6 @@
 using Ralsanix.Common;
-using Ralsanix.Common.Authentication;
-using Ralsanix.Common.GlobalMessenger;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Device.Core;
-using Ralsanix.Device.Core.Device;
 using Ralsanix.PluginLoader;
-using Ralsanix.PluginLoader.Interface;
 using Microsoft.Win32;
 using ObjectsComparer;
 using System;

@@ -1,13 +1,7 @@
 using Ralsanix.Common;
-using Ralsanix.Common.Enums;
-using Ralsanix.Common.Hdfs.BusinessLogic;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Common.Infrastructure.Hdfs;
-using Ralsanix.Common.Utilities;
 using Ralsanix.Device;
-using Ralsanix.Device.DeviceTypes;
 using Ralsanix.Interfaces;
-using Ralsanix.PluginLoader.Utilities;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -19,36 +13,17 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
 using System.Windows.Media.Animation;
-using Ralsanix.Common.Hdfs.DataAccess;
-using Ralsanix.Common.Hdfs.DataAccess.Helpers.SchemaHelpers;
 using System.Windows.Media;
-using Ralsanix.Common.Utilities.LicensingHelper;
-using Ralsanix.Common.Services;
 using System.Resources;
 using Ralsanix.PluginLoader;
-using Ralsanix.PluginLoader.Properties;
-using Ralsanix.Common.Hdfs.DataAccess.Helpers;
-using Ralsanix.Device.Communications.Serial;
-using Ralsanix.Common.Infrastructure.Device;
-using Ralsanix.Device.Communications.Modules.Telegrams;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
 using ObjectsComparer;
-using Ralsanix.Common.Controls;
 using System.IO.Ports;
 using System.Collections.Concurrent;
 using Ralsanix.Common.Converters;
 using System.Windows.Media.Effects;
-using Ralsanix.Common.Utilities.SecureConfigFileHelper;
-using Ralsanix.Common.Utilities.DigitalWireless.RadioPath;
-using Ralsanix.Common.Utilities.DigitalWireless;
-using Ralsanix.Common.Modbus;
-using Ralsanix.Common.ModbusConfig;
-using Ralsanix.Common.Services.ModbusConstructorService;
-using Ralsanix.Common.Worker;
 using System.Media;
-using Ralsanix.Common.CBMCU.Extensions;
-using Ralsanix.Common.Tests.TestAppHelpers;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
 {
@@ -363,9 +338,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         /// </summary>
         private void CheckForWriteAndSave()
         {
-            if (mFieldList != null && mFieldList.Count > 0)
+            if (_fieldList != null && _fieldList.Count > 0)
             {
-                if (mFieldList.Any(c => c.Visible == Visibility.Visible && c.IsSelected))
+                if (_fieldList.Any(c => c.Visible == Visibility.Visible && c.IsSelected))
                 {
                     AllowOperation = true;
                     AllowSaveConfig = saveConfigLicense;

@@ -10,10 +10,8 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Interfaces.Entities;
 using Ralsanix.PluginLoader;
 using ObjectsComparer;
-using Ralsanix.Common.Infrastructure.Entities;
 using Ralsanix.Interfaces;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
@@ -98,7 +96,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                        fwTypeStr,
                                                        configNumber.ToString()
                                                             .Substring(0, configNumber.Length - 2)),
-                                                   MessageBoxButton.YesNo);
+                                                   MessageBoxButton.YesNo, Ralsanix.Common.Infrastructure.MessageBoxImage.Question);
             }
 
             // Yes means proceed despite the mismatch; No blocks the caller.
@@ -389,12 +387,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 && (ConfigGeneralMethods.TmacParams.Exists(cf => cf.Name.Equals(licFeatures.Key)
                                                                     && cf.Id == (uint)TmacConfigParam.SpeedFeedbackSruModeControl)
                     || !ConfigGeneralMethods.TmacParams.Exists(cf => cf.Name.Equals(licFeatures.Key)))
-                && (licFeatures.Value && mFieldList.Exists(c => c.Name.Equals(licFeatures.Key))
-                                       && !mFieldList.Any(c => c.Name.Equals(licFeatures.Key) && c.IsSelected
+                && (licFeatures.Value && _fieldList.Exists(c => c.Name.Equals(licFeatures.Key))
+                                       && !_fieldList.Any(c => c.Name.Equals(licFeatures.Key) && c.IsSelected
                                                              && ((c.Id == NOTES_ID || c.Id == (uint)ConfigState2011.RfChannel
                                                                  || c.Id == (uint)ConfigState2011.RfCountry)
                                                                  || c.Visible == System.Windows.Visibility.Visible))
-                                       && mFieldList.Any(c => c.Name.Equals(licFeatures.Key) && (c.Id != MAC_MODE_ID && c.Id != MA_MODE_ID
+                                       && _fieldList.Any(c => c.Name.Equals(licFeatures.Key) && (c.Id != MAC_MODE_ID && c.Id != MA_MODE_ID
                                                                 && c.Id != (uint)BsacConfigParam.GetTmac && c.Id != (uint)TmacConfigParam.SpeedFeedbackSruModeControl)
                                                                 || ((c.Id == MAC_MODE_ID || c.Id == MA_MODE_ID
                                                                     || c.Id == (uint)BsacConfigParam.GetTmac || c.Id == (uint)TmacConfigParam.SpeedFeedbackSruModeControl) && macAssociation_Support))))

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Device;
-using Ralsanix.Device.Util;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
 using Color = System.Windows.Media.Color;
@@ -194,7 +193,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // Ticking 790 also sets up LCD status component 780 in init mode.
                 if (item.Id == 790u && item.IsSelected)
                 {
-                    SetLCDStatusComponent(null, false, 780u, isInit: true);
+                    SetLCDStatusComponent(null, false, 780u, initTime: true);
                 }
             }
         }

@@ -189,7 +189,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             catch
             {
-                this.mConfigurationPlugin.Result(EnumLogLevel.High, this.mResourceManager.GetString("ERRMSG_CONFIG_REMOVE"), (object)null, true);
+                this.mConfigurationPlugin.Result(EnumLogLevel.High, this.mResourceManager.GetString("ERRMSG_CONFIG_REMOVE"), null, true);
             }
         }
         private void UpdateFieldList(string current)

@@ -165,7 +165,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     }
                     else if (config.ControlType == ConfigControlType.ComboBox)
                     {
-                        ClearComboBoxControl(wpDevice, tbName);
+                        ClearComboBoxControl(wpDevice, tbName, false);
                         if (config.Id == RANGE_ID)
                         {
                             ClearImageControl(wpDevice, tbDescName);

@@ -17,10 +17,8 @@ using System.Windows.Threading;
 using Ralsanix.Interfaces;
 using System.Reflection;
 using Ralsanix.Common.SimuResource;
-using CommonConstants = Ralsanix.Common.Infrastructure.CommonConstants;
 using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
 using System.Globalization;
-using FieldModelBinding;
 using Newtonsoft.Json;
 
 
@@ -59,7 +57,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 // No program name, but the type field is "SELDELIN": the selected program could not be
                 // found.
-                if (this.FieldList.First(x => x.Id == ConfigurationView.PROGRAM_TYPE_ID).Value.Equals("SELDELIN"))
+                if (this.FieldList.First(x => x.Id == ConfigurationView.PROGRAM_TYPE_ID).Value.Equals(this.mResourceManager.GetString("OPTION_SELDELIN_PROGRAM_TYPE")))
                 {
                     this.mConfigurationPlugin.Result(EnumLogLevel.Error, this.mResourceManager.GetString("ERRMSG_SELECTED_SELDELIN_NOT_FOUND"), null, true);
                 }
@@ -177,7 +175,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     // every other existing file.
                                     if (!result)
                                     {
-                                        GeneralMethods.CursorAnimation(CusorState.WAIT);
+                                        GeneralMethods.CursorAnimation(CusorState.Normal);
                                         msgClicked = RalsanixMessageBox.Show(
                                         this.mResourceManager.GetString("MSG_HEADER"),
                                         string.Format(this.mResourceManager.GetString("MSG_SELDELIN_EXIST"), Path.GetFileName(filePath)),
@@ -185,7 +183,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                         MessageBoxImage.Question,
                                         Application.Current.MainWindow, out result, false, true);
 
-                                        GeneralMethods.CursorAnimation(CusorState.RETURN);
+                                        GeneralMethods.CursorAnimation(CusorState.Wait);
                                     }
 
                                     // "No" skips only the file that already exists. New files are
@@ -288,7 +286,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         configName.Value = fileName;
                     }
 
-                    GeneralMethods.CursorAnimation(CusorState.RETURN);
+                    GeneralMethods.CursorAnimation(CusorState.Wait);
 
                     string fileData = this.GenerateExportText(exportDialog.FileName);
 
@@ -297,7 +295,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     {
                         File.WriteAllText(exportDialog.FileName, fileData);
 
-                        GeneralMethods.CursorAnimation(CusorState.WAIT);
+                        GeneralMethods.CursorAnimation(CusorState.Normal);
 
                         eventLog += this.mResourceManager.GetString("SUCCESS");
 
@@ -316,7 +314,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             catch (Exception x)
             {
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CusorState.Normal);
                 this.mConfigurationPlugin.Result(EnumLogLevel.Error, string.Empty, x, true);
                 this.mConfigurationPlugin.Result(EnumLogLevel.Error, this.mResourceManager.GetString("FAILED"), null, true);
             }
@@ -324,7 +322,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 // The cursor state is set again here, so it is applied whether export succeeds,
                 // fails or is cancelled.
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CusorState.Normal);
             }
         }
 

@@ -2,7 +2,6 @@ using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
-using ConfigurationTabFeature.CustomWidget;
 using ObjectsComparer;
 using System;
 using System.Collections.Generic;
@@ -49,7 +48,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     // The device-ID label depends on the previous type. MCU sub-devices use the
                     // relay ID, or the digital relay for the CAN device switch. All other types
                     // use the switch ID.
-                    ClearTextBlockControl(parent, ((prevType.IsSubDeviceIncludeMcuCanopen() || prevType.IsSubDeviceIncludeMcuJ1939()) ? cfg.Id != (int)ConfigConstants.CAN_DEVICE_SWITCH ? pattern.Replace(mResourceManager.GetString("LBL_RELAY_ID"), "") : pattern.Replace(mResourceManager.GetString("LBL_DIG_RELAY"), "") : pattern.Replace(mResourceManager.GetString("LBL_SWITCH_ID"), "")) + "_" + pattern.Replace(cfg.MasterType, ""));
+                    ClearTextBlockControl(parent, ((GeneralMethods.IsSubDeviceIncludeMcuCanopen(prevType) || GeneralMethods.IsSubDeviceIncludeMcuJ1939(prevType)) ? cfg.Id != (int)ConfigConstants.CAN_DEVICE_SWITCH ? pattern.Replace(mResourceManager.GetString("LBL_RELAY_ID"), "") : pattern.Replace(mResourceManager.GetString("LBL_DIG_RELAY"), "") : pattern.Replace(mResourceManager.GetString("LBL_SWITCH_ID"), "")) + "_" + pattern.Replace(cfg.MasterType, ""));
                     // First throws if cfg.Id has no entry in the child-sequence table, so every
                     // section reaching this point must have one.
                     var chConfig = ConfigGeneralMethods.ConfigParamChildSequence.First(c => c.Key == cfg.Id).Value;
@@ -67,10 +66,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         CleanChildHeaderControls(cfg, chConfig.First(c => c.Value.Any(f => f.Key == 0)), parent, prevType);
                         // Sub-devices with a CANopen or J1939 MCU also carry the CAN and
                         // programmed device-count groups. Their key-0 labels are cleared as well.
-                        if (prevType.IsSubDeviceIncludeMcuCanopen() || prevType.IsSubDeviceIncludeMcuJ1939())
+                        if (GeneralMethods.IsSubDeviceIncludeMcuCanopen(prevType) || GeneralMethods.IsSubDeviceIncludeMcuJ1939(prevType))
                             if (chConfig.Keys.Contains((uint)ConfigConstants.INPUT_CAN_DEVICE_COUNT) && chConfig.Any(c => c.Key == (int)ConfigConstants.INPUT_CAN_DEVICE_COUNT && c.Value.Any(f => f.Key == 0)))
                                 CleanChildHeaderControls(cfg, chConfig.First(c => c.Key == (int)ConfigConstants.INPUT_CAN_DEVICE_COUNT && c.Value.Any(f => f.Key == 0)), parent, prevType);
-                        if (prevType.IsSubDeviceIncludeMcuCanopen() || prevType.IsSubDeviceIncludeMcuJ1939())
+                        if (GeneralMethods.IsSubDeviceIncludeMcuCanopen(prevType) || GeneralMethods.IsSubDeviceIncludeMcuJ1939(prevType))
                             if (chConfig.Keys.Contains((uint)ConfigConstants.INPUT_PRGM_DEVICE_COUNT) && chConfig.Any(c => c.Key == (int)ConfigConstants.INPUT_PRGM_DEVICE_COUNT && c.Value.Any(f => f.Key == 0)))
                                 CleanChildHeaderControls(cfg, chConfig.First(c => c.Key == (int)ConfigConstants.INPUT_PRGM_DEVICE_COUNT && c.Value.Any(f => f.Key == 0)), parent, prevType);
                     }

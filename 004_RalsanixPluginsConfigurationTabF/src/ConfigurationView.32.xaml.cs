@@ -11,12 +11,10 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Plugins.ConfigurationTabFeature.Authentication;
 using Ralsanix.PluginLoader;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using static Ralsanix.Common.ConfigGeneralMethods;
-using Ralsanix.Device.Infrastructure;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
 {
@@ -203,7 +201,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             // Runs last, after all clearing, so SAC param enablement reflects the final state of
             // the list.
-            EnableDisableSacParams(ref lstConfig);
+            EnableDisableSacParams(ref lstConfig, false);
         }
 
         /// <summary>
@@ -216,7 +214,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             ResetConfig();
             CleanConfig(prevType);
             LoadConfigFile(string.Empty, false);
-            return LoadConfigParam();
+            return LoadConfigParam(false);
         }
 
         /// <summary>

@@ -557,7 +557,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
                             };
 
-                            hexBindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.RequiredValidationRule() { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
+                            hexBindingObj.ValidationRules.Add(new Ralsanix.Common.RequiredValidationRule() { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
 
                             // When no range is configured (both limits zero), the default is the
                             // full unsigned range of DisplayLength bytes. For example,
@@ -575,7 +575,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             // becomes "0FFF", so the range shows whole bytes.
                             minVal = (minVal.Length % 2 != 0 ? "0" : string.Empty) + minVal;
                             maxVal = (maxVal.Length % 2 != 0 ? "0" : string.Empty) + maxVal;
-                            hexBindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.HexRangeValidationRule { ErrorMessage = string.Format(mResourceManager.GetString(PARAM_HEX_RANGE), minVal, maxVal), MinValue = minVal, MaxValue = maxVal });
+                            hexBindingObj.ValidationRules.Add(new Ralsanix.Common.HexRangeValidationRule { ErrorMessage = string.Format(mResourceManager.GetString(PARAM_HEX_RANGE), minVal, maxVal), MinValue = minVal, MaxValue = maxVal });
                             hexValueCtrl.ToolTip = string.Format(mResourceManager.GetString(PARAM_HEX_RANGE), minVal, maxVal);
                             // The hex box is visible only when field 705 holds the legacy mode
                             // option.
@@ -675,12 +675,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 if (config.Id != CONFIG_NAME_ID)
                                 {
                                     tvalue.CharacterCasing = CharacterCasing.Upper;
-                                    bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.MacAddressValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_ALPHA_NUMERIC_VALUE") });
+                                    bindingObj.ValidationRules.Add(new Ralsanix.Common.MacAddressValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_ALPHA_NUMERIC_VALUE") });
                                     tvalue.LostFocus += Tmac_LostFocus;
                                 }
                                 else if (config.Id == CONFIG_NAME_ID)
                                 {
-                                    bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.ConfigNameValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_CONFIG_NAME") });
+                                    bindingObj.ValidationRules.Add(new Ralsanix.Common.ConfigNameValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_CONFIG_NAME") });
                                 }
                             }
                         }
@@ -721,7 +721,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             if (config.Id == 17)
                             {
                                 tvalue.CharacterCasing = CharacterCasing.Upper;
-                                bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.HexWithoutPrefixValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_MA_HEX_VALUE") });
+                                bindingObj.ValidationRules.Add(new Ralsanix.Common.HexWithoutPrefixValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_MA_HEX_VALUE") });
                                 // The expected length of field 17 is two hex digits per byte of
                                 // Length, not DisplayLength. For example, Length 2 requires
                                 // exactly 4 digits.
@@ -737,7 +737,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             }
                             else
                             {
-                                bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.HexValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_HEX_VALUE") });
+                                bindingObj.ValidationRules.Add(new Ralsanix.Common.HexValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_HEX_VALUE") });
                             }
                         }
                         else if (config.DataType == ConfigDataType.SInt)
@@ -813,7 +813,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // Required rule will not be added in case of LCD LS 
                         if (string.IsNullOrEmpty(subConfigId) || !ConfigGeneralMethods.LcdStatusParams.Exists(c => c.Id.ToString().Equals(subConfigId.Substring(1))))
                         {
-                            bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
+                            bindingObj.ValidationRules.Add(new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
                         }
 
                         // Add Range check other than Bluetooth pairing field configuration
@@ -1042,13 +1042,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                             config.Value = legacyCode;
                             tvalue.Text = config.Value;
-                            bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.HexWithoutPrefixValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_MA_HEX_VALUE") });
+                            bindingObj.ValidationRules.Add(new Ralsanix.Common.HexWithoutPrefixValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_MA_HEX_VALUE") });
                             bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.LengthValidator { ErrorMessage = string.Format(mResourceManager.GetString("ERRMSG_INVALID_LENGTH"), (config.Length * 2).ToString()), MinLength = (config.Length * 2).ToString(), MaxLength = (config.Length * 2).ToString(), ValidationType = Ralsanix.Common.ErrorProvider.LengthValidator.DataType.Hex });
-                            bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.LegacyCodeValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_CODE") });
+                            bindingObj.ValidationRules.Add(new Ralsanix.Common.LegacyCodeValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_CODE") });
                         }
                     }
 
-                    bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
+                    bindingObj.ValidationRules.Add(new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
                     tvalue.SetBinding(TextBox.TextProperty, bindingObj);
                     wrapPanel.Children.Add(tvalue);
                     wrapPanel.RegisterName(tvalue.Name, tvalue);
@@ -1169,13 +1169,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             // Add Selection change event to update sac mode value on manual changes
                             ddlCombo.SelectionChanged += Combobox_SelectionChanged;
 
-                            Ralsanix.Common.ErrorProvider.RequiredValidationRule requiredValidationObj = new Ralsanix.Common.ErrorProvider.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_SELECT_OPTION") };
+                            Ralsanix.Common.RequiredValidationRule requiredValidationObj = new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_SELECT_OPTION") };
                             bindingObj.ValidationRules.Add(requiredValidationObj);
                         }
                         else if (FieldList.Any(f => f.SubConfig != null && f.Id == config.Id))
                         {
                             ddlCombo.SelectionChanged += MultiField_Combobox_Updated;
-                            Ralsanix.Common.ErrorProvider.RequiredValidationRule requiredValidationObj = new Ralsanix.Common.ErrorProvider.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_SELECT_OPTION") };
+                            Ralsanix.Common.RequiredValidationRule requiredValidationObj = new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_SELECT_OPTION") };
                             bindingObj.ValidationRules.Add(requiredValidationObj);
                         }
 
@@ -1754,7 +1754,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     Mode = BindingMode.TwoWay,
                                     UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
                                 };
-                                digitBindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
+                                digitBindingObj.ValidationRules.Add(new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
                                 digitBindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.NumericValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_NUMERIC_VALUE") });
                                 // The BSAC digit box edits one byte, so its range is fixed at
                                 // 0..255.

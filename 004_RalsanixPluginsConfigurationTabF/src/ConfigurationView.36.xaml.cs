@@ -9,16 +9,12 @@ using System.Windows.Controls;
 using System.Xml;
 
 using Ralsanix.Common;
-using Ralsanix.Common.Events;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Common.MessageDialogWindow;
 
 using Ralsanix.Device;
 
 using Ralsanix.PluginLoader;
 
-using Ralsanix.Plugins.ConfigurationTabFeature.Model;
-using Ralsanix.Plugins.ConfigurationTabFeature.Properties;
 
 using ObjectsComparer;
 

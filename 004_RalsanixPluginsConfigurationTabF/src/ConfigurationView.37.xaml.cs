@@ -84,7 +84,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 				// The last two characters are trimmed, which presumes the error list ends with a
 				// two-character separator.
 				mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_CONFIG_MISSING") +
-																strError.ToString().Substring(0, strError.Length - 2), showMessage:true);
+																strError.ToString().Substring(0, strError.Length - 2), displayRequired: true);
 				RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_CONFIG_MISSING"), MessageBoxButton.OK, MessageBoxImage.Error, null, false);
 			}
 			
@@ -97,7 +97,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 			if (string.IsNullOrEmpty(time))
 			{
 				allowProcess = false;
-				mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_RTC_TIME"), showMessage: true);
+				mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_RTC_TIME"), displayRequired: true);
 			}
 			else
 			{
@@ -111,7 +111,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 				{
 					allowProcess = false;
 					GeneralMethods.CursorAnimation(CusorState.Normal);
-					mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_PUSH_BTN"), showMessage: true);
+					mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_PUSH_BTN"), displayRequired: true);
 					RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_PUSH_BTN"), MessageBoxButton.OK, MessageBoxImage.Error, null, false);
 				}
 			}
@@ -148,7 +148,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 			}
 			catch (Exception Ex)
 			{
-				mConfigurationPlugin.Result(EnumLogLevel.Error, message: Ex.Message, showMessage: true);
+				mConfigurationPlugin.Result(EnumLogLevel.Error, data: Ex.Message, displayRequired: true);
 				// On any malformed line, the error is reported and an empty array is returned,
 				// never partial data.
 				return new List<byte>().ToArray();
@@ -187,7 +187,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 					allowService = false;
 				}
 				// With no optional reads, the result defaults to true. Each optional read that
-				// runs overwrites ret, so a later success can hide an earlier failure.
+				// runs must succeed as well.
 				ret = true;
 				if (allowService)
 				{
@@ -202,7 +202,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 				{
 					sacHex = mConfigurationPlugin.GetSACAddresses(mDevice, EnumComm.Sci,
 						ROW_TXT_MARGIN - 4, out strMessage);
-					ret = sacHex != null && strMessage.Equals(mResourceManager.GetString("SUCCESS"));
+					ret = ret && sacHex != null && strMessage.Equals(mResourceManager.GetString("SUCCESS"));
 				}
 				List<string> overrideConfig = null;
 				if (GeneralMethods.IsDeviceXbmcu() || GeneralMethods.IsDeviceCbmcu())
@@ -215,7 +215,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 						// entries come back. Otherwise ret keeps its earlier value.
 						if (overrideConfig != null && overrideConfig.Count >= 3)
 						{
-							ret = overrideConfig != null && strMessage.Equals(mResourceManager.GetString("SUCCESS"));
+							ret = ret && overrideConfig != null && strMessage.Equals(mResourceManager.GetString("SUCCESS"));
 						}
 					}
 				}
@@ -398,11 +398,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 										// them.
 										if (ConfigGeneralMethods.ConfigParamSet.Count != (int)configTotal)
 										{
-											mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_TOTAL_CONFIG"), showMessage:true);
+											mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_TOTAL_CONFIG"), displayRequired: true);
 										}
 										else if (!ConfigGeneralMethods.ConfigParamSet.ContainsKey(mResourceManager.GetString("TEXT_CONFIG_SET") + "_" + configSetItemDef))
 										{
-											mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DEF_CONFIG"), showMessage:true);
+											mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DEF_CONFIG"), displayRequired: true);
 										}
 										else
 										{
@@ -412,39 +412,39 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 									}
 									else
 									{
-										mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_LUP_TBL_ADDRESS"), showMessage:true);
+										mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_LUP_TBL_ADDRESS"), displayRequired: true);
 									}
 								}
 								else
 								{
-									mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DIR_CRC"), showMessage:true);
+									mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DIR_CRC"), displayRequired: true);
 								}
 							}
 							else
 							{
-								mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DIR_DATA"), showMessage:true);
+								mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_DIR_DATA"), displayRequired: true);
 							}
 						}
 						else
 						{
-							mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_FORMAT_VERSION"), showMessage: true);
+							mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_FORMAT_VERSION"), displayRequired: true);
 						}
 					}
 					else
 					{
-						mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_DIR_START"), showMessage: true);
+						mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_MISMATCH_DIR_START"), displayRequired: true);
 					}
 				}
 				else
 				{
-					mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_CONFIG_DATA"), showMessage: true);
+					mConfigurationPlugin.Result(logLevel, mResourceManager.GetString("ERRMSG_INVALID_CONFIG_DATA"), displayRequired: true);
 				}
 			}
 			catch (Exception Ex)
 			{
 				// Any parse failure, such as a short string or bad hex, is logged and ends as
 				// false.
-				mConfigurationPlugin.Result(EnumLogLevel.Error, message:string.Empty, ex: Ex);
+				mConfigurationPlugin.Result(EnumLogLevel.Error, data: string.Empty, ex: Ex);
 			}
 			return false;
 		}

@@ -13,8 +13,6 @@ using System.Resources;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using ComVersion = Ralsanix.Common.Version;
-using DataFormats = Ralsanix.Common.DataFormats;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
 {

@@ -9,16 +9,9 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using Ralsanix.Common;
-using Ralsanix.Common.CommManager;
-using Ralsanix.Common.Enums;
-using Ralsanix.Common.Helpers;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.ControlsLibrary;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
-using ConfigSettings = Ralsanix.Common.Config.ConfigSettings;
-using HSConfigManager = Ralsanix.Common.CommManager.HandHeldConfigManager;
-using Ralsanix.Common.Config;
 #endregion
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature

@@ -19,14 +19,11 @@ using Newtonsoft.Json.Linq;
 using ObjectsComparer;
 using Color = System.Windows.Media.Color;
 using ConditionalAttribute = System.Diagnostics.ConditionalAttribute;
-using ControlType = Ralsanix.Common.ControlType;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;
-using Ralsanix.Device.FrmDspMsg.UI.Common;
-using Ralsanix.Device.FrmDspMsg.UI;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
 {

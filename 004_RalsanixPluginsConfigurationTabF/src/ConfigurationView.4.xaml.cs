@@ -13,10 +13,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Ralsanix.Common;
-using Ralsanix.Common.Extension;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.PluginLoader;
-using EnumExtension = Ralsanix.Common.Extension.EnumExtension;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
@@ -26,40 +24,6 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
     /// </summary>
     public partial class ConfigurationView : BaseUserControl, ITabItemFeature
     {
-        private readonly ResourceManager mResourceManager;
-        private readonly ConfigurationPlugin mConfigurationPlugin;
-        /// <summary>
-        /// These ids are compared as strings against the numeric tail of the control names, so they
-        /// must match the ids used when the controls were named.
-        /// </summary>
-        private const uint MA_MODE_ID = 14;
-        private const uint MAC_MODE_ID = 70;
-        private const uint PROGRAM_TYPE_ID = 699;
-        private const uint POWER_ON_ID = 701;
-        private const uint LCD_LEFT_COMP_CONFIG = 1001;
-        private const uint LCD_RIGHT_COMP_CONFIG = 1002;
-        private const uint LCD_CENTER_COMP_CONFIG = 1003;
-        private const uint POWER_OFF_ID = 704;
-        private string selectedLeftCompDtype;
-        private string selectedRightCompDtype;
-        private string selectedCenterCompDtype;
-        private string selectedLeftCompSvar;
-        private string selectedRightCompSvar;
-        private string selectedCenterCompSvar;
-        /// <summary>
-        /// Set while values are being loaded, to keep selection handlers from picking defaults.
-        /// </summary>
-        private bool load = false;
-        /// <summary>
-        /// Greedy match: from the first '(' to the last ')', removing everything in between.
-        /// </summary>
-        private readonly Regex pattern = new Regex(@"[\(].*[\)]");
-
-        public List<ConfigFieldsItem> FieldList { get; set; }
-
-        private ObservableCollection<LcdDataTypeMap> LcdDataTypeLeftList { get; set; }
-        private ObservableCollection<LcdDataTypeMap> LcdDataTypeCenterList { get; set; }
-        private ObservableCollection<LcdDataTypeMap> LcdDataTypeRightList { get; set; }
 
         private void ComboboxTelegram_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -442,6 +442,41 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
         }
 
+        /// <summary>
+        /// Fills the field list from the loaded config parameters; with merge the values already
+        /// on screen are kept.
+        /// </summary>
+        private bool UpdateConfigParamList(bool merge)
+        {
+            if (ConfigGeneralMethods.ConfigParamItems.Count == 0)
+                return false;
+            foreach (var item in ConfigGeneralMethods.ConfigParamItems)
+            {
+                var old = merge ? _fieldList?.FirstOrDefault(c => c.Id == item.Id) : null;
+                if (old != null && old != item)
+                {
+                    item.Value = old.Value;
+                    item.IsSelected = old.IsSelected;
+                }
+                item.IsEnabled = true;
+            }
+            FieldList = new List<ConfigFieldsItem>(ConfigGeneralMethods.ConfigParamItems);
+            return true;
+        }
+
+        /// <summary>
+        /// Deselects the address fields the loaded set does not hold and removes them from screen.
+        /// </summary>
+        private void AddRemoveNonSelectedParam(List<ConfigFieldsItem> lstConfig, List<uint> selectedIDs, ref bool needToReload)
+        {
+            foreach (var item in lstConfig.Where(c => c.IsSelected && !selectedIDs.Contains(c.Id)))
+            {
+                item.IsSelected = false;
+                AddRemoveParam(item);
+                needToReload = true;
+            }
+        }
+
         private bool LoadConfigParam(bool merge)
         {
             try

@@ -1,9 +1,6 @@
 using Ralsanix.Common;
-using Ralsanix.Common.Extensions;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Device;
-using Ralsanix.Device.Domain;
-using ConfigurationTab.Infrastructure;
 using ObjectsComparer;
 using System;
 using System.Collections.Generic;
@@ -117,9 +114,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         ConfigFieldsItem FireButton = item.SubConfig[i * 2];
                         ConfigFieldsItem DoubleFireButton = item.SubConfig[i * 2 + 1];
 
-                        // Control names follow CTRL_VALUE{id}_{1|2}_{row}, where 1 is the fire and
+                        // Control names follow <CTRL_VALUE>{id}_{1|2}_{row}, where 1 is the fire and
                         // 2 the double-fire dropdown.
-                        var FireButtonCone = wrapPanel.FindName("CTRL_VALUE" + JOYSTICK_ID.ToString() + "_1_" + i.ToString()) as System.Windows.Controls.ComboBox;
+                        var FireButtonCone = wrapPanel.FindName(mResourceManager.GetString("CTRL_VALUE") + JOYSTICK_ID.ToString() + "_1_" + i.ToString()) as System.Windows.Controls.ComboBox;
                         if (FireButtonCone != null)
                         {
                             var valueToSet = string.IsNullOrEmpty(FireButton.Value) ? mResourceManager.GetString("OPTION_NONE") : FireButton.Value;
@@ -128,7 +125,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             FireButtonCone.SelectedItem = FireButtonCone.Items.Contains(valueToSet) ? valueToSet : mResourceManager.GetString("OPTION_NONE");
                         }
 
-                        var Door2Door = wrapPanel.FindName("CTRL_VALUE" + JOYSTICK_ID.ToString() + "_2_" + i.ToString()) as System.Windows.Controls.ComboBox;
+                        var Door2Door = wrapPanel.FindName(mResourceManager.GetString("CTRL_VALUE") + JOYSTICK_ID.ToString() + "_2_" + i.ToString()) as System.Windows.Controls.ComboBox;
                         if (Door2Door != null)
                         {
                             var valueToSet = string.IsNullOrEmpty(DoubleFireButton.Value) ? mResourceManager.GetString("OPTION_NONE") : DoubleFireButton.Value;

@@ -17,7 +17,6 @@ using ListView = System.Windows.Controls.ListView;
 using MessageBox = System.Windows.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 using System.Windows.Media.Effects;
-using Ralsanix.Plugins.Frame.Common.Uicontrols.ConfigTabUiControlHandle;
 using ComboBox = System.Windows.Controls.ComboBox;
 
 namespace Ralsanix.Plugins.ConfigurationTabFeature
@@ -128,19 +127,19 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             if (isLegacyMode)
                             {
                                 AddSequenceHeader(FieldList.First(c => c.Id == 590), Visibility.Visible);
-                                AddSequenceToPanel(FieldList.First(c => c.Id == 590), STOP_SWITCH_ID, 0, false, visibility: Visibility.Visible);
+                                AddSequenceToPanel(FieldList.First(c => c.Id == 590), STOP_SWITCH_ID, 0, false, null, visibility: Visibility.Visible);
                             }
                             else
                             {
                                 AddSequenceHeader(FieldList.First(c => c.Id == 590), Visibility.Collapsed);
-                                AddSequenceToPanel(FieldList.First(c => c.Id == 590), STOP_SWITCH_ID, 0, false, visibility: Visibility.Collapsed);
+                                AddSequenceToPanel(FieldList.First(c => c.Id == 590), STOP_SWITCH_ID, 0, false, null, visibility: Visibility.Collapsed);
                             }
                         }
                         foreach (var telCfg in ConfigGeneralMethods.TelegramParams)
                         {
                             if (FieldList.Any(f => f.Id == telCfg.Id))
                             {
-                                SetTelegramRange(FieldList.First(f => f.Id == telCfg.Id), isLegacyMode);
+                                SetTelegramRange(FieldList.First(f => f.Id == telCfg.Id), isLegacyMode, null);
                             }
                         }
                     }
@@ -164,7 +163,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // Any value starting with the standard-mode text counts as standard. Everything
                 // else switches the BSAC value type.
                 UpdateBsacValueType(!(cfg.Value.StartsWith(mResourceManager.GetString(ResKey.OPTION_STANDARD_MODE))));
-                HandleOperationModeChange(cmbBox);
+                HandleOperationModeChange(cmbBox, string.Empty);
                 SetBsac();
             }
             else if (cfg.Id == 709 && !string.IsNullOrEmpty(cfg.Value) && !load)

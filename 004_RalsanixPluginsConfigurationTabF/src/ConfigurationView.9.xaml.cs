@@ -11,8 +11,6 @@ using System.Windows.Threading;
 using Ralsanix.Common;
 using Ralsanix.Common.ErrorProvider;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Common.Infrastructure.ComServices;
-using Ralsanix.Common.VirtualKeyboard;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
 using System.Text;
@@ -242,8 +240,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 if (mConfigurationPlugin.GetDeviceCharsService(iDevice))
                 {
-                    BootTable ocuChars = mConfigurationPlugin.GetDeviceChar(iDevice, (uint)ConfigDeviceType.OCU, 1, out string errMsg);
-                    BootTable radioChars = mConfigurationPlugin.GetDeviceChar(iDevice, (uint)ConfigDeviceType.Radio, 1, out errMsg);
+                    BootTable ocuChars = mConfigurationPlugin.GetDeviceChar(iDevice, 1, 1, out string errMsg);
+                    BootTable radioChars = mConfigurationPlugin.GetDeviceChar(iDevice, 3, 1, out errMsg);
                     if (ocuChars != null)
                     {
                         string ocuVersion = ocuChars.AppVersion;

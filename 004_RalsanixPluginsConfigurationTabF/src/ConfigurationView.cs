@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Ralsanix.Common;
 using Ralsanix.Device;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Device.Models;
 using Ralsanix.Interfaces;
 using Microsoft.Win32;
 using System.Configuration;
@@ -509,6 +508,15 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         /// power off id
         /// </summary>
         private const uint POWER_OFF_ID = 704;
+
+        private const string UNDERSCORE = "_";
+        private const uint ZERO_VALUE = 0;
+        // Resource keys, each equal to its own name
+        private const string CTRL_VALUE = nameof(CTRL_VALUE), CTRL_BORDER = nameof(CTRL_BORDER), CTRL_SWITCH = nameof(CTRL_SWITCH),
+            CTRL_BUTTON = nameof(CTRL_BUTTON), CTRL_CB_KEY = nameof(CTRL_CB_KEY), CTRL_DESCRIPTION = nameof(CTRL_DESCRIPTION),
+            CTRL_DIGIT_VALUE = nameof(CTRL_DIGIT_VALUE), CTRL_HEX_VALUE = nameof(CTRL_HEX_VALUE), CTRL_KEY = nameof(CTRL_KEY),
+            CTRL_MEASURE = nameof(CTRL_MEASURE), WRAP_INITIAL = nameof(WRAP_INITIAL), TAB_LCD_STATUS = nameof(TAB_LCD_STATUS),
+            PARAM_HEX_RANGE = nameof(PARAM_HEX_RANGE), HEADER_ADDRESS_MODE = nameof(HEADER_ADDRESS_MODE);
 
         /// <summary>
         /// JOY stick config id

@@ -482,11 +482,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     cmb_ParentConfigSet.SelectedIndex = 0;
                 }
 
-                // The load flag is raised before SetSelectedConfig runs. This handler never lowers
-                // it.
+                // The load flag is raised while SetSelectedConfig runs and then set back.
+                bool wasLoad = load;
                 load = true;
 
                 SetSelectedConfig((sender as ComboBox).SelectedItem.ToString(), (sender as ComboBox).Text, false);
+                load = wasLoad;
 
                 fieldMainCheckBox.IsChecked = FieldList != null && FieldList.Count(c => c.IsSelected && c.Visible == Visibility.Visible ||
                  c.IsSelected == false && c.IsEnabled == false && c.Visible == Visibility.Visible) ==

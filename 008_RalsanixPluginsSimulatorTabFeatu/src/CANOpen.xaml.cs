@@ -19,6 +19,7 @@ using System.Windows.Markup;
 using static Ralsanix.Common.GeneralMethods;
 using static Ralsanix.Common.SimuGeneralMethods;
 using static Ralsanix.Common.SimuResource.SimuTools;
+using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
 
 namespace Ralsanix.Plugins.SimulatorTabFeature
 {
@@ -168,7 +169,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             // The closing helper gets the save prompt for the current page, the global list, the
             // edited list, a save action that also writes the project file, and the unsubscribe
             // step.
-            HandleToolClosing(saveCallback, e, FieldBus.CANOpenFeatures, Features.ToList(), () => { Button_Save_Click(null, null); }, UnsubscribeFeatureEvents);
+            HandleToolClosing(saveCallback, e, SimuGeneralMethods.FieldBus.CANOpenFeatures, Features.ToList(), () => { Button_Save_Click(null, null); }, UnsubscribeFeatureEvents);
             mSimulatorView.SubToolDisabled = true;
         }
 
@@ -288,7 +289,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
                 // Clones are stored so that later edits in this window do not reach the global
                 // list until the next save.
-                FieldBus.CANOpenFeatures = features.Select(canOpenFeature => canOpenFeature.Clone()).ToList();
+                SimuGeneralMethods.FieldBus.CANOpenFeatures = features.Select(canOpenFeature => canOpenFeature.Clone<CANOpenFeature>()).ToList();
 
                 // Without a project save, only the in-memory global list is updated.
                 if (!saveProjectFile) return;
@@ -428,7 +429,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             var varReferences = new List<VariableReference>();
 
             // With no global features, the result is an empty list, never null.
-            if (FieldBus?.CANOpenFeatures == null || FieldBus.CANOpenFeatures?.Count == 0)
+            if (SimuGeneralMethods.FieldBus?.CANOpenFeatures == null || SimuGeneralMethods.FieldBus.CANOpenFeatures?.Count == 0)
                 return varReferences;
 
             string getLabel(CO_DataObject dataObject)
@@ -445,7 +446,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 return string.Empty;
             }
 
-            foreach (var canOpenFeature in FieldBus.CANOpenFeatures)
+            foreach (var canOpenFeature in SimuGeneralMethods.FieldBus.CANOpenFeatures)
             {
                 foreach (var featureItem in canOpenFeature.FeatureItems)
                 {
@@ -568,7 +569,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             var canOpenFeatures = new ObservableCollection<CANOpenFeature>();
 
             // Iterate through the global features and copy them into the new collection
-            FieldBus.CANOpenFeatures.ForEach(x => canOpenFeatures.Add(x.Clone()));
+            SimuGeneralMethods.FieldBus.CANOpenFeatures.ForEach(x => canOpenFeatures.Add(x.Clone<CANOpenFeature>()));
 
             return canOpenFeatures;
         }
@@ -716,7 +717,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 NodeID = 0x01,
                 VendorName = mResourceManager.GetString("DEFAULT_VENDOR_NAME"),
                 VendorID = mResourceManager.GetString("DEFAULT_VENDOR_ID_CANOPEN"),
-                ProductName = ProjectHeaderData.DeviceType,
+                ProductName = SimuGeneralMethods.ProjectHeaderData.DeviceType,
                 OrderCode = string.Empty,
                 ApplicationVersion = 0x01,
                 ApplicationRevision = 0,

@@ -21,7 +21,7 @@ using Ralsanix.PluginLoader;
 using Newtonsoft.Json;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
-using VariableReference = Ralsanix.Common.SimuResource.VariableReference;
+using VariableReference = Ralsanix.Plugins.SimulatorTabFeature.VariableReference;
 
 namespace Ralsanix.Plugins.SimulatorTabFeature
 {
@@ -494,7 +494,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 nameBits.CopyTo(deviceByte, 0);
                 Array.Reverse(deviceByte);
 
-                return ByteArrayToHexString(deviceByte);
+                return GeneralMethods.ByteArrayToHexString(deviceByte);
             }
             catch (Exception exception)
             {
@@ -576,7 +576,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         private void WindowClosing(object sender, CancelEventArgs e)
         {
-            HandleToolClosing(saveCallback, e, FieldBus.J1939Features, Features.ToList(), () =>
+            HandleToolClosing(saveCallback, e, SimuGeneralMethods.FieldBus.J1939Features, Features.ToList(), () =>
             {
                 Button_Save_Click(null, null);
             }, UnsubscribeFeatureEvents);
@@ -868,12 +868,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             List<VariableReference> references = new List<VariableReference>();
 
-            if (FieldBus?.J1939Features == null || FieldBus.J1939Features?.Count == 0)
+            if (SimuGeneralMethods.FieldBus?.J1939Features == null || SimuGeneralMethods.FieldBus.J1939Features?.Count == 0)
                 return references;
 
             var pgnString = GeneralMethods.mResourceManager.GetString("STR_PGN");
 
-            foreach (var j1939Feature in FieldBus.J1939Features)
+            foreach (var j1939Feature in SimuGeneralMethods.FieldBus.J1939Features)
             {
                 // transmit spns
                 foreach (var tPgn in j1939Feature.TransmitPGNs.PGNs)
@@ -939,7 +939,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 // Clones are stored so that later edits in the window do not change the saved
                 // data. When saveProjectFile is false, only FieldBus is updated and no project
                 // file is written.
-                FieldBus.J1939Features = features
+                SimuGeneralMethods.FieldBus.J1939Features = features
                     .Select(j1939Feature => (J1939Feature)j1939Feature.Clone()).ToList();
 
                 if (!saveProjectFile) return;
@@ -1004,7 +1004,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             var features = new ObservableCollection<J1939Feature>();
 
-            FieldBus.J1939Features.ForEach(x =>
+            SimuGeneralMethods.FieldBus.J1939Features.ForEach(x =>
             {
                 features.Add(x.Clone() as J1939Feature);
             });

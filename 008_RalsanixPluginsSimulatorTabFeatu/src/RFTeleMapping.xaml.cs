@@ -1,3 +1,4 @@
+using Ralsanix.Common;
 using Ralsanix.Common.SimuResource;
 using Ralsanix.PluginLoader;
 using System;
@@ -63,7 +64,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         private ObservableCollection<RFTeleMappingFeature> CopyFeatures()
         {
             ObservableCollection<RFTeleMappingFeature> features = new ObservableCollection<RFTeleMappingFeature>();
-            RFTelegram.RFTeleMappingFeatures.ForEach(x => features.Add(x.Clone() as RFTeleMappingFeature));
+            SimuGeneralMethods.RFTelegram.RFTeleMappingFeatures.ForEach(x => features.Add(x.Clone() as RFTeleMappingFeature));
             return features;
         }
 
@@ -109,12 +110,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             List<VariableReference> variableReferences = new List<VariableReference>();
             // An empty list is returned when RFTelegram is null or has no features.
-            if (RFTelegram == null || RFTelegram.RFTeleMappingFeatures?.Count == 0) return variableReferences;
+            if (SimuGeneralMethods.RFTelegram == null || SimuGeneralMethods.RFTelegram.RFTeleMappingFeatures?.Count == 0) return variableReferences;
 
             // This searches the saved list, not the window's copy, so unsaved edits are not found.
             // Each hit keeps its index and the TeleVars list itself so it can be removed later. A
             // telegram named "Temp" gives the path "RF Telegram -> Temp".
-            foreach (var feature in RFTelegram.RFTeleMappingFeatures)
+            foreach (var feature in SimuGeneralMethods.RFTelegram.RFTeleMappingFeatures)
                 foreach (var tele in feature.FeatureItems)
                     for (int index = 0; index < tele.TeleVars.Count; index++)
                         if (tele.TeleVars[index].Variable.Equals(varName)) // Exact match
@@ -192,7 +193,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 }
                 // Clones are stored, so later edits in the window do not reach the saved list
                 // until the next save.
-                RFTelegram.RFTeleMappingFeatures = features.Select(rfTeleMappingFeature => rfTeleMappingFeature.Clone() as RFTeleMappingFeature).ToList();
+                SimuGeneralMethods.RFTelegram.RFTeleMappingFeatures = features.Select(rfTeleMappingFeature => rfTeleMappingFeature.Clone() as RFTeleMappingFeature).ToList();
                 if (!saveProjectFile) return;
 
                 if (simuView.CreateSaveProject())
@@ -212,7 +213,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         }
         private void WindowClosing(object sender, CancelEventArgs e)
         {
-            HandleToolClosing(saveCallback, e, RFTelegram.RFTeleMappingFeatures, Features.ToList(), () => Button_Save_Click(null, null), UnsubscribeFeatureEvents);
+            HandleToolClosing(saveCallback, e, SimuGeneralMethods.RFTelegram.RFTeleMappingFeatures, Features.ToList(), () => Button_Save_Click(null, null), UnsubscribeFeatureEvents);
             mSimulatorView.SubToolDisabled = true;
         }
         public event PropertyChangedEventHandler PropertyChanged;

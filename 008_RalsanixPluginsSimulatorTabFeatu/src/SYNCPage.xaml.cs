@@ -457,8 +457,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 // Properties copied before the failure stay in the stored item. The user sees a
                 // message, and the exception is logged separately.
-                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERROR_UNABLE_SAVE_SYNC_PAGE"), showMessageBox: true);
-                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, exception: ex);
+                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERROR_UNABLE_SAVE_SYNC_PAGE"), displayRequired: true);
+                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, string.Empty, ex);
                 return false;
             }
             return true;

@@ -19,6 +19,14 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         #endregion
 
         /// <summary>
+        /// Settings a new project starts with: the ones in use now.
+        /// </summary>
+        public static Ralsanix.Common.SimuResource.Settings GetModeSettings()
+        {
+            return SimuGeneralMethods.SimuSettings;
+        }
+
+        /// <summary>
         /// Returns true when the count of simulator variables with this class and data type has
         /// already reached the platform limit, so one more cannot be added. Classes other than
         /// SVAR_OUT, UVAR and SVAR_IN return false.

@@ -1,15 +1,12 @@
 using Ralsanix.Common;
-using Ralsanix.Common.Hardware;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Common.SimuResource;
 using Ralsanix.Device;
 using Ralsanix.Plugins.SimulatorTabFeature.Views;
 using Ralsanix.Validator;
-using ICSharpCode.AvalonEdit.Document;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimulatorTab.Validator;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -420,13 +417,13 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     }
                     else
                     {
-                        mSimulatorPlugin.Result(PluginLoader.EnumLogLevel.ERROR, mResourceManager.GetString("INFOMSG_PROJECTNAME_LENGTH"), showmessagebox: true);
+                        mSimulatorPlugin.Result(PluginLoader.EnumLogLevel.ERROR, mResourceManager.GetString("INFOMSG_PROJECTNAME_LENGTH"), displayRequired: true);
                     }
                 }
             }
             catch (Exception ex)
             {
-                mSimulatorPlugin.Result(PluginLoader.EnumLogLevel.ERROR, mResourceManager.GetString("ERRMSG_FAIL_SAVE_PROJECT"), showmessagebox: true);
+                mSimulatorPlugin.Result(PluginLoader.EnumLogLevel.ERROR, mResourceManager.GetString("ERRMSG_FAIL_SAVE_PROJECT"), displayRequired: true);
                 mSimulatorPlugin.Result(PluginLoader.EnumLogLevel.ERROR, string.Empty, ex);
             }
         }

@@ -1,16 +1,10 @@
 using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
-using Ralsanix.Common.Logging;
-using Ralsanix.Common.NativeServices;
 using Ralsanix.Common.SimuResource;
-using Ralsanix.Common.SleekUi.Extensions;
 using Ralsanix.Interfaces;
 using Ralsanix.PluginLoader;
-using Ralsanix.Plugins.SimulatorTabFeature.Controllers.Interface;
 using Ralsanix.Plugins.SimulatorTabFeature.Views;
 using Ralsanix.Validator;
-using Microsoft.DwayneNeed;
-using Microsoft.DwayneNeed.Controls;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

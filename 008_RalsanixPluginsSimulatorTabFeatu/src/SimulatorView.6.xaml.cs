@@ -11,17 +11,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using Ralsanix.Common;
-using Ralsanix.Common.Comparers;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Common.SimuResource;
-using Ralsanix.Common.SImulatorXmlSerializer;
 using Ralsanix.Device;
 using Ralsanix.Interfaces;
 using Ralsanix.Plugins.SimulatorTabFeature.Views;
 using Ralsanix.PluginLoader;
 using Ralsanix.Validator;
 using Ralsanix.Validator.Operands;
-using Environment = Ralsanix.Common.Infrastructure.Environment;
 using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
 
 namespace Ralsanix.Plugins.SimulatorTabFeature
@@ -474,6 +471,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 			prgContextMenu.Items.Add(smUpdate);
 			prgContextMenu.Items.Add(smRemove);
 			prgContextMenu.Items.Add(smRemoveAll);
+			treeProjectStruct.ContextMenu = prgContextMenu;
 
             tabClose.Header = mResourceManager.GetString("MENU_CLOSE_PROGRAM");
 			tabClose.Click += TabClose_Click;

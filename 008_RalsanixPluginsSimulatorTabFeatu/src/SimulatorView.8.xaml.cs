@@ -19,7 +19,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         enum Tabs
         {
             SETUP,
-            MAIN
+            MAIN,
+            Setup = SETUP
         }
         /// <summary>
         /// The default list given in the metadata is a single instance shared by every

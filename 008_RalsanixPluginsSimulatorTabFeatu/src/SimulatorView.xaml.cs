@@ -29,7 +29,6 @@ using RichTextBox = System.Windows.Controls.RichTextBox;
 using TextBox = System.Windows.Controls.TextBox;
 using TreeView = System.Windows.Controls.TreeView;
 using UserControl = System.Windows.Controls.UserControl;
-using Ralsanix.Device.DeviceInnerInterface;
 using Ralsanix.Validator;
 
 namespace Ralsanix.Plugins.SimulatorTabFeature
@@ -62,7 +61,6 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         private bool mCANOpenEnabled;
         private bool mProfinetEnabled;
         private bool mEthernetIPEnabled;
-        private bool mRFTeleMappingEnabled;
 
         private readonly string mName;
         private readonly ResourceManager mResourceManager;

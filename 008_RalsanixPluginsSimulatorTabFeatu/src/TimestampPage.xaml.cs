@@ -293,8 +293,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             catch (Exception ex)
             {
                 // Fields copied before a failure remain in the stored item.
-                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERROR_UNABLE_SAVE_TIMESTAMP_PAGE"), showMessageBox: true);
-                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, exception: ex);
+                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERROR_UNABLE_SAVE_TIMESTAMP_PAGE"), displayRequired: true);
+                mCANOpen.mSimulatorPlugin.Result(EnumLogLevel.Error, string.Empty, ex);
                 return false;
             }
             return true;

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using Ralsanix.Common;
 using Ralsanix.Common.SimuResource;
 using Ralsanix.Interfaces;
-using CommonResources.Resources;
 
 namespace Ralsanix.Validator
 {
@@ -78,10 +77,10 @@ namespace Ralsanix.Validator
 
                 programfile.TokenRegexPattern = tokenizer.m_RegEx.ToString();
 
-                programfile.Tokens = new List<ProgramToken>();
+                var tokens = programfile.Tokens = new List<ProgramToken>();
                 (tokenizer.m_strarrTokens?.Distinct()).ToList().ForEach(x =>
                 {
-                    programfile.Tokens.Add(new ProgramToken
+                    tokens.Add(new ProgramToken
                     {
                         Name = x
                     });

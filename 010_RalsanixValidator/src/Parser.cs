@@ -1214,7 +1214,7 @@ namespace Ralsanix.Validator
                         if (SimuGeneralMethods.SimuVariables != null)
                         {
                             program.UVarRecordBytes = new List<byte>();
-                            var variables = SimuGeneralMethods.SimuVariables.FindAll(s => s.Class == VarClass.Input)
+                            var variables = SimuGeneralMethods.SimuVariables.FindAll(s => s.Class == VarClass.Variable)
                                 .GroupBy(type => type.Type).Where(t => t.Key != VarDataType.Function);
                             if (variables != null)
                             {
@@ -1554,8 +1554,8 @@ namespace Ralsanix.Validator
             const int All_Bits_TRUE = 28;
             const int ALL_BITS_ARE_FALSE = 29;
             const int ARE_FALSE_IF_THEN_ELSE = 30;
-            string boolType = VarDataType.Boolean.ToString();
-            string intType = VarDataType.UInt.ToString();
+            string boolType = SimuGeneralMethods.SimuDatatypes.FirstOrDefault(x => x.DataType == VarDataType.Boolean)?.Name;
+            string intType = SimuGeneralMethods.SimuDatatypes.FirstOrDefault(x => x.DataType == VarDataType.UInt)?.Name;
             for (int index = 0; index < instructions.Count; index++)
             {
                 Instructions instruction = instructions[index];

@@ -109,6 +109,25 @@ namespace Ralsanix.Validator
           public unsafe fixed uint param[10];
           public byte numParams;
         }
+        /// <summary>
+        /// Platform limits handed to seldelinInit. The per-type limits are in the order bool, byte,
+        /// usint, sint, word, uint, int, dword, udint, dint, time.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SeldelinPlatformParams
+        {
+            public UInt32 maxFdrSize;
+            public UInt16 maxNestedIfLevels;
+            public UInt16 maxProgMainSteps;
+            public UInt16 maxProgSetupSteps;
+            public UInt16 maxFbInstancesPerType;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 11)]
+            public UInt16[] maxUvars;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 11)]
+            public UInt16[] maxSvarIn;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 11)]
+            public UInt16[] maxSvarOut;
+        }
 
         #region Dllimports
         [DllImport("Simulator.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -251,6 +270,42 @@ namespace Ralsanix.Validator
                     OnLogRecieved?.Invoke(str);
                 }
             }
+        }
+
+        private static void SimErrLogDelegate(uint id, ushort line, ref SeldelinLogParams logParam, string str, bool fConst)
+        {
+            if (!string.IsNullOrEmpty(str))
+            {
+                str = mResourceManager.GetString("LOG_ERROR") + id.ToString() + " : " + line.ToString() + " : " + fConst.ToString() + " : " + str.TrimStart('\n').TrimEnd('\n').TrimStart('\t');
+                SimulateLogs.Add(str);
+                OnLogRecieved?.Invoke(str);
+            }
+        }
+
+        /// <summary>
+        /// Hands the project's platform limits and the log callbacks to the engine.
+        /// </summary>
+        private static void InitProjPlatform(ref SELDELIN_ERROR_CODE_ENUM res)
+        {
+            var platform = Common.SimuGeneralMethods.PlatformParameters;
+            var platformParams = new SeldelinPlatformParams
+            {
+                maxFdrSize = platform.MaxFdrSize,
+                maxNestedIfLevels = platform.MaxNestedIfLevels,
+                maxProgMainSteps = platform.MaxProgMainSteps,
+                maxProgSetupSteps = platform.MaxProgSetupSteps,
+                maxFbInstancesPerType = platform.MaxFbInstancesPerType,
+                maxUvars = GetVarLimits(platform.MaxUvars),
+                maxSvarIn = GetVarLimits(platform.MaxSvarIn),
+                maxSvarOut = GetVarLimits(platform.MaxSvarOut),
+            };
+            res = seldelinInit(ref platformParams, ref callback_struct);
+        }
+
+        private static UInt16[] GetVarLimits(VarLimits limits)
+        {
+            return limits == null ? new UInt16[11] : new UInt16[] { limits.MaxBool, limits.MaxByte, limits.MaxUsint, limits.MaxSint, limits.MaxWord,
+                limits.MaxUint, limits.MaxInt, limits.MaxDword, limits.MaxUdint, limits.MaxDint, limits.MaxTime };
         }
         
         /// <summary>

@@ -2,7 +2,6 @@ using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Common.SimuResource;
 using Ralsanix.Interfaces;
-using CommonResources.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

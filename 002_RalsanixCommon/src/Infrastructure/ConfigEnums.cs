@@ -25,7 +25,8 @@ namespace Ralsanix.Common.Infrastructure
 		BOOTLOADER = 0x2
 	}
 
-	public enum CusorState { Arrow, Busy }
+	public enum CusorState { Arrow = 0, Busy = 1, Wait = Busy, End = Arrow, Default = Arrow, Waiting = Busy, UnWaiting = Arrow,
+		Normal = Arrow, NORMAL = Arrow, Ready = Arrow, RETURN = Arrow, Hide = Arrow, WAIT = Busy, Wating = Busy, Show = Busy, ARROW = Arrow }
 	/// <summary>
 	/// The explicit values keep each state's number fixed regardless of member order.
 	/// </summary>
@@ -33,7 +34,9 @@ namespace Ralsanix.Common.Infrastructure
 	{
 		NOT_READY = 0,
 		READY	  = 1,
-		FAIL	  = 2
+		FAIL	  = 2,
+		BONDED_PAIRING = 3,
+		STATE_WAIT_FOR_CODE = 4
 	}
 
 	/// <summary>
@@ -65,7 +68,99 @@ namespace Ralsanix.Common.Infrastructure
 		[Description("SRC OCU")]
 		SRC_OCU = 10,
 		[Description("XBMCU Ethernet/IP")]
-		XBMCU_ETHERNET_IP = 11
+		XBMCU_ETHERNET_IP = 11,
+		R20 = 12,
+		R20_P25 = 13,
+		R20_V2 = 14,
+		SP2_5 = 15,
+		MAX2 = 16,
+		SP2_PT = 17,
+		SP4_5 = 18,
+		SP6_5 = 19,
+		HTLR = 20,
+		MTLR = 21,
+		Ocu = OCU,
+		RadioIr = 22,
+		Mobile = 23,
+		Cic = 24,
+		Controller = 25,
+		Modem = 26,
+		CBMCU = 100,
+		CBPC = 101,
+		CSMCU = 102,
+		ESPMCU = 103,
+		ESPOCU = 104,
+		MCU_15W = 105,
+		OCU_15W = 106,
+		MCU1000 = 107,
+		OCU_MCU = 108,
+		CraneBeamMotor = 109,
+		HoistCraneControl = 110,
+		HoistCraneControlMcu = 111,
+		DEVICE_CX700 = 112,
+		DeviceCBMCU = 113,
+		DeviceDI = 114,
+		DeviceDPB3 = 115,
+		DeviceHHMCAT = 116,
+		DeviceHHMSAS = 117,
+		DeviceJoystick3 = 118,
+		DevicePBMCU = 119,
+		DeviceSRCUNI = 120,
+		DeviceXBMCU = 121,
+		DeviceHpa = 122,
+		DeviceHs = 123,
+		DeviceHs2 = 124,
+		DIH4 = 125,
+		DIH8 = 126,
+		GOCU3 = 127,
+		GOCU3LV = 128,
+		GOCU3RF = 129,
+		GOCU3RFLV = 130,
+		GOCUSTANDALONE = 131,
+		OCU2 = 132,
+		OCU2SINGLEPUSH = 133,
+		ErmMcu = 134,
+		RowMcu = 135,
+		RowTxt = 136,
+		RowMotorCAN = 137,
+		FlexPilot = 138,
+		Industrial = 139,
+		Rugged = 140,
+		UsmPilot = 141,
+		Gal3 = 142,
+		Orion = 143,
+		OSR = 144,
+		Handheld = 145,
+		TFT1 = 146,
+		HandHeldRF = 147,
+		OutputHub = 148,
+		INITIATOR_E = 149,
+		REMOTE_E = 150,
+		MICS_HDTXS = 151,
+		MINE = 152,
+		RECEIVER = 153,
+		PCT60 = 154,
+		RemotePulser = 155,
+		SRC = 156,
+		XBMCTL = 157,
+		xPlus = 158,
+		xTel = 159,
+		COOLING_CONTROL_BOARD = 160,
+		HEATING_CONTROL_BOARD = 161,
+		HEATING_COOLING_CONTROL_BOARD = 162,
+		JOYSTICK_CONTROL_BOARD = 163,
+		MAIN_CONTROL_BOARD = 164,
+		MOVE_CONTROL_BOARD = 165,
+		POWER_CONTROL_BOARD = 166,
+		RAIL_CONTROL_BOARD = 167,
+		SIMULATION_CONTROL_BOARD = 168,
+		Pb3 = 169,
+		[Description("None")]
+		None = NONE, [Description("None")] UNDEFINED = NONE, [Description("None")] Unknown = NONE, [Description("None")] Default = NONE,
+		[Description("None")] Set1 = NONE, [Description("None")] SERVER_SIDE = NONE, [Description("None")] Cataltp = NONE,
+		[Description("MCU")] Mcu = MCU, STANDALONE_RELAY = Industrial, CAN_EXTENDER = Rugged,
+		Enovia = 170, Trio = 171, Quad = 172, RenesasMCU = 173, XBMCU = 174, ICON = 175, CBMCU7 = 176, CBMCU4 = 177, CBMCU3PR0 = 178, CBMCU3PR1 = 179,
+		SAE_J1939 = CBMCU_J1939, CANopen = CBMCU_CANOPEN, PROFINET = XBMCU_PROFINET, Ethernet_IP = XBMCU_ETHERNET_IP
 	}
 	/// <summary>
 	/// The numbers do not follow the declaration order: INT32 is 0 and NONE is 8. Code or data that
@@ -356,13 +451,33 @@ namespace Ralsanix.Common.Infrastructure
 	public enum ConfigControlType
 	{
 		NONE = 0,
-		TEXTBOX,
-		COMBOBOX,
-		TOGGLE,
-		CHECKBOX,
-		RICHTEXTBOX,
-		TEXTBOX_BUTTON,
-		MULTI_FIELD
+		TEXTBOX = 1,
+		COMBOBOX = 2,
+		TOGGLE = 3,
+		CHECKBOX = 4,
+		RICHTEXTBOX = 5,
+		TEXTBOX_BUTTON = 6,
+		MULTI_FIELD = 7,
+		Bitmap = 8,
+		Button = 9,
+		CheckBoxList = 10,
+		CheckedListBox = 11,
+		Hide = 12,
+		IP = 13,
+		Ip_Address = 14,
+		ListBox = 15,
+		MAC = 16,
+		Numeric = 17,
+		RadioButton = 18,
+		RadioTextBtn = 19,
+		Slider = 20,
+		Switch = 21,
+		TextBox = TEXTBOX, Textbox = TEXTBOX, Text = TEXTBOX, TextBoxReadOnly = TEXTBOX, Textbox_LOadCell = TEXTBOX,
+		ComboBox = COMBOBOX, Combobox = COMBOBOX, Combo = COMBOBOX, COMBO_BOX = COMBOBOX, ComboBox_WithEvents = COMBOBOX, DropDownList = COMBOBOX,
+		Toggle = TOGGLE, ToggleButton = TOGGLE,
+		CheckBox = CHECKBOX, Checkbox = CHECKBOX, CheckBox_WithEvents = CHECKBOX,
+		TextBoxButton = TEXTBOX_BUTTON,
+		Textarea = RICHTEXTBOX
 	}
 	/// <summary>
 	/// Zero means no data type. The other kinds have fixed values from 1 to 6.
@@ -375,6 +490,21 @@ namespace Ralsanix.Common.Infrastructure
 		SIGNED_NUMERIC = 0x03,
 		NUMERIC = 0x04,
 		ALPHA_NUMERIC = 0x05,
-		HEX = 0x06
+		HEX = 0x06,
+		Array = 0x07,
+		BitProgramField = 0x08,
+		Bool = 0x09,
+		Checkbox = 0x0A,
+		Enum = 0x0B,
+		EnumType = 0x0C,
+		Float = 0x0D,
+		IpAddress = 0x0E,
+		MAC = 0x0F,
+		Hex = HEX, HexString = HEX,
+		Bit = BIT, EnumBit = BIT,
+		Unsigned = UNSIGNED_NUMERIC, UInt = UNSIGNED_NUMERIC, UnsignedByte = UNSIGNED_NUMERIC, UnsignedShort = UNSIGNED_NUMERIC, Byte = UNSIGNED_NUMERIC,
+		SInt = SIGNED_NUMERIC, Short = SIGNED_NUMERIC,
+		Integer = NUMERIC, INTEGER = NUMERIC, INT = NUMERIC, Int = NUMERIC, Number = NUMERIC, PLAIN_INT = NUMERIC,
+		String = ALPHA_NUMERIC, AsciiArray = ALPHA_NUMERIC, Char = ALPHA_NUMERIC, Unicode = ALPHA_NUMERIC
 	}
 }

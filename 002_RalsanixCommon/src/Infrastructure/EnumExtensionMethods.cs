@@ -42,7 +42,7 @@ namespace Ralsanix.Common.Infrastructure {
     /// <typeparam name="T">The enum type which is being queried.</typeparam>
     /// <param name="description">The description or value name of the enum.</param>
     /// <returns>An enumerated constant.</returns>
-    public static T GetValueFromDescription<T>(string description) where T : Enum {
+    public static T GetValueFromDescription<T>(this string description) where T : Enum {
       var type = typeof (T);
       var fields = type.GetFields();
       // Fields come in declaration order, so the first matching description wins when two members

@@ -1,4 +1,3 @@
-using Ralsanix.Common.Resources;
 using System;
 using System.Text;
 using System.Windows;
@@ -70,6 +69,7 @@ namespace Ralsanix.Common.Infrastructure
         #region Event Handlers
         private void BtnDialogOk_Click(object sender, RoutedEventArgs e)
         {
+            Answer = txtPassword.Visibility == Visibility.Visible ? txtPassword.Password : txtAnswer.Password;
             // With an empty answer the dialog stays open and DialogResult is left unset.
             if (string.IsNullOrEmpty(this.Answer))
             {
@@ -91,6 +91,7 @@ namespace Ralsanix.Common.Infrastructure
 
         private void TxtAnswer_PasswordChanged(object sender, KeyEventArgs e)
         {
+            Answer = ((PasswordBox)sender).Password;
             // Return moves focus to OK even when there is no answer, so on an empty answer that is
             // all it does.
             if (e.Key == Key.Return)

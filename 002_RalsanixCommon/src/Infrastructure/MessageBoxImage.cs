@@ -10,6 +10,9 @@ namespace Ralsanix.Common.Infrastructure
 		Question = 1,
 		Information = 2,
 		Error = 3,
-		None = 4
+		None = 4,
+		Success = 5,
+		Stop = Error,
+		Exclamation = Warning
 	}
 }

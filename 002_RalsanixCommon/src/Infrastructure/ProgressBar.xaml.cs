@@ -34,7 +34,7 @@ namespace Ralsanix.Common.Infrastructure
             DataContext = this;
             // The storyboard repeats forever. It is started as controllable so it can be stopped
             // or paused later through this window.
-            waitingAnimation.Begin(this, true);
+            ((Storyboard)grdWait.Resources["waitingAnimation"]).Begin(this, true);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -217,6 +217,7 @@ namespace Ralsanix.Common.Infrastructure {
           mMessageBox.SetImage("Question.png");
           break;
         case MessageBoxImage.Information:
+        case MessageBoxImage.Success:
           mMessageBox.SetImage("Information.png");
           break;
         case MessageBoxImage.Error:

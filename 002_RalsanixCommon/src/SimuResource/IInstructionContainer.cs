@@ -8,7 +8,11 @@ namespace Ralsanix.Common.SimuResource
 		XF0 = 0,
 		XF1 = 1,
 		CF  = 4,
-		Unknown = 5
+		Unknown = 5,
+		XF14 = CF,
+		XF3a = XF0,
+		XFb = XF1,
+		XF40 = 2
 	}
 
 	public enum InstructionType
@@ -16,6 +20,12 @@ namespace Ralsanix.Common.SimuResource
 		UVAR = 0,
 		SVAR = 1,
 		CONST = 2,
-		OP = 3
+		OP = 3,
+		Variable = UVAR,
+		Parameter = UVAR,
+		Argument = SVAR,
+		BitAssignment = CONST,
+		Operator = OP,
+		FunctionCall = OP
 	}
 }

@@ -7,8 +7,12 @@ namespace Ralsanix.Common.SimuResource
 	/// </summary>
 	public enum ProgramType
 	{
-		setup,
-		main
+		setup = 0,
+		main = 1,
+		SETUP = setup,
+		NETWORK = main,
+		MAIN = main,
+		Standard = main
 	}
 
 	/// <summary>
@@ -50,11 +54,18 @@ namespace Ralsanix.Common.SimuResource
 
 	public enum SimulatorTool
 	{
-		None,
-		J1939,
-		RF_TELEGRAM,
-		PROFINET,
-		CANOPEN,
-		ETHERNETIP
+		None = 0,
+		J1939 = 1,
+		RF_TELEGRAM = 2,
+		PROFINET = 3,
+		CANOPEN = 4,
+		ETHERNETIP = 5,
+		RalsanixSimulator = 6,
+		CanBus_SAE_J1939 = J1939,
+		RFTele_Mapping = RF_TELEGRAM,
+		ProfinetConfig = PROFINET,
+		CanBus_CANOpenConfig = CANOPEN,
+		CANOpen = CANOPEN,
+		EthernetIPConfig = ETHERNETIP
 	}
 }

@@ -1,4 +1,3 @@
-using Ralsanix.Common.Utilities.Log;
 using Newtonsoft.Json;
 using System.Windows;
 

@@ -123,7 +123,7 @@ namespace Ralsanix.Common.SimuResource
                     ).Select(x => x.Source)).ToList();
         }
 
-        public static bool ValidateMappingVariables(DataGrid dataGrid, bool selectedItem = false)
+        public static bool ValidateMappingVariables(this DataGrid dataGrid, bool selectedItem = false)
         {
             bool isTransition = true;
             // commit the edit for current datagrid item 

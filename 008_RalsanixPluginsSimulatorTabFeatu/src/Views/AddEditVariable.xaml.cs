@@ -12,7 +12,6 @@ using System.Windows.Data;
 using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
 using Ralsanix.Interfaces;
-using Ralsanix.Plugins.SimulatorTabFeature.Utility;
 using Ralsanix.Validator.Operands;
 using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
 

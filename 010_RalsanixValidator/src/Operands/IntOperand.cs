@@ -9,7 +9,7 @@ namespace Ralsanix.Validator.Operands
     /// <summary>
     ///     sbyte, byte, short, ushort, int, uint
     /// </summary>
-    public class IntOperand : Operand, Interfaces.IArithmeticOperations, Interfaces.IShiftAndRotateOperations
+    public class IntOperand : Operand, IArithmeticOperations, IShiftAndRotateOperations
     {
         #region Constructors
 
@@ -38,39 +38,38 @@ namespace Ralsanix.Validator.Operands
         /// value is converted to the left operand's width, so the left operand decides the
         /// arithmetic.
         /// </summary>
-        public Interfaces.IOperand Plus(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand Plus(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = null;
 
             switch (OperandType)
             {
-                case Ralsanix.Interfaces.VarDataType.SBYTE:
+                case Ralsanix.Interfaces.VarDataType.SINT:
                     // Convert.ToSByte throws OverflowException when a value lies outside the sbyte
                     // range. The sum itself is computed in int and then wraps on the cast, so 100
                     // + 100 gives -56.
                     objResult = (sbyte) (Convert.ToSByte(Value) + Convert.ToSByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.SHORT:
+                case Ralsanix.Interfaces.VarDataType.INT:
                     objResult = (short) (Convert.ToInt16(Value) + Convert.ToInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.INT:
+                case Ralsanix.Interfaces.VarDataType.DINT:
                     // Int addition runs in the project's default arithmetic context. When that
                     // context is unchecked, int.MaxValue + 1 wraps to int.MinValue.
                     objResult = Convert.ToInt32(Value) + Convert.ToInt32(((Operand) rhs).Value);
                     break;
                 case Ralsanix.Interfaces.VarDataType.BYTE:
-                // CHAR shares the 8-bit unsigned path. Its results are stored as byte, never as
-                // char.
-                case Ralsanix.Interfaces.VarDataType.CHAR:
+                // USINT shares the 8-bit unsigned path. Its results are stored as byte.
+                case Ralsanix.Interfaces.VarDataType.USINT:
                     objResult = (byte) (Convert.ToByte(Value) + Convert.ToByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.USHORT:
-                // WCHAR shares the 16-bit unsigned path, and its result is boxed as ushort.
-                case Ralsanix.Interfaces.VarDataType.WCHAR:
+                case Ralsanix.Interfaces.VarDataType.UINT:
+                // WORD shares the 16-bit unsigned path, and its result is boxed as ushort.
+                case Ralsanix.Interfaces.VarDataType.WORD:
                     objResult = (ushort) (Convert.ToUInt16(Value) + Convert.ToUInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.UINT:
-                case Ralsanix.Interfaces.VarDataType.UINT32:
+                case Ralsanix.Interfaces.VarDataType.UDINT:
+                case Ralsanix.Interfaces.VarDataType.DWORD:
                     // For uint, 0 - 1 wraps to 4294967295 in an unchecked context.
                     objResult = Convert.ToUInt32(Value) + Convert.ToUInt32(((Operand) rhs).Value);
                     break;
@@ -92,31 +91,31 @@ namespace Ralsanix.Validator.Operands
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
         }
 
-        public Interfaces.IOperand Minus(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand Minus(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = null;
 
             switch (OperandType)
             {
-                case Ralsanix.Interfaces.VarDataType.SBYTE:
+                case Ralsanix.Interfaces.VarDataType.SINT:
                     objResult = (sbyte) (Convert.ToSByte(Value) - Convert.ToSByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.SHORT:
+                case Ralsanix.Interfaces.VarDataType.INT:
                     objResult = (short) (Convert.ToInt16(Value) - Convert.ToInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.INT:
+                case Ralsanix.Interfaces.VarDataType.DINT:
                     objResult = Convert.ToInt32(Value) - Convert.ToInt32(((Operand) rhs).Value);
                     break;
                 case Ralsanix.Interfaces.VarDataType.BYTE:
-                case Ralsanix.Interfaces.VarDataType.CHAR:
+                case Ralsanix.Interfaces.VarDataType.USINT:
                     objResult = (byte) (Convert.ToByte(Value) - Convert.ToByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.USHORT:
-                case Ralsanix.Interfaces.VarDataType.WCHAR:
+                case Ralsanix.Interfaces.VarDataType.UINT:
+                case Ralsanix.Interfaces.VarDataType.WORD:
                     objResult = (ushort) (Convert.ToUInt16(Value) - Convert.ToUInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.UINT:
-                case Ralsanix.Interfaces.VarDataType.UINT32:
+                case Ralsanix.Interfaces.VarDataType.UDINT:
+                case Ralsanix.Interfaces.VarDataType.DWORD:
                     objResult = Convert.ToUInt32(Value) - Convert.ToUInt32(((Operand) rhs).Value);
                     break;
                 default:
@@ -132,31 +131,31 @@ namespace Ralsanix.Validator.Operands
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
         }
 
-        public Interfaces.IOperand Multiply(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand Multiply(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = null;
 
             switch (OperandType)
             {
-                case Ralsanix.Interfaces.VarDataType.SBYTE:
+                case Ralsanix.Interfaces.VarDataType.SINT:
                     objResult = (sbyte) (Convert.ToSByte(Value) * Convert.ToSByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.SHORT:
+                case Ralsanix.Interfaces.VarDataType.INT:
                     objResult = (short) (Convert.ToInt16(Value) * Convert.ToInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.INT:
+                case Ralsanix.Interfaces.VarDataType.DINT:
                     objResult = Convert.ToInt32(Value) * Convert.ToInt32(((Operand) rhs).Value);
                     break;
                 case Ralsanix.Interfaces.VarDataType.BYTE:
-                case Ralsanix.Interfaces.VarDataType.CHAR:
+                case Ralsanix.Interfaces.VarDataType.USINT:
                     objResult = (byte) (Convert.ToByte(Value) * Convert.ToByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.USHORT:
-                case Ralsanix.Interfaces.VarDataType.WCHAR:
+                case Ralsanix.Interfaces.VarDataType.UINT:
+                case Ralsanix.Interfaces.VarDataType.WORD:
                     objResult = (ushort) (Convert.ToUInt16(Value) * Convert.ToUInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.UINT:
-                case Ralsanix.Interfaces.VarDataType.UINT32:
+                case Ralsanix.Interfaces.VarDataType.UDINT:
+                case Ralsanix.Interfaces.VarDataType.DWORD:
                     objResult = Convert.ToUInt32(Value) * Convert.ToUInt32(((Operand) rhs).Value);
                     break;
                 default:
@@ -172,36 +171,36 @@ namespace Ralsanix.Validator.Operands
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
         }
 
-        public Interfaces.IOperand Divide(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand Divide(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = null;
 
             switch (OperandType)
             {
-                case Ralsanix.Interfaces.VarDataType.SBYTE:
+                case Ralsanix.Interfaces.VarDataType.SINT:
                     // A zero divisor throws DivideByZeroException for every width, because the
                     // operands are promoted to int or uint before dividing.
                     objResult = (sbyte) (Convert.ToSByte(Value) / Convert.ToSByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.SHORT:
+                case Ralsanix.Interfaces.VarDataType.INT:
                     objResult = (short) (Convert.ToInt16(Value) / Convert.ToInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.INT:
+                case Ralsanix.Interfaces.VarDataType.DINT:
                     // int.MinValue / -1 throws OverflowException. The sbyte and short cases avoid
                     // this because they divide in int, so -128 / -1 gives 128, which wraps back to
                     // -128 on the cast.
                     objResult = Convert.ToInt32(Value) / Convert.ToInt32(((Operand) rhs).Value);
                     break;
                 case Ralsanix.Interfaces.VarDataType.BYTE:
-                case Ralsanix.Interfaces.VarDataType.CHAR:
+                case Ralsanix.Interfaces.VarDataType.USINT:
                     objResult = (byte) (Convert.ToByte(Value) / Convert.ToByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.USHORT:
-                case Ralsanix.Interfaces.VarDataType.WCHAR:
+                case Ralsanix.Interfaces.VarDataType.UINT:
+                case Ralsanix.Interfaces.VarDataType.WORD:
                     objResult = (ushort) (Convert.ToUInt16(Value) / Convert.ToUInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.UINT:
-                case Ralsanix.Interfaces.VarDataType.UINT32:
+                case Ralsanix.Interfaces.VarDataType.UDINT:
+                case Ralsanix.Interfaces.VarDataType.DWORD:
                     objResult = Convert.ToUInt32(Value) / Convert.ToUInt32(((Operand) rhs).Value);
                     break;
                 default:
@@ -217,34 +216,34 @@ namespace Ralsanix.Validator.Operands
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
         }
 
-        public Interfaces.IOperand Modulo(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand Modulo(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = null;
 
             switch (OperandType)
             {
-                case Ralsanix.Interfaces.VarDataType.SBYTE:
+                case Ralsanix.Interfaces.VarDataType.SINT:
                     // The remainder takes the sign of the dividend. For example, -7 % 3 gives -1.
                     objResult = (sbyte) (Convert.ToSByte(Value) % Convert.ToSByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.SHORT:
+                case Ralsanix.Interfaces.VarDataType.INT:
                     objResult = (short) (Convert.ToInt16(Value) % Convert.ToInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.INT:
+                case Ralsanix.Interfaces.VarDataType.DINT:
                     // int.MinValue % -1 also throws OverflowException. A zero divisor throws
                     // DivideByZeroException.
                     objResult = Convert.ToInt32(Value) % Convert.ToInt32(((Operand) rhs).Value);
                     break;
                 case Ralsanix.Interfaces.VarDataType.BYTE:
-                case Ralsanix.Interfaces.VarDataType.CHAR:
+                case Ralsanix.Interfaces.VarDataType.USINT:
                     objResult = (byte) (Convert.ToByte(Value) % Convert.ToByte(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.USHORT:
-                case Ralsanix.Interfaces.VarDataType.WCHAR:
+                case Ralsanix.Interfaces.VarDataType.UINT:
+                case Ralsanix.Interfaces.VarDataType.WORD:
                     objResult = (ushort) (Convert.ToUInt16(Value) % Convert.ToUInt16(((Operand) rhs).Value));
                     break;
-                case Ralsanix.Interfaces.VarDataType.UINT:
-                case Ralsanix.Interfaces.VarDataType.UINT32:
+                case Ralsanix.Interfaces.VarDataType.UDINT:
+                case Ralsanix.Interfaces.VarDataType.DWORD:
                     objResult = Convert.ToUInt32(Value) % Convert.ToUInt32(((Operand) rhs).Value);
                     break;
                 default:
@@ -268,7 +267,7 @@ namespace Ralsanix.Validator.Operands
         /// Shifts mask the result to the operand's own width after the shift, so bits moved out at
         /// the top are lost and the count is not checked against the width.
         /// </summary>
-        public Interfaces.IOperand SHL(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand SHL(IOperand rhs, ref ValidationResult validationResult)
         {
             // objResult starts as a boxed int 0, not null, so an unmatched type returns an operand
             // holding int 0 and records no error.
@@ -277,7 +276,7 @@ namespace Ralsanix.Validator.Operands
             {
                 switch (this.OperandType)
                 {
-                    case Ralsanix.Interfaces.VarDataType.SBYTE:
+                    case Ralsanix.Interfaces.VarDataType.SINT:
                     {
                         // These direct unboxing casts need Value to be boxed as exactly this type.
                         // A boxed value of another integer width throws InvalidCastException here,
@@ -291,14 +290,14 @@ namespace Ralsanix.Validator.Operands
                         objResult = (sbyte)((varA<<varB) & 0xff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.SHORT:
+                    case Ralsanix.Interfaces.VarDataType.INT:
                     {
                         var varA = (short) this.Value;
                         var varB = (short) ((Operand) rhs).Value;
                         objResult = (short)((varA<<varB) & 0xffff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.INT:
+                    case Ralsanix.Interfaces.VarDataType.DINT:
                     {
                         var varA = (int) this.Value;
                         var varB = (int) ((Operand) rhs).Value;
@@ -306,23 +305,23 @@ namespace Ralsanix.Validator.Operands
                     }
                         break;
                     case Ralsanix.Interfaces.VarDataType.BYTE:
-                    case Ralsanix.Interfaces.VarDataType.CHAR:
+                    case Ralsanix.Interfaces.VarDataType.USINT:
                     {
                         var varA = (byte) this.Value;
                         var varB = (byte) ((Operand) rhs).Value;
                         objResult = (byte)((varA<<varB) & 0xff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.USHORT:
-                    case Ralsanix.Interfaces.VarDataType.WCHAR:
+                    case Ralsanix.Interfaces.VarDataType.UINT:
+                    case Ralsanix.Interfaces.VarDataType.WORD:
                     {
                         var varA = (ushort) this.Value;
                         var varB = (ushort) ((Operand) rhs).Value;
                         objResult = (ushort)((varA<<varB) & 0xffff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.UINT:
-                    case Ralsanix.Interfaces.VarDataType.UINT32:
+                    case Ralsanix.Interfaces.VarDataType.UDINT:
+                    case Ralsanix.Interfaces.VarDataType.DWORD:
                     {
                         var varA = (uint) this.Value;
                         // The count is cast through uint to int because C# shift counts must be
@@ -347,14 +346,14 @@ namespace Ralsanix.Validator.Operands
         /// The unsigned and 32-bit cases shift in zeros from the top. The sbyte and short cases
         /// shift in sign bits through the uint widening.
         /// </summary>
-        public Interfaces.IOperand SHR(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand SHR(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = 0;
             try
             {
                 switch (this.OperandType)
                 {
-                    case Ralsanix.Interfaces.VarDataType.SBYTE:
+                    case Ralsanix.Interfaces.VarDataType.SINT:
                     {
                         var varA = (sbyte) this.Value;
                         var varB = (sbyte) ((Operand) rhs).Value;
@@ -364,7 +363,7 @@ namespace Ralsanix.Validator.Operands
                         objResult = (sbyte)(((uint) varA >> varB) & 0xff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.SHORT:
+                    case Ralsanix.Interfaces.VarDataType.INT:
                     {
                         var varA = (short) this.Value;
                         var varB = (short) ((Operand) rhs).Value;
@@ -373,7 +372,7 @@ namespace Ralsanix.Validator.Operands
                         objResult = (short)(((uint) varA >> varB) & 0xffff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.INT:
+                    case Ralsanix.Interfaces.VarDataType.DINT:
                     {
                         var varA = (int) this.Value;
                         var varB = (int) ((Operand) rhs).Value;
@@ -384,23 +383,23 @@ namespace Ralsanix.Validator.Operands
                     }
                         break;
                     case Ralsanix.Interfaces.VarDataType.BYTE:
-                    case Ralsanix.Interfaces.VarDataType.CHAR:
+                    case Ralsanix.Interfaces.VarDataType.USINT:
                     {
                         var varA = (byte) this.Value;
                         var varB = (byte) ((Operand) rhs).Value;
                         objResult = (byte)((varA>>varB) & 0xff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.USHORT:
-                    case Ralsanix.Interfaces.VarDataType.WCHAR:
+                    case Ralsanix.Interfaces.VarDataType.UINT:
+                    case Ralsanix.Interfaces.VarDataType.WORD:
                     {
                         var varA = (ushort) this.Value;
                         var varB = (ushort) ((Operand) rhs).Value;
                         objResult = (ushort)((varA>>varB) & 0xffff);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.UINT:
-                    case Ralsanix.Interfaces.VarDataType.UINT32:
+                    case Ralsanix.Interfaces.VarDataType.UDINT:
+                    case Ralsanix.Interfaces.VarDataType.DWORD:
                     {
                         var varA = (uint) this.Value;
                         var varB = (int) (uint) ((Operand) rhs).Value;
@@ -422,14 +421,14 @@ namespace Ralsanix.Validator.Operands
         /// A rotation count is expected to lie between 0 and the bit width of the type. Other
         /// counts are reduced by the 5-bit shift-count mask and do not wrap modulo the width.
         /// </summary>
-        public Interfaces.IOperand ROL(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand ROL(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = 0;
             try
             {
                 switch (this.OperandType)
                 {
-                    case Ralsanix.Interfaces.VarDataType.SBYTE:
+                    case Ralsanix.Interfaces.VarDataType.SINT:
                     {
                         // The value is narrowed to its 8 raw bits before widening, so the
                         // wrap-around term sees only the operand's own bits and no sign extension.
@@ -443,14 +442,14 @@ namespace Ralsanix.Validator.Operands
                         objResult = (sbyte)(varA << varB & 0xff | varA >> 8 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.SHORT:
+                    case Ralsanix.Interfaces.VarDataType.INT:
                     {
                         var varA = (uint) (ushort) (short) this.Value;
                         var varB = (short) ((Operand) rhs).Value;
                         objResult = (short)(varA << varB & 0xffff | varA >> 16 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.INT:
+                    case Ralsanix.Interfaces.VarDataType.DINT:
                     {
                         var varA = (uint) (int) this.Value;
                         var varB = (int) ((Operand) rhs).Value;
@@ -460,7 +459,7 @@ namespace Ralsanix.Validator.Operands
                     }
                         break;
                     case Ralsanix.Interfaces.VarDataType.BYTE:
-                    case Ralsanix.Interfaces.VarDataType.CHAR:
+                    case Ralsanix.Interfaces.VarDataType.USINT:
                     {
                         var varA = (uint) (byte) this.Value;
                         var varB = (byte) ((Operand) rhs).Value;
@@ -469,16 +468,16 @@ namespace Ralsanix.Validator.Operands
                         objResult = (byte)(varA << varB & 0xff | varA >> 8 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.USHORT:
-                    case Ralsanix.Interfaces.VarDataType.WCHAR:
+                    case Ralsanix.Interfaces.VarDataType.UINT:
+                    case Ralsanix.Interfaces.VarDataType.WORD:
                     {
                         var varA = (uint) (ushort) this.Value;
                         var varB = (ushort) ((Operand) rhs).Value;
                         objResult = (ushort)(varA << varB & 0xffff | varA >> 16 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.UINT:
-                    case Ralsanix.Interfaces.VarDataType.UINT32:
+                    case Ralsanix.Interfaces.VarDataType.UDINT:
+                    case Ralsanix.Interfaces.VarDataType.DWORD:
                     {
                         var varA = (uint) this.Value;
                         var varB = (int) (uint) ((Operand) rhs).Value;
@@ -496,14 +495,14 @@ namespace Ralsanix.Validator.Operands
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
         }
 
-        public Interfaces.IOperand ROR(Interfaces.IOperand rhs, ref ValidationResult validationResult)
+        public IOperand ROR(IOperand rhs, ref ValidationResult validationResult)
         {
             object objResult = 0;
             try
             {
                 switch (this.OperandType)
                 {
-                    case Ralsanix.Interfaces.VarDataType.SBYTE:
+                    case Ralsanix.Interfaces.VarDataType.SINT:
                     {
                         var varA = (uint) (byte) (sbyte) this.Value;
                         var varB = (sbyte) ((Operand) rhs).Value;
@@ -513,14 +512,14 @@ namespace Ralsanix.Validator.Operands
                         objResult = (sbyte)(varA >> varB & 0xff | varA << 8 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.SHORT:
+                    case Ralsanix.Interfaces.VarDataType.INT:
                     {
                         var varA = (uint) (ushort) (short) this.Value;
                         var varB = (short) ((Operand) rhs).Value;
                         objResult = (short)(varA >> varB & 0xffff | varA << 16 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.INT:
+                    case Ralsanix.Interfaces.VarDataType.DINT:
                     {
                         var varA = (uint) (int) this.Value;
                         var varB = (int) ((Operand) rhs).Value;
@@ -528,7 +527,7 @@ namespace Ralsanix.Validator.Operands
                     }
                         break;
                     case Ralsanix.Interfaces.VarDataType.BYTE:
-                    case Ralsanix.Interfaces.VarDataType.CHAR:
+                    case Ralsanix.Interfaces.VarDataType.USINT:
                     {
                         var varA = (uint) (byte) this.Value;
                         var varB = (byte) ((Operand) rhs).Value;
@@ -537,16 +536,16 @@ namespace Ralsanix.Validator.Operands
                         objResult = (byte)(varA >> varB & 0xff | varA << 8 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.USHORT:
-                    case Ralsanix.Interfaces.VarDataType.WCHAR:
+                    case Ralsanix.Interfaces.VarDataType.UINT:
+                    case Ralsanix.Interfaces.VarDataType.WORD:
                     {
                         var varA = (uint) (ushort) this.Value;
                         var varB = (ushort) ((Operand) rhs).Value;
                         objResult = (ushort)(varA >> varB & 0xffff | varA << 16 - varB);
                     }
                         break;
-                    case Ralsanix.Interfaces.VarDataType.UINT:
-                    case Ralsanix.Interfaces.VarDataType.UINT32:
+                    case Ralsanix.Interfaces.VarDataType.UDINT:
+                    case Ralsanix.Interfaces.VarDataType.DWORD:
                     {
                         var varA = (uint) this.Value;
                         var varB = (int) (uint) ((Operand) rhs).Value;

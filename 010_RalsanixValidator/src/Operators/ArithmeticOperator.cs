@@ -10,6 +10,15 @@ namespace Ralsanix.Validator.Operators
     {
         internal readonly VarDataType[] SupportedTypeArray;
 
+        public ArithmeticOperator(char cOperator) : base(cOperator)
+        {
+        }
+
+        public ArithmeticOperator(string szOperator) : base(szOperator)
+        {
+            OperatorType = OperatorType.HomogeneousOperator;
+        }
+
         public override IOperand Eval(IOperand lhs, IOperand rhs, ref ValidationResult validationResult)
         {
             if (OperandHelper.IsValidOperand(this, lhs, rhs, ref validationResult))

@@ -80,7 +80,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
                 uint mappingValue = CreateMappingValue(canOpenVar, sub);
                 // Sub-entries run 1 to numberOfVars, which must not exceed the length of
                 // CANOpenVars.
-                mappings.WithSubEntry(i, DataType.UNSIGNED32, mappingValue, AccessType.CONST, settable: false, tpdoMappable: false);
+                mappings.WithSubEntry(i, DataType.UNSIGNED32, mappingValue, AccessType.CONST);
             }
         }
     }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ralsanix.Common.KPSUpdate;
-using Ralsanix.Common.StaticLibrary;
 using Ralsanix.Interfaces;
 using Newtonsoft.Json;
 

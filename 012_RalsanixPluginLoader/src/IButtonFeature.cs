@@ -1,0 +1,6 @@
+namespace Ralsanix.PluginLoader
+{
+    public interface IButtonFeature
+    {
+    }
+}

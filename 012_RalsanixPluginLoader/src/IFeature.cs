@@ -1,0 +1,9 @@
+using Ralsanix.Device;
+
+namespace Ralsanix.PluginLoader
+{
+    public interface IFeature
+    {
+        bool CanProcess(RalsanixDevice ralsanixDevice);
+    }
+}
