@@ -491,10 +491,10 @@ namespace Ralsanix.Common
                 XmlDocument xDoc = new XmlDocument();
                 if (isLocal)
                 {
-                    // The saved file is decrypted and written as ASCII to temp.xml in the working
+                    // The saved file is decrypted and written as UTF-8 to temp.xml in the working
                     // directory, then loaded from there. The finally block deletes it whether or
                     // not loading succeeds. Two loads at the same time would share that path.
-                    File.WriteAllText(tempFile, EncoderDecoder.DecryptCipherTextToPlainText(File.ReadAllText(fileName)), Encoding.ASCII);
+                    File.WriteAllText(tempFile, EncoderDecoder.DecryptCipherTextToPlainText(File.ReadAllText(fileName)), Encoding.UTF8);
                     xDoc.Load(tempFile);
                     // The header version is only logged; it does not affect parsing.
                     if (xDoc.DocumentElement.HasAttribute(mResourceManager.GetString("NODE_HEADER_VERSION_ATTRIBUTE")))

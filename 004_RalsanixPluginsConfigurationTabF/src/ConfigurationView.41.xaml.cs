@@ -41,7 +41,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     configData.Substring((int)dataCounter, (int)(deviceConfigItem.Length * 2)) :
                     Convert.ToUInt32(GeneralMethods.ReverseHex(configData.Substring((int)dataCounter, (int)(deviceConfigItem.Length * 2))), 16).ToString();
             }
-            else if (deviceConfigItem.DataType == ConfigDataType.MAC)
+            else if (deviceConfigItem.DataType == ConfigDataType.Hex)
             {
                 // A non-empty maHex overrides whatever the configuration data holds at this
                 // position.

@@ -444,7 +444,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
         /// <summary>
         /// Fills the field list from the loaded config parameters; with merge the values already
-        /// on screen are kept.
+        /// on screen are kept. The fields take the selected device type, which a saved file must
+        /// carry to load again.
         /// </summary>
         private bool UpdateConfigParamList(bool merge)
         {
@@ -459,6 +460,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     item.IsSelected = old.IsSelected;
                 }
                 item.IsEnabled = true;
+                item.DeviceType = GeneralMethods.DeviceType == ConfigDeviceType.NONE ? item.DeviceType : GeneralMethods.DeviceType;
             }
             FieldList = new List<ConfigFieldsItem>(ConfigGeneralMethods.ConfigParamItems);
             return true;

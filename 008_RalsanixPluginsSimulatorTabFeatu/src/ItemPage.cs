@@ -87,6 +87,17 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (value as ByteBit)?.StringValue;
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => new ByteBit(value as string);
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                return new ByteBit(value as string);
+            }
+            catch (Exception)
+            {
+                // Text that is no "byte.bit" becomes a validation error of the cell.
+                return DependencyProperty.UnsetValue;
+            }
+        }
     }
 }

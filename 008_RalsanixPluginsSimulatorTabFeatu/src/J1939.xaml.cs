@@ -706,8 +706,43 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
         }
 
+        /// <summary>
+        /// Writes the PGNs of the list as an SAE library file (non-standard rows, lengths in bits)
+        /// that Import PGN reads back from the library folder.
+        /// </summary>
         private void ExportPGN(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                var context = (sender as MenuItem).DataContext;
+                var pgns = context is TransmitPGNs tPgns ? tPgns.PGNs : ((ReceivePGNs)context).PGNs;
+                var dialog = new System.Windows.Forms.SaveFileDialog
+                {
+                    InitialDirectory = GetPGNLibraryPath(),
+                    Filter = $"{mResourceManager.GetString("ENCRYPTED_FILE")} {mResourceManager.GetString("ENCRYPTED_EXTENSION")}"
+                };
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
+
+                var rows = pgns.SelectMany(pgn => (pgn.SPNs.Count > 0 ? pgn.SPNs : new List<SPN> { null }).Select(spn => new SAELibraryElement
+                {
+                    IsStandard = false,
+                    PGN = pgn.NumberDecimal.ToString(),
+                    PGLabel = pgn.Name,
+                    PGDataLength = pgn.DataLength.ToString(),
+                    DefaultPriority = pgn.Priority.ToString(),
+                    SPN = spn?.Number.ToString(),
+                    SPLabel = spn?.Name,
+                    SPDescription = spn?.Description,
+                    SPStartBit = spn?.StartPosition.StringValue,
+                    SPLength = spn?.Length.ToString()
+                })).ToList();
+                File.WriteAllText(dialog.FileName, EncoderDecoder.EncryptPlainTextToCipherText(JsonConvert.SerializeObject(rows)));
+            }
+            catch (Exception exception)
+            {
+                mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERROR_WHILE_EXPORT_PGN"), null, true);
+                mSimulatorPlugin.Result(EnumLogLevel.Error, string.Empty, exception);
+            }
         }
 
         private void RemoveAllPGNs(object sender, RoutedEventArgs e)

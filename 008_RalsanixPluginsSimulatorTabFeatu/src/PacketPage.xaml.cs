@@ -302,7 +302,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         // The choices are rebuilt from the row's data type and the packet
                         // direction each time this combo loads.
                         varComboBox.ItemsSource = SimuTools.GetSimuVariables(ethernetIPVar.DataType, IsTransmit, IsReceive);
-                        dataGridEthernetIPVars.ValidateMappingVariables();
+                        dataGridEthernetIPVars.ValidateMappingVariables(true);
                     }
                 }
             }
@@ -329,7 +329,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         var cmbVarName = ethernetIPVar.FindChild<ComboBox>("cmbVariables");
                         cmbVarName.ItemsSource = SimuTools.GetSimuVariables(varComboBox.SelectedItem.ToString(),
                             IsTransmit, IsReceive); ;
-                        dataGridEthernetIPVars.ValidateMappingVariables();
+                        dataGridEthernetIPVars.ValidateMappingVariables(true);
                     }
                 }
             }
@@ -343,7 +343,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             try
             {
-                dataGridEthernetIPVars.ValidateMappingVariables();
+                dataGridEthernetIPVars.ValidateMappingVariables(true);
             }
             catch (Exception ex)
             {

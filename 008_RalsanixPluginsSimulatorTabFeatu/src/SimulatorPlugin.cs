@@ -78,23 +78,23 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// <param name="displayRequired">If display required</param>
         internal void Result(EnumLogLevel level, string data, System.Exception ex = null, bool displayRequired = true)
         {
-            // Critical errors that carry an exception get an extra log entry. When PrintStackTrace
-            // is on, the message and stack trace go in as text; otherwise the exception object is
-            // passed to the host.
-            if (level == EnumLogLevel.CRITICAL && ex != null)
+            // An exception gets its own log entry. When PrintStackTrace is on, the message and
+            // stack trace go in as text; otherwise the exception object is passed to the host.
+            if (ex != null)
             {
                 if (isStackTraceLogged)
                 {
-                    PluginHost.Log(EnumLogLevel.CRITICAL, ex.Message + "\n" + ex.StackTrace, null, displayRequired);
+                    PluginHost.Log(level, ex.Message + "\n" + ex.StackTrace, null, displayRequired);
                 }
                 else
                 {
-                    PluginHost.Log(EnumLogLevel.CRITICAL, string.Empty, ex, displayRequired);
+                    PluginHost.Log(level, string.Empty, ex, displayRequired);
                 }
             }
-            // The data line is always logged with display on, whatever displayRequired says. So a
-            // critical exception produces two log entries.
-            PluginHost.Log(level, data, null, true);
+            if (!string.IsNullOrEmpty(data))
+            {
+                PluginHost.Log(level, data, null, displayRequired);
+            }
         }
         #endregion
     }

@@ -108,7 +108,6 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     {
                         GeneralMethods.CursorAnimation(CusorState.WAIT);
                         //Validate & Generate records.
-                        Parser parser = new Parser();
                         // The hex file is generated only after validation succeeds.
                         ValidationResult result = ValidatePRograms();
                         if (result != null && result.Isvalid)
@@ -117,7 +116,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         }
 
 
-                        if (result != null)
+                        if (result != null && result.Isvalid)
                         {
                             message = message + mResourceManager.GetString("SUCCESS");
                             logtype = EnumLogLevel.INFO;
@@ -127,11 +126,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                             // The simulation state is set before the result is pushed to the UI.
                             SimuGeneralMethods.SimulationState = true;
                             UpdateResultOnUI(result);
-                            if (!parser.validationResult.Isvalid)
+                            if (result?.Isvalid == false)
                             {
-                                if (parser.validationResult.ErrorMessages != null && parser.validationResult.ErrorMessages.Count > 0)
+                                if (result.ErrorMessages != null && result.ErrorMessages.Count > 0)
                                 {
-                                    message = message + parser.validationResult.ErrorMessages[0].ToString();
+                                    message = message + result.ErrorMessages[0].ToString();
                                 }  
                             }
                             else
@@ -171,7 +170,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             try
             {
-                ValidationResult result = ValidatePRograms();
+                ValidationResult result = ValidatePRograms(true);
                 if (result != null && result.Isvalid)
                 {
                     // GenerateHex is called with an empty file name. Generation errors are shown
@@ -195,7 +194,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// </summary>
         private ValidationResult ValidatePRograms(bool emptyProgramWarning = false)
         {
-            if(tabDynamic != null || tabDynamic.Items.Count > 0)
+            if(tabDynamic != null && tabDynamic.Items.Count > 0)
             {
                 WarnOutputData = string.Empty;
                 ErrorOutputData = string.Empty;

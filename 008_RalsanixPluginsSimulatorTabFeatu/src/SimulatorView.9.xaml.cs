@@ -51,6 +51,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 SimuGeneralMethods.RFTelegram = project.RFTelegram;
                 SimuGeneralMethods.SimuHex = project.SimuHexData;
                 SimuGeneralMethods.UpdateSimuProgramData(out _);
+                // A program saved empty has no text to rebuild its document from.
+                SimuGeneralMethods.SimuPrograms.ForEach(p => p.Document ??= new FlowDocument());
 
                 ProjectOpened(dialog.FileName);
                 SimuGeneralMethods.LastSavedFileHash = SimuGeneralMethods.ComputeSHA256Hash(cipherText);
@@ -61,6 +63,16 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 mSimulatorPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_FAIL_OPEN_PROJECT"), null, true);
                 mSimulatorPlugin.Result(EnumLogLevel.Error, string.Empty, ex, false);
             }
+        }
+
+        /// <summary>
+        /// Empties the project data for a new project: the setup and main programs, nothing else.
+        /// </summary>
+        internal void ResetProject()
+        {
+            SimuGeneralMethods.ResetSimuData();
+            SimuGeneralMethods.SimuPrograms.Add(new Program { Id = DEFAULT_PROGRAM_ID, Name = mResourceManager.GetString("TREE_NODE_SETUP_PROGRAM"), Type = ProgramType.setup, Document = new FlowDocument() });
+            SimuGeneralMethods.SimuPrograms.Add(new Program { Id = DEFAULT_PROGRAM_ID, Name = mResourceManager.GetString("TREE_NODE_MAIN_PROGRAM"), Type = ProgramType.main, Document = new FlowDocument() });
         }
 
         /// <summary>

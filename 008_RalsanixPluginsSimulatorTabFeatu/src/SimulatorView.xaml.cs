@@ -67,7 +67,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         private readonly SimulatorPlugin mSimulatorPlugin;
         private readonly ValidateService mValidateservice;
         private static double ZoomSimu;
-        Dictionary<string, FlowDocument> tempDoc;
+        Dictionary<string, FlowDocument> tempDoc = new Dictionary<string, FlowDocument>();
         private bool mAllowSimulation;
         private bool mAllowSimulationPause;
         private bool mSimulationStop;

@@ -45,6 +45,10 @@ namespace Ralsanix.Common.Infrastructure
 	/// </summary>
 	public enum ConfigDeviceType
 	{
+		// ToString/Enum.GetName search the names sorted by value (declaration order kept within a
+		// value): each canonical name stands where that search lands, see EnumNameTests.
+		[Description("None")] None = NONE, [Description("None")] UNDEFINED = NONE, [Description("None")] Unknown = NONE,
+		[Description("None")] Default = NONE, [Description("None")] Set1 = NONE, [Description("None")] SERVER_SIDE = NONE,
 		[Description("None")]
 		NONE        = 0,
 		[Description("All")]
@@ -53,10 +57,13 @@ namespace Ralsanix.Common.Infrastructure
 		OCU = 2,
 		[Description("EOCU")]
 		EOCU = 3,
+		[Description("MCU")] Mcu = MCU,
 		[Description("MCU")]
 		MCU = 4,
+		PROFINET = XBMCU_PROFINET,
 		[Description("XBMCU Profinet")]
 		XBMCU_PROFINET = 5,
+		CANopen = CBMCU_CANOPEN,
 		[Description("CBMCU CANopen")]
 		CBMCU_CANOPEN = 6,
 		[Description("CBMCU J1939")]
@@ -67,6 +74,7 @@ namespace Ralsanix.Common.Infrastructure
 		PUMPBOSS3_J1939 = 9,
 		[Description("SRC OCU")]
 		SRC_OCU = 10,
+		Ethernet_IP = XBMCU_ETHERNET_IP,
 		[Description("XBMCU Ethernet/IP")]
 		XBMCU_ETHERNET_IP = 11,
 		R20 = 12,
@@ -124,7 +132,9 @@ namespace Ralsanix.Common.Infrastructure
 		RowTxt = 136,
 		RowMotorCAN = 137,
 		FlexPilot = 138,
+		STANDALONE_RELAY = Industrial,
 		Industrial = 139,
+		CAN_EXTENDER = Rugged,
 		Rugged = 140,
 		UsmPilot = 141,
 		Gal3 = 142,
@@ -155,12 +165,9 @@ namespace Ralsanix.Common.Infrastructure
 		RAIL_CONTROL_BOARD = 167,
 		SIMULATION_CONTROL_BOARD = 168,
 		Pb3 = 169,
-		[Description("None")]
-		None = NONE, [Description("None")] UNDEFINED = NONE, [Description("None")] Unknown = NONE, [Description("None")] Default = NONE,
-		[Description("None")] Set1 = NONE, [Description("None")] SERVER_SIDE = NONE, [Description("None")] Cataltp = NONE,
-		[Description("MCU")] Mcu = MCU, STANDALONE_RELAY = Industrial, CAN_EXTENDER = Rugged,
+		[Description("None")] Cataltp = NONE,
 		Enovia = 170, Trio = 171, Quad = 172, RenesasMCU = 173, XBMCU = 174, ICON = 175, CBMCU7 = 176, CBMCU4 = 177, CBMCU3PR0 = 178, CBMCU3PR1 = 179,
-		SAE_J1939 = CBMCU_J1939, CANopen = CBMCU_CANOPEN, PROFINET = XBMCU_PROFINET, Ethernet_IP = XBMCU_ETHERNET_IP
+		SAE_J1939 = CBMCU_J1939
 	}
 	/// <summary>
 	/// The numbers do not follow the declaration order: INT32 is 0 and NONE is 8. Code or data that
@@ -451,10 +458,15 @@ namespace Ralsanix.Common.Infrastructure
 	public enum ConfigControlType
 	{
 		NONE = 0,
+		// Aliases before a canonical name put it where ToString/Enum.GetName land (see ConfigDeviceType).
+		TextBox = TEXTBOX, Textbox = TEXTBOX,
 		TEXTBOX = 1,
+		ComboBox = COMBOBOX, Combobox = COMBOBOX, Combo = COMBOBOX,
 		COMBOBOX = 2,
+		Toggle = TOGGLE, ToggleButton = TOGGLE,
 		TOGGLE = 3,
 		CHECKBOX = 4,
+		Textarea = RICHTEXTBOX,
 		RICHTEXTBOX = 5,
 		TEXTBOX_BUTTON = 6,
 		MULTI_FIELD = 7,
@@ -472,12 +484,10 @@ namespace Ralsanix.Common.Infrastructure
 		RadioTextBtn = 19,
 		Slider = 20,
 		Switch = 21,
-		TextBox = TEXTBOX, Textbox = TEXTBOX, Text = TEXTBOX, TextBoxReadOnly = TEXTBOX, Textbox_LOadCell = TEXTBOX,
-		ComboBox = COMBOBOX, Combobox = COMBOBOX, Combo = COMBOBOX, COMBO_BOX = COMBOBOX, ComboBox_WithEvents = COMBOBOX, DropDownList = COMBOBOX,
-		Toggle = TOGGLE, ToggleButton = TOGGLE,
+		Text = TEXTBOX, TextBoxReadOnly = TEXTBOX, Textbox_LOadCell = TEXTBOX,
+		COMBO_BOX = COMBOBOX, ComboBox_WithEvents = COMBOBOX, DropDownList = COMBOBOX,
 		CheckBox = CHECKBOX, Checkbox = CHECKBOX, CheckBox_WithEvents = CHECKBOX,
-		TextBoxButton = TEXTBOX_BUTTON,
-		Textarea = RICHTEXTBOX
+		TextBoxButton = TEXTBOX_BUTTON
 	}
 	/// <summary>
 	/// Zero means no data type. The other kinds have fixed values from 1 to 6.
@@ -486,10 +496,16 @@ namespace Ralsanix.Common.Infrastructure
 	{
 		NONE = 0x00,
 		BIT = 0x01,
+		// Aliases before a canonical name put it where ToString/Enum.GetName land (see ConfigDeviceType).
+		Unsigned = UNSIGNED_NUMERIC,
 		UNSIGNED_NUMERIC = 0x02,
+		SInt = SIGNED_NUMERIC, Short = SIGNED_NUMERIC,
 		SIGNED_NUMERIC = 0x03,
+		Integer = NUMERIC,
 		NUMERIC = 0x04,
+		String = ALPHA_NUMERIC,
 		ALPHA_NUMERIC = 0x05,
+		Hex = HEX,
 		HEX = 0x06,
 		Array = 0x07,
 		BitProgramField = 0x08,
@@ -500,11 +516,10 @@ namespace Ralsanix.Common.Infrastructure
 		Float = 0x0D,
 		IpAddress = 0x0E,
 		MAC = 0x0F,
-		Hex = HEX, HexString = HEX,
+		HexString = HEX,
 		Bit = BIT, EnumBit = BIT,
-		Unsigned = UNSIGNED_NUMERIC, UInt = UNSIGNED_NUMERIC, UnsignedByte = UNSIGNED_NUMERIC, UnsignedShort = UNSIGNED_NUMERIC, Byte = UNSIGNED_NUMERIC,
-		SInt = SIGNED_NUMERIC, Short = SIGNED_NUMERIC,
-		Integer = NUMERIC, INTEGER = NUMERIC, INT = NUMERIC, Int = NUMERIC, Number = NUMERIC, PLAIN_INT = NUMERIC,
-		String = ALPHA_NUMERIC, AsciiArray = ALPHA_NUMERIC, Char = ALPHA_NUMERIC, Unicode = ALPHA_NUMERIC
+		UInt = UNSIGNED_NUMERIC, UnsignedByte = UNSIGNED_NUMERIC, UnsignedShort = UNSIGNED_NUMERIC, Byte = UNSIGNED_NUMERIC,
+		INTEGER = NUMERIC, INT = NUMERIC, Int = NUMERIC, Number = NUMERIC, PLAIN_INT = NUMERIC,
+		AsciiArray = ALPHA_NUMERIC, Char = ALPHA_NUMERIC, Unicode = ALPHA_NUMERIC
 	}
 }

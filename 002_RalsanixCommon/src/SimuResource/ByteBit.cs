@@ -50,6 +50,13 @@ namespace Ralsanix.Common.SimuResource
 
 		#endregion;
 
+		/// <summary>
+		/// Used when a saved project is read back: the three values are then set from the file.
+		/// </summary>
+		public ByteBit()
+		{
+		}
+
 		public ByteBit(string byteBitString,bool countFromOne = false)
 		{
 			var byteBitValues = byteBitString.Trim().Split(new char[] { '.' });

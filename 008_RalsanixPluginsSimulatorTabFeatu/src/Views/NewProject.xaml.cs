@@ -65,7 +65,9 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                     if (item != ConfigDeviceType.CBMCU7 && item != ConfigDeviceType.CBMCU4 &&
                         item != ConfigDeviceType.CBMCU3PR0 && item != ConfigDeviceType.CBMCU3PR1)
                     {
-                        deviceTypeList.Add(item.GetDescription());
+                        // Aliases share a value, so the same device would be listed again.
+                        if (!deviceTypeList.Contains(item.GetDescription()))
+                            deviceTypeList.Add(item.GetDescription());
                     }
                 }
                 return deviceTypeList;
@@ -253,11 +255,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
 
         private async void CreateButton_Click(object sender, RoutedEventArgs e)
         {
-            // The selected text is a description. It is parsed case-sensitively as a member name,
-            // and any text that is not a member name leaves selectedDeviceType at
-            // default(ConfigDeviceType).
-            Enum.TryParse(CmbBoxDeviceType.SelectedItem.ToString(), out ConfigDeviceType selectedDeviceType);
+            // The selected text is a description, so the member is found by its description.
+            var selectedDeviceType = Enum.GetValues(typeof(ConfigDeviceType)).Cast<ConfigDeviceType>()
+                .FirstOrDefault(t => t.GetDescription().Equals(CmbBoxDeviceType.SelectedItem.ToString()));
             var deviceType = Enum.GetName(typeof(ConfigDeviceType), selectedDeviceType);
+            mSimulatorView.ResetProject();
 
             // This runs on the thread pool, so the file is read and decrypted again from the
             // stored path. All UI work inside goes through the Dispatcher.
@@ -422,7 +424,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 }
             });
 
-            // The dialog closes only after the file has been written.
+            // The new project is opened and saved in the project file format Save and Open use.
+            mSimulatorView.ProjectOpened(SelectedPath + @"\" + ProjectName + mResourceManager.GetString("SELDELIN_EXNTESION_SINGLE"));
+            mSimulatorView.CreateSaveProject();
+
+            // The dialog closes only after the files have been written.
             Close();
         }
 

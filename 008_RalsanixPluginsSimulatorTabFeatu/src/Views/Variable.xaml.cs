@@ -770,7 +770,6 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         UsrVar = uVarList
                     }, Formatting.Indented));
                     File.WriteAllText(saveFileDialog.FileName, encryptedString);
-                    File.WriteAllText(saveFileDialog.FileName ,encryptedString);
                     RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("STR_SAVE_UVAR_SUCCESS"), MessageBoxButton.OK, MessageBoxImage.Success);
                     this.mSimulatorPlugin.Result(EnumLogLevel.infoLog, this.mResourceManager.GetString("STR_SAVE_UVAR_SUCCESS"), null, true);
                 }
