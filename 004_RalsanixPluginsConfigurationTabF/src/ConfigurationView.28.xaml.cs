@@ -154,7 +154,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         }
                         ClearTextBlockControl(wpDevice, tbMeasureName);
                     }
-                    else if (config.ControlType == ConfigControlType.RadioTextBtn)
+                    else if (config.ControlType == ConfigControlType.TextBoxButton)
                     {
                         ClearTextBoxControl(wpDevice, tbName);
                         ClearButtonControl(wpDevice, tbBtnName);

@@ -408,6 +408,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 if (deviceConfigItem.ControlType == ConfigControlType.Textbox
                                     || deviceConfigItem.ControlType == ConfigControlType.Textbox_LOadCell
                                     || deviceConfigItem.ControlType == ConfigControlType.Ip_Address
+                                    || deviceConfigItem.ControlType == ConfigControlType.TextBoxButton
                                     )
                                 {
                                     // MAC address Id 17

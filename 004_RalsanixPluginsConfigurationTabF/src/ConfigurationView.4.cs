@@ -257,7 +257,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     convert = "X" + (config.Length * 2);
 
                     if (config.ControlType == ConfigControlType.Text || config.ControlType == ConfigControlType.IP || 
-                        config.ControlType == ConfigControlType.MAC)
+                        config.ControlType == ConfigControlType.MAC || config.ControlType == ConfigControlType.TextBoxButton)
                     {
                         // Textbox
                         hexData.Append(ReadTextboxData(config, convert, ref length));

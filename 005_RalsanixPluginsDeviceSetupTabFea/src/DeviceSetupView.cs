@@ -325,9 +325,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
             Task.Run(async () => { await Task.Delay(5000); }).Wait();
             do
             {
-                // A device no BLE scan reports (no SelectedDeviceDetail, the stand-in) is paired
-                // without waiting for the watcher to see it.
-                if (GeneralMethods.SelectedDeviceDetail == null || GeneralMethods.StartBleDeviceWatcher())
+                if (GeneralMethods.StartBleDeviceWatcher())
                 {
                     // The password is restored after every attempt that fails, so each retry pairs
                     // with the same key.

@@ -194,6 +194,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// </summary>
         private ValidationResult ValidatePRograms(bool emptyProgramWarning = false)
         {
+            // The programs are validated from the project, also when their tabs were closed.
+            OpenTabsIfNot();
             if(tabDynamic != null && tabDynamic.Items.Count > 0)
             {
                 WarnOutputData = string.Empty;

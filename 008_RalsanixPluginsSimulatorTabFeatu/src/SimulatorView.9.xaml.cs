@@ -81,6 +81,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         internal void ProjectOpened(string projectFile)
         {
             SimuGeneralMethods.CurrentProjectFile = projectFile;
+            // The engine gets the project's platform parameters before its next build or run.
+            SimuGeneralMethods.needInit = true;
             openTabs.Clear();
             tabDynamic.DataContext = null;
             tabDynamic.DataContext = openTabs;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -24,7 +23,6 @@ namespace Ralsanix.UI
     {
         private readonly RalsanixController mController;
         private readonly PluginManager mPluginManager = new PluginManager();
-        private readonly List<SelectedDeviceChangedNotificationHandler> mObservers = new List<SelectedDeviceChangedNotificationHandler>();
         private Model.Device mSelectedDevice;
 
         public ObservableCollection<LogEventArgs> Logs { get; } = new ObservableCollection<LogEventArgs>();
@@ -46,8 +44,9 @@ namespace Ralsanix.UI
         }
 
         /// <summary>
-        /// Drops the plug-ins' group buttons, tabs and observers, then creates and registers the
-        /// plug-ins afresh: their views read the selected device and the licence when created.
+        /// Drops the plug-ins' group buttons and tabs, then creates and registers the plug-ins
+        /// afresh: their views read the selected device and the licence when created, and each
+        /// Register calls its view's SelectedDeviceChanged.
         /// </summary>
         private void LoadPlugins()
         {
@@ -56,7 +55,6 @@ namespace Ralsanix.UI
             {
                 tabFeatures.Items.RemoveAt(1);
             }
-            mObservers.Clear();
             AddButtonGroup(this, new NewButtonGroupEventArgs(new DeviceGroupHeader()));
             mPluginManager.LoadPlugins(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RalsanixUI.PLUGIN_NAMESPACE), this);
             foreach (IGroupHeader header in mPluginManager.GroupHeaders)
@@ -72,8 +70,8 @@ namespace Ralsanix.UI
         }
 
         /// <summary>
-        /// Connects the selected device, which sets the device state the plug-ins read, registers
-        /// the plug-ins again so their views take it, and notifies every observer.
+        /// Connects the selected device, which sets the device state the plug-ins read, and
+        /// registers the plug-ins again so their views take it.
         /// </summary>
         private void SelectDevice(Model.Device device)
         {
@@ -81,6 +79,8 @@ namespace Ralsanix.UI
             mSelectedDevice?.RalsanixDevice.Disconnect(mSelectedDevice.SerialNumber, out strMessage);
             GeneralMethods.CurrentDeviceInfo = null;
             GeneralMethods.SelectedDeviceId = string.Empty;
+            // Logs and simulation data of the previous device are dropped, as the views are.
+            GeneralMethods.ResetDevice(false);
             mSelectedDevice = device;
             if (device != null)
             {
@@ -96,10 +96,6 @@ namespace Ralsanix.UI
             }
             lstDeviceInfo.ItemsSource = mSelectedDevice?.RalsanixDevice.GetInformationsEx(out strMessage);
             LoadPlugins();
-            foreach (SelectedDeviceChangedNotificationHandler handler in mObservers.ToList())
-            {
-                handler();
-            }
         }
 
         #region IPluginHost
@@ -112,9 +108,12 @@ namespace Ralsanix.UI
             }
         }
 
+        /// <summary>
+        /// Views take the device only in their constructors, so a selection registers the
+        /// plug-ins again (LoadPlugins) instead of notifying the views of the old registration.
+        /// </summary>
         public void AttachSelectedDeviceChangedObserver(SelectedDeviceChangedNotificationHandler handler)
         {
-            mObservers.Add(handler);
         }
 
         public RalsanixDevice GiveSelectedDevice()

@@ -177,11 +177,16 @@ namespace Ralsanix.Validator
                         }
                         #endregion
 
-                        // Commas are pushed so that ")" can discard them when unwinding. They
-                        // never reach the output.
+                        // A comma ends an argument: the operators above the open "(" are emitted,
+                        // so SHL(a + b, 2) gives a b + 2 SHL. The comma never reaches the output.
                         if (op.Equals(","))
                         {
-                            opStackMain.Push(op);
+                            while (opStackMain.Count > 0 && !((string)opStackMain.Peek()).Equals("("))
+                            {
+                                op = (string)opStackMain.Pop();
+                                arrExpr.Add(OperatorHelper.CreateOperator(op, ref validationResult));
+                                OpExpression += op;
+                            }
                         }
                         else if (op.Equals("("))
                         {
@@ -1923,11 +1928,16 @@ namespace Ralsanix.Validator
         }
         /// <summary>
         /// Joins every record of each program that is not SETUP, in a fixed order, builds the
-        /// project in the simulator, and writes the Intel HEX file when a name is given. Only the
-        /// last program's image stays in SimuHex.
+        /// project in the simulator, and writes the Intel HEX file when a name is given. SimuHex
+        /// holds the images of all programs, one after another.
         /// </summary>
         internal void CreateHexFile(string fileName)
         {
+            // Earlier errors are cleared once, so the result reflects the simulator build of
+            // every image.
+            validationResult.Isvalid = true;
+            validationResult.ErrorMessages.Clear();
+            SimuGeneralMethods.SimuHex = string.Empty;
             foreach (var program in SimuGeneralMethods.SimuPrograms)
             {
                 if (program.Type != ProgramType.SETUP)
@@ -1946,17 +1956,12 @@ namespace Ralsanix.Validator
                     recordbytes[9] = program.FileRecordBytes?.ToArray() ?? new byte[0];
 
                     var combinedbytes = SimuGeneralMethods.CombineByteArrays(recordbytes);
-                    // Earlier errors are cleared, so the result reflects only the simulator build
-                    // of this image.
-                    validationResult.Isvalid = true;
-                    validationResult.ErrorMessages.Clear();
                     Simulate.BuildProject(combinedbytes, ref validationResult);
-                    SimuGeneralMethods.SimuHex = GeneralMethods.ByteArrayToHexString(combinedbytes);
-                    if (!string.IsNullOrEmpty(fileName))
-                        SimuGeneralMethods.CreateIntelHexFile(SimuGeneralMethods.SimuHex, fileName);
-
+                    SimuGeneralMethods.SimuHex += GeneralMethods.ByteArrayToHexString(combinedbytes);
                 }
             }
+            if (!string.IsNullOrEmpty(fileName))
+                SimuGeneralMethods.CreateIntelHexFile(SimuGeneralMethods.SimuHex, fileName);
         }
 
         /// <summary>
@@ -2008,12 +2013,9 @@ namespace Ralsanix.Validator
                 ValidationResult validation;
                 if (!isFromDebugger)
                 {
-                    // With the log window shown, the simulator runs on the calling thread, so the
-                    // callback is raised there. Otherwise it runs on the thread pool.
-                    if (SimuGeneralMethods.SimuSettings.ShowSimulateLogWindow)
-                        validation = Simulate.GetSimulatedOutput(result, program.FunctionOutParams, callback);
-                    else
-                        validation = await Task.Run(() => Simulate.GetSimulatedOutput(result, program.FunctionOutParams, callback));
+                    // The run loops until SimulationState is null, so it runs on the thread pool in
+                    // both modes; the UI thread stays free to show logs and to stop it.
+                    validation = await Task.Run(() => Simulate.GetSimulatedOutput(result, program.FunctionOutParams, callback));
                 }
                 else
                 {

@@ -1040,10 +1040,6 @@ namespace Ralsanix.Validator
                 validationResult.Isvalid = false;
                 validationResult.ErrorMessages.Add(string.Format(mResourceManager.GetString("ERROR_SIMULATE"), ex?.Message));
             }
-            // As in SetVariableOutput, res is reset to success on every path. Errors show up only
-            // in validationResult, and the caller's break on failure is never reached.
-            res = SELDELIN_ERROR_CODE_ENUM.SELDELIN_SUCCESS;
-
         }
 
         /// <summary>
@@ -1490,10 +1486,6 @@ namespace Ralsanix.Validator
                 validationResult.Isvalid = false;
                 validationResult.ErrorMessages.Add(string.Format(mResourceManager.GetString("ERROR_SIMULATE"), ex?.Message));
             }
-            // The code is forced back to success even after a failed copy. The failure is reported
-            // only through validationResult, so the caller's res check after this call never
-            // triggers.
-            res = SELDELIN_ERROR_CODE_ENUM.SELDELIN_SUCCESS;
         }
         /// <summary>
         /// Gets the current high line based on the instruction executing currently.

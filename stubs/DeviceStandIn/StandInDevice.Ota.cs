@@ -20,12 +20,10 @@ namespace Ralsanix.DeviceStandIn
 
         public bool FwUpgrade(int deviceId, int commandId, bool rebootReq, byte[] fileData, out string strMessage)
         {
-            // The image goes over in 20 frames, each reported to the progress callback.
-            GeneralMethods.TotalFrames = 20;
-            for (int frame = 1; frame <= GeneralMethods.TotalFrames; frame++)
+            // The image goes over in 20 frames; the progress callback gets the percentage after each.
+            for (int frame = 1; frame <= 20; frame++)
             {
-                GeneralMethods.CurrentFrame = frame;
-                GeneralMethods.AccessDeviceCallback?.Invoke(frame * 100 / GeneralMethods.TotalFrames);
+                GeneralMethods.AccessDeviceCallback?.Invoke(frame * 5);
             }
             Firmware[deviceId] = fileData;
             if (rebootReq)

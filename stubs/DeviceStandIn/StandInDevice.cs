@@ -39,8 +39,6 @@ namespace Ralsanix.DeviceStandIn
 
         internal ushort FreqBand;
 
-        internal bool IsPaired;
-
         public StandInDevice(string name, string serialNumber, ulong address)
         {
             Name = name;
@@ -96,7 +94,6 @@ namespace Ralsanix.DeviceStandIn
 
         public override bool PairBle(DeviceInformation selectedScanDevice, bool isPaired, out string strMessage, bool devicePin = false)
         {
-            IsPaired = true;
             GeneralMethods.PairStatus = PAIR_INIT_STATE.READY;
             strMessage = SUCCESS;
             return true;
@@ -124,6 +121,9 @@ namespace Ralsanix.DeviceStandIn
                     GeneralMethods.ModelType = product.Value.Find(m => m.Code == ModelNo)?.Name ?? string.Empty;
                 }
             }
+            // The type is the family of the master part number (3SOF-8998-* are the MCU's); Common
+            // maps part numbers only under a type already set (ValidateFirmware).
+            GeneralMethods.SetDeviceType(Information.MasterPartNo.StartsWith(GeneralMethods.MCU_M_NEW_PARTNO.Remove(9)) ? ConfigDeviceType.MCU : ConfigDeviceType.NONE);
             // Connecting counts as the push-button press GetDeviceRtc reports.
             connectedAt = DateTime.Now;
             strMessage = SUCCESS;

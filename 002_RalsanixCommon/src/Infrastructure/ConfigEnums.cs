@@ -45,27 +45,30 @@ namespace Ralsanix.Common.Infrastructure
 	/// </summary>
 	public enum ConfigDeviceType
 	{
-		// ToString/Enum.GetName search the names sorted by value (declaration order kept within a
-		// value): each canonical name stands where that search lands, see EnumNameTests.
+		// Declared in value order, so ToString/Enum.GetName binary-search the names in declaration
+		// order: within a value the canonical name stands where that search lands (EnumNameTests).
 		[Description("None")] None = NONE, [Description("None")] UNDEFINED = NONE, [Description("None")] Unknown = NONE,
 		[Description("None")] Default = NONE, [Description("None")] Set1 = NONE, [Description("None")] SERVER_SIDE = NONE,
 		[Description("None")]
 		NONE        = 0,
+		[Description("None")] Cataltp = NONE,
 		[Description("All")]
 		ALL = 1,
+		Ocu = OCU,
 		[Description("OCU")]
 		OCU = 2,
 		[Description("EOCU")]
 		EOCU = 3,
-		[Description("MCU")] Mcu = MCU,
 		[Description("MCU")]
 		MCU = 4,
-		PROFINET = XBMCU_PROFINET,
+		[Description("MCU")] Mcu = MCU,
 		[Description("XBMCU Profinet")]
 		XBMCU_PROFINET = 5,
+		PROFINET = XBMCU_PROFINET,
 		CANopen = CBMCU_CANOPEN,
 		[Description("CBMCU CANopen")]
 		CBMCU_CANOPEN = 6,
+		SAE_J1939 = CBMCU_J1939,
 		[Description("CBMCU J1939")]
 		CBMCU_J1939 = 7,
 		[Description("PumpBoss3 CANopen")]
@@ -74,9 +77,9 @@ namespace Ralsanix.Common.Infrastructure
 		PUMPBOSS3_J1939 = 9,
 		[Description("SRC OCU")]
 		SRC_OCU = 10,
-		Ethernet_IP = XBMCU_ETHERNET_IP,
 		[Description("XBMCU Ethernet/IP")]
 		XBMCU_ETHERNET_IP = 11,
+		Ethernet_IP = XBMCU_ETHERNET_IP,
 		R20 = 12,
 		R20_P25 = 13,
 		R20_V2 = 14,
@@ -87,7 +90,6 @@ namespace Ralsanix.Common.Infrastructure
 		SP6_5 = 19,
 		HTLR = 20,
 		MTLR = 21,
-		Ocu = OCU,
 		RadioIr = 22,
 		Mobile = 23,
 		Cic = 24,
@@ -132,10 +134,10 @@ namespace Ralsanix.Common.Infrastructure
 		RowTxt = 136,
 		RowMotorCAN = 137,
 		FlexPilot = 138,
-		STANDALONE_RELAY = Industrial,
 		Industrial = 139,
-		CAN_EXTENDER = Rugged,
+		STANDALONE_RELAY = Industrial,
 		Rugged = 140,
+		CAN_EXTENDER = Rugged,
 		UsmPilot = 141,
 		Gal3 = 142,
 		Orion = 143,
@@ -165,9 +167,7 @@ namespace Ralsanix.Common.Infrastructure
 		RAIL_CONTROL_BOARD = 167,
 		SIMULATION_CONTROL_BOARD = 168,
 		Pb3 = 169,
-		[Description("None")] Cataltp = NONE,
-		Enovia = 170, Trio = 171, Quad = 172, RenesasMCU = 173, XBMCU = 174, ICON = 175, CBMCU7 = 176, CBMCU4 = 177, CBMCU3PR0 = 178, CBMCU3PR1 = 179,
-		SAE_J1939 = CBMCU_J1939
+		Enovia = 170, Trio = 171, Quad = 172, RenesasMCU = 173, XBMCU = 174, ICON = 175, CBMCU7 = 176, CBMCU4 = 177, CBMCU3PR0 = 178, CBMCU3PR1 = 179
 	}
 	/// <summary>
 	/// The numbers do not follow the declaration order: INT32 is 0 and NONE is 8. Code or data that
@@ -458,16 +458,21 @@ namespace Ralsanix.Common.Infrastructure
 	public enum ConfigControlType
 	{
 		NONE = 0,
-		// Aliases before a canonical name put it where ToString/Enum.GetName land (see ConfigDeviceType).
-		TextBox = TEXTBOX, Textbox = TEXTBOX,
+		// In value order; within a value the canonical name stands where ToString/Enum.GetName land (see ConfigDeviceType).
+		TextBox = TEXTBOX, Textbox = TEXTBOX, Text = TEXTBOX,
 		TEXTBOX = 1,
-		ComboBox = COMBOBOX, Combobox = COMBOBOX, Combo = COMBOBOX,
+		TextBoxReadOnly = TEXTBOX, Textbox_LOadCell = TEXTBOX,
+		ComboBox = COMBOBOX, Combobox = COMBOBOX,
 		COMBOBOX = 2,
-		Toggle = TOGGLE, ToggleButton = TOGGLE,
+		Combo = COMBOBOX, COMBO_BOX = COMBOBOX, ComboBox_WithEvents = COMBOBOX, DropDownList = COMBOBOX,
 		TOGGLE = 3,
+		Toggle = TOGGLE, ToggleButton = TOGGLE,
+		CheckBox = CHECKBOX, Checkbox = CHECKBOX,
 		CHECKBOX = 4,
-		Textarea = RICHTEXTBOX,
+		CheckBox_WithEvents = CHECKBOX,
 		RICHTEXTBOX = 5,
+		Textarea = RICHTEXTBOX,
+		TextBoxButton = TEXTBOX_BUTTON,
 		TEXTBOX_BUTTON = 6,
 		MULTI_FIELD = 7,
 		Bitmap = 8,
@@ -483,11 +488,7 @@ namespace Ralsanix.Common.Infrastructure
 		RadioButton = 18,
 		RadioTextBtn = 19,
 		Slider = 20,
-		Switch = 21,
-		Text = TEXTBOX, TextBoxReadOnly = TEXTBOX, Textbox_LOadCell = TEXTBOX,
-		COMBO_BOX = COMBOBOX, ComboBox_WithEvents = COMBOBOX, DropDownList = COMBOBOX,
-		CheckBox = CHECKBOX, Checkbox = CHECKBOX, CheckBox_WithEvents = CHECKBOX,
-		TextBoxButton = TEXTBOX_BUTTON
+		Switch = 21
 	}
 	/// <summary>
 	/// Zero means no data type. The other kinds have fixed values from 1 to 6.
@@ -495,17 +496,21 @@ namespace Ralsanix.Common.Infrastructure
 	public enum ConfigDataType
 	{
 		NONE = 0x00,
+		// In value order; within a value the canonical name stands where ToString/Enum.GetName land (see ConfigDeviceType).
+		Bit = BIT, EnumBit = BIT,
 		BIT = 0x01,
-		// Aliases before a canonical name put it where ToString/Enum.GetName land (see ConfigDeviceType).
-		Unsigned = UNSIGNED_NUMERIC,
+		Unsigned = UNSIGNED_NUMERIC, UInt = UNSIGNED_NUMERIC, UnsignedByte = UNSIGNED_NUMERIC, UnsignedShort = UNSIGNED_NUMERIC,
 		UNSIGNED_NUMERIC = 0x02,
-		SInt = SIGNED_NUMERIC, Short = SIGNED_NUMERIC,
+		Byte = UNSIGNED_NUMERIC,
 		SIGNED_NUMERIC = 0x03,
-		Integer = NUMERIC,
+		SInt = SIGNED_NUMERIC, Short = SIGNED_NUMERIC,
+		Integer = NUMERIC, INTEGER = NUMERIC, INT = NUMERIC, Int = NUMERIC, Number = NUMERIC,
 		NUMERIC = 0x04,
-		String = ALPHA_NUMERIC,
+		PLAIN_INT = NUMERIC,
+		String = ALPHA_NUMERIC, AsciiArray = ALPHA_NUMERIC,
 		ALPHA_NUMERIC = 0x05,
-		Hex = HEX,
+		Char = ALPHA_NUMERIC, Unicode = ALPHA_NUMERIC,
+		Hex = HEX, HexString = HEX,
 		HEX = 0x06,
 		Array = 0x07,
 		BitProgramField = 0x08,
@@ -515,11 +520,6 @@ namespace Ralsanix.Common.Infrastructure
 		EnumType = 0x0C,
 		Float = 0x0D,
 		IpAddress = 0x0E,
-		MAC = 0x0F,
-		HexString = HEX,
-		Bit = BIT, EnumBit = BIT,
-		UInt = UNSIGNED_NUMERIC, UnsignedByte = UNSIGNED_NUMERIC, UnsignedShort = UNSIGNED_NUMERIC, Byte = UNSIGNED_NUMERIC,
-		INTEGER = NUMERIC, INT = NUMERIC, Int = NUMERIC, Number = NUMERIC, PLAIN_INT = NUMERIC,
-		AsciiArray = ALPHA_NUMERIC, Char = ALPHA_NUMERIC, Unicode = ALPHA_NUMERIC
+		MAC = 0x0F
 	}
 }
