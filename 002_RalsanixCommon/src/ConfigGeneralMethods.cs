@@ -1622,12 +1622,12 @@ namespace Ralsanix.Common
         public static ConfigDataType GetDataType(string type)
         {
             // Matches by the resource text stored under each enum name. The first match wins, and
-            // NONE is returned when nothing matches. GetString returning null for a name without a
-            // resource entry would throw.
+            // NONE is returned when nothing matches. Names that differ from another key only in case
+            // have no resource entry (the resource compiler drops them), so GetString gives null.
             ConfigDataType dType = ConfigDataType.NONE;
             foreach (string item in Enum.GetNames(typeof(ConfigDataType)))
             {
-                if (mResourceManager.GetString(item).Equals(type))
+                if (type.Equals(mResourceManager.GetString(item)))
                 {
                     Enum.TryParse(item, out dType);
                     break;
@@ -1644,7 +1644,7 @@ namespace Ralsanix.Common
             ConfigControlType cType = ConfigControlType.NONE;
             foreach (string item in Enum.GetNames(typeof(ConfigControlType)))
             {
-                if (mResourceManager.GetString(item).Equals(type))
+                if (type.Equals(mResourceManager.GetString(item)))
                 {
                     Enum.TryParse(item, out cType);
                     break;

@@ -122,7 +122,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             if (nameId.Length == 2 || nameId.Length == 3)
             {
                 var nameField = nameId[0];
-                if (cfg.ControlType == ConfigControlType.CheckBox && cfg.DataType == ConfigDataType.Integer &&
+                if (cfg.ControlType == ConfigControlType.CheckBox && cfg.DataType == ConfigDataType.Bit &&
                     cfg.CheckState >= 2 && cfg.MaxSelection == 0)
                 {
                     // Iterated fields keep the index in the name prefix, so each iteration finds

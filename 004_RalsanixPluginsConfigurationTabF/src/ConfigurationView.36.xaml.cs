@@ -396,9 +396,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     xml.WriteEndElement();
                 }
 
-                // The sub-config element is always present; only radio buttons fill it.
+                // The sub-config element is always present; only multi-field items fill it.
                 xml.WriteStartElement(mResourceManager.GetString("SUBNODE_SUBCONFIG"));
-                if (item.ControlType == ConfigControlType.RadioButton)
+                if (item.ControlType == ConfigControlType.MULTI_FIELD)
                 {
                     foreach (ConfigFieldsItem subListItem in item.SubConfig)
                     {

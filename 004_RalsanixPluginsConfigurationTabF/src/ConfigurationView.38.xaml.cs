@@ -267,7 +267,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                 valConfig = lcdConfigItem.Options.First(c => c.Key.Equals(valConfig)).Value;
                                                 lcdConfigItem.Value = valConfig;
                                             }
-                                            else if (lcdConfigItem.ControlType == ConfigControlType.CheckBox)
+                                            else if (lcdConfigItem.ControlType == ConfigControlType.ToggleButton)
                                             {
                                                 lcdConfigItem.Value = valConfig.Equals("1") ? "True" : "False";
                                             }
@@ -345,7 +345,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                                 }
                                                                 currentIndex += (lcdSubItem.Length * 2);
                                                             }
-                                                            else if (lcdSubItem.ControlType == ConfigControlType.CheckBox)
+                                                            else if (lcdSubItem.ControlType == ConfigControlType.ToggleButton)
                                                             {
                                                                 if (lcdSubItem.Id == 2)
                                                                 {
@@ -364,7 +364,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                             }
                                                             else if(lcdSubItem.ControlType == ConfigControlType.ComboBox_WithEvents)
                                                             {
-                                                                if (lcdSubItem.DataType == ConfigDataType.SInt)
+                                                                if (lcdSubItem.DataType == ConfigDataType.EnumBit)
                                                                 {
                                                                         uint lCompValue = GeneralMethods.GetBits(subValueCheckItem, subAdd, (int)lcdSubItem.Length);
                                                                         subAdd += (int)lcdSubItem.Length;
@@ -416,7 +416,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     continue;
                                 }
 
-                                if (deviceConfigItem.ControlType == ConfigControlType.CheckBox)
+                                if (deviceConfigItem.ControlType == ConfigControlType.ToggleButton)
                                 {
                                     // 1 = true
                                     deviceConfigItem.Value = (Convert.ToUInt32(GeneralMethods.ReverseHex(data.Substring((int)currentIndex, (int)deviceConfigItem.Length * 2)), 16) == 1 ? "True" : "False");
@@ -443,7 +443,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     continue;
                                 }
 
-                                if (deviceConfigItem.ControlType == ConfigControlType.CheckBox_WithEvents && deviceConfigItem.DataType == ConfigDataType.SInt)
+                                if (deviceConfigItem.ControlType == ConfigControlType.CheckBox_WithEvents && deviceConfigItem.DataType == ConfigDataType.EnumBit)
                                 {
                                     if (deviceConfigItem.Id == 580)
                                     {

@@ -126,7 +126,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     if (lcdConfig.ControlType == ConfigControlType.Combobox)
                                         hubHexData.Append(int.Parse(lcdConfig.Options.First(c => c.Value.Equals(lcdConfig.Value)).Key)
                                             .ToString("X" + lcdConfig.Length * 2));
-                                    else if (lcdConfig.ControlType == ConfigControlType.Checkbox)
+                                    else if (lcdConfig.ControlType == ConfigControlType.ToggleButton)
                                         hubHexData.Append((bool.Parse(lcdConfig.Value) ? 1 : 0).ToString("X" + lcdConfig.Length * 2));
                                 }
                             }
@@ -174,7 +174,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                         {
                                             if (cfItem.DataType == ConfigDataType.EnumBit)
                                             {
-                                                if (cfItem.ControlType == ConfigControlType.Checkbox)
+                                                if (cfItem.ControlType == ConfigControlType.ToggleButton)
                                                     GeneralMethods.SetBits(ref bits2, no2, (int)cfItem.Length, 
                                                         string.IsNullOrEmpty(cfItem.Value) || !isSelectParent ? 0UL : bool.Parse(cfItem.Value) ? 1UL : 0UL);
                                                 else if (cfItem.ControlType == ConfigControlType.Combobox)
@@ -262,7 +262,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // Textbox
                         hexData.Append(ReadTextboxData(config, convert, ref length));
                     }
-                    else if (config.ControlType == ConfigControlType.Checkbox)
+                    else if (config.ControlType == ConfigControlType.ToggleButton)
                     {
                         //Checkbox
                         hexData.Append(GeneralMethods.ReverseHex(

@@ -33,7 +33,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     Convert.ToInt32(GeneralMethods.ReverseHex(configData.Substring((int)dataCounter, (int)(deviceConfigItem.Length * 2))), 16).ToString() :
                     Convert.ToInt16(GeneralMethods.ReverseHex(configData.Substring((int)dataCounter, (int)(deviceConfigItem.Length * 2))), 16).ToString();
             }
-            else if (deviceConfigItem.DataType == ConfigDataType.PLAIN_INT)
+            else if (deviceConfigItem.DataType == ConfigDataType.IpAddress)
             {
                 // The joystick field keeps its raw hex exactly as stored, without ReverseHex or
                 // number conversion.

@@ -190,7 +190,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     var configId = ctrlName.Substring(mResourceManager.GetString("CTRL_CB_KEY").Length);
                     var cfgItem = FieldList.First(c => c.Id.ToString().Equals(configId));
 
-                    if (cfgItem.ControlType == ConfigControlType.CHECKBOX && cfgItem.DataType == ConfigDataType.INTEGER && cfgItem.CheckState == 3 && cfgItem.MaxSelection == 2)
+                    if (cfgItem.ControlType == ConfigControlType.CHECKBOX && cfgItem.DataType == ConfigDataType.BIT && cfgItem.CheckState == 3 && cfgItem.MaxSelection == 2)
                     {
                         // Iterated fields keep the iteration suffix, so only boxes of the same
                         // entry are counted together.

@@ -726,10 +726,9 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         private void SimulatorLogView_OnLoadLogWindow(object Sender)
         {
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.BeginInvoke(new Action(async () =>
             {
-                // Reading Result blocks the UI thread until the simulation task finishes.
-                ValidationResult result = mValidateservice.SimulateProgram(UpdateUiCallback, false, false, false, 0, 0, 0).Result;
+                ValidationResult result = await mValidateservice.SimulateProgram(UpdateUiCallback, false, false, false, 0, 0, 0);
                 UpdateResultOnUI(result);
             }));
         }

@@ -32,5 +32,23 @@ namespace Ralsanix.Tests
             }
             Assert.All(names, n => Assert.Equal(n, Enum.Parse(enumType, n).ToString()));
         }
+
+        [Theory]
+        [InlineData(typeof(ConfigDataType))]
+        [InlineData(typeof(ConfigControlType))]
+        public void SavedTypeTextReadsBackAsTheSameValue(Type enumType)
+        {
+            // A saved file holds GetString(value.ToString()); ConfigGeneralMethods.GetDataType and
+            // GetControlType map it back to the first name, in GetNames order, with that text. Keys
+            // that differ from another only in case are dropped when resources are compiled, so
+            // some names (and the values Checkbox, Numeric) have no text.
+            var texts = new System.Resources.ResourceManager("Ralsanix.Common.Resources.CommonResources", enumType.Assembly);
+            foreach (object value in Enum.GetValues(enumType).Cast<object>().Distinct())
+            {
+                string text = texts.GetString(value.ToString());
+                if (text != null)
+                    Assert.Equal(value, Enum.Parse(enumType, Enum.GetNames(enumType).First(n => text.Equals(texts.GetString(n)))));
+            }
+        }
     }
 }
