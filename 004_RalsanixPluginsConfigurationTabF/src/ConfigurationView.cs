@@ -753,7 +753,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 List<string> list = new List<string>();
 
-                foreach (ConfigDeviceType val in Enum.GetValues(typeof(ConfigDeviceType)))
+                foreach (ConfigDeviceType val in Enum.GetValues(typeof(ConfigDeviceType)).Cast<ConfigDeviceType>().Distinct())
                 {
                     // None, Default and Pb3 are never offered as choices, so the list positions do
                     // not match the enum values; map by description, not by index.

@@ -70,7 +70,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             string strMessage = string.Empty;
             try
             {
-                if (!device.GetService(((RalsanixDevice)(object)device).SerialNumber, GeneralMethods.serviceGuidLogger, out strMessage))
+                if (!device.GetService(((RalsanixDevice)device).SerialNumber, GeneralMethods.serviceGuidLogger, out strMessage))
                 {
                     Result(EnumLogLevel.Error, strMessage + mResourceManager.GetString("INFOMSG_LOAD_FAIL"));
                     return false;

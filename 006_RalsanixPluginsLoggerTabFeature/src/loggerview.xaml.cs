@@ -256,7 +256,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             get
             {
                 List<string> _deviceTypeList = new List<string>();
-                foreach (ConfigDeviceType _devType in Enum.GetValues(typeof(ConfigDeviceType)))
+                foreach (ConfigDeviceType _devType in Enum.GetValues(typeof(ConfigDeviceType)).Cast<ConfigDeviceType>().Distinct())
                 {
                     // Ocu, Cic, Controller, Modem and Mobile are left out of the offline
                     // device-type list.

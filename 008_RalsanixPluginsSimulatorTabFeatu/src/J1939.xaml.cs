@@ -21,7 +21,6 @@ using Ralsanix.PluginLoader;
 using Newtonsoft.Json;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxImage = Ralsanix.Common.Infrastructure.MessageBoxImage;
-using VariableReference = Ralsanix.Plugins.SimulatorTabFeature.VariableReference;
 
 namespace Ralsanix.Plugins.SimulatorTabFeature
 {

@@ -297,7 +297,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             // A new variable offers every class except Constant and Global. A Discrete or
             // FunctionBlockInstance item may switch among those same classes. A Constant or Global
             // item lists only its own class.
-            foreach (VarClass varClass in Enum.GetValues(typeof(VarClass)))
+            foreach (VarClass varClass in Enum.GetValues(typeof(VarClass)).Cast<VarClass>().Distinct())
             {
                 if (item == null)
                 {
@@ -338,7 +338,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
 
             // Undefined, CharArray and Coil are never offered; Coil is assigned only to function
             // block instances.
-            foreach (VarDataType type in Enum.GetValues(typeof(VarDataType)))
+            foreach (VarDataType type in Enum.GetValues(typeof(VarDataType)).Cast<VarDataType>().Distinct())
             {
                 switch (type)
                 {

@@ -60,14 +60,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
 
                 // A new list is built on every get, in Enum.GetValues order, which sorts by
                 // underlying value. The four CBMCU types below are left out.
-                foreach (ConfigDeviceType item in Enum.GetValues(typeof(ConfigDeviceType)))
+                foreach (ConfigDeviceType item in Enum.GetValues(typeof(ConfigDeviceType)).Cast<ConfigDeviceType>().Distinct())
                 {
                     if (item != ConfigDeviceType.CBMCU7 && item != ConfigDeviceType.CBMCU4 &&
                         item != ConfigDeviceType.CBMCU3PR0 && item != ConfigDeviceType.CBMCU3PR1)
                     {
-                        // Aliases share a value, so the same device would be listed again.
-                        if (!deviceTypeList.Contains(item.GetDescription()))
-                            deviceTypeList.Add(item.GetDescription());
+                        deviceTypeList.Add(item.GetDescription());
                     }
                 }
                 return deviceTypeList;
@@ -256,8 +254,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
         private async void CreateButton_Click(object sender, RoutedEventArgs e)
         {
             // The selected text is a description, so the member is found by its description.
-            var selectedDeviceType = Enum.GetValues(typeof(ConfigDeviceType)).Cast<ConfigDeviceType>()
-                .FirstOrDefault(t => t.GetDescription().Equals(CmbBoxDeviceType.SelectedItem.ToString()));
+            var selectedDeviceType = CmbBoxDeviceType.SelectedItem.ToString().GetValueFromDescription<ConfigDeviceType>();
             var deviceType = Enum.GetName(typeof(ConfigDeviceType), selectedDeviceType);
             mSimulatorView.ResetProject();
 

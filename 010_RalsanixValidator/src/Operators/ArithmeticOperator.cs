@@ -10,10 +10,6 @@ namespace Ralsanix.Validator.Operators
     {
         internal readonly VarDataType[] SupportedTypeArray;
 
-        public ArithmeticOperator(char cOperator) : base(cOperator)
-        {
-        }
-
         public ArithmeticOperator(string szOperator) : base(szOperator)
         {
             OperatorType = OperatorType.HomogeneousOperator;
