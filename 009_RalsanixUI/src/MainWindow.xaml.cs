@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace Ralsanix.UI
     {
         private readonly RalsanixController mController;
         private readonly PluginManager mPluginManager = new PluginManager();
+        private readonly List<SelectedDeviceChangedNotificationHandler> mObservers = new List<SelectedDeviceChangedNotificationHandler>();
         private Model.Device mSelectedDevice;
 
         public ObservableCollection<LogEventArgs> Logs { get; } = new ObservableCollection<LogEventArgs>();
@@ -44,9 +46,8 @@ namespace Ralsanix.UI
         }
 
         /// <summary>
-        /// Drops the plug-ins' group buttons and tabs, then creates and registers the plug-ins
-        /// afresh: their views read the selected device and the licence when created, and each
-        /// Register calls its view's SelectedDeviceChanged.
+        /// Drops the plug-ins' group buttons, tabs and observers, then creates and registers the
+        /// plug-ins afresh: their views read the selected device and the licence when created.
         /// </summary>
         private void LoadPlugins()
         {
@@ -55,6 +56,7 @@ namespace Ralsanix.UI
             {
                 tabFeatures.Items.RemoveAt(1);
             }
+            mObservers.Clear();
             AddButtonGroup(this, new NewButtonGroupEventArgs(new DeviceGroupHeader()));
             mPluginManager.LoadPlugins(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RalsanixUI.PLUGIN_NAMESPACE), this);
             foreach (IGroupHeader header in mPluginManager.GroupHeaders)
@@ -70,8 +72,8 @@ namespace Ralsanix.UI
         }
 
         /// <summary>
-        /// Connects the selected device, which sets the device state the plug-ins read, and
-        /// registers the plug-ins again so their views take it.
+        /// Connects the selected device, which sets the device state the plug-ins read, registers
+        /// the plug-ins again so their views take it, and notifies every observer.
         /// </summary>
         private void SelectDevice(Model.Device device)
         {
@@ -96,6 +98,10 @@ namespace Ralsanix.UI
             }
             lstDeviceInfo.ItemsSource = mSelectedDevice?.RalsanixDevice.GetInformationsEx(out strMessage);
             LoadPlugins();
+            foreach (SelectedDeviceChangedNotificationHandler handler in mObservers.ToList())
+            {
+                handler();
+            }
         }
 
         #region IPluginHost
@@ -108,12 +114,9 @@ namespace Ralsanix.UI
             }
         }
 
-        /// <summary>
-        /// Views take the device only in their constructors, so a selection registers the
-        /// plug-ins again (LoadPlugins) instead of notifying the views of the old registration.
-        /// </summary>
         public void AttachSelectedDeviceChangedObserver(SelectedDeviceChangedNotificationHandler handler)
         {
+            mObservers.Add(handler);
         }
 
         public RalsanixDevice GiveSelectedDevice()
