@@ -271,10 +271,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     if (seldelinHexBytes != null)
                     {
                         // The size limit depends on the device family: 24576 bytes for CBMCU
-                        // CANopen, CBMCU J1939 and RowMotorCAN, and 262144 bytes for XBMCU. A
-                        // device outside these families always takes the max-limit error branch,
-                        // even for a small program.
-                        if (((GeneralMethods.IsDeviceCbmcuCanopen() || GeneralMethods.IsDeviceCbmcuJ1939() || GeneralMethods.DeviceType == ConfigDeviceType.RowMotorCAN)
+                        // CANopen, CBMCU J1939, RowMotorCAN and SRCUNI (the uni header's region),
+                        // and 262144 bytes for XBMCU. A device outside these families always
+                        // takes the max-limit error branch, even for a small program.
+                        if (((GeneralMethods.IsDeviceCbmcuCanopen() || GeneralMethods.IsDeviceCbmcuJ1939() || GeneralMethods.DeviceType == ConfigDeviceType.RowMotorCAN || GeneralMethods.DeviceType == ConfigDeviceType.DeviceSRCUNI)
                              && seldelinHexBytes.Length <= 24576)
                             || (GeneralMethods.IsDeviceXbmcu() && seldelinHexBytes.Length <= 262144))
                         {

@@ -183,8 +183,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     // variable description. It is written as that variable's
                                     // numeric id, taken from the left, right or centre list
                                     // according to the item id. First throws when the description
-                                    // is not found in the chosen list.
-                                    if (!string.IsNullOrEmpty(dataField.Value) && item.IsEnabled && dataField.Id == 6)
+                                    // is not found in the chosen list. A stored set already holds
+                                    // the id (GetConfigValue), which is written as it is.
+                                    if (!string.IsNullOrEmpty(dataField.Value) && item.IsEnabled && dataField.Id == 6 && !ushort.TryParse(dataField.Value, out _))
                                     {
                                         if (ConfigGeneralMethods.LcdStatusParams.Exists(c => c.Id == item.Id))
                                         {
@@ -198,7 +199,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                 .Id.ToString();
                                         }
                                     }
-                                    else if (!string.IsNullOrEmpty(dataField.Value) && item.IsEnabled && dataField.Id == 7)
+                                    else if (!string.IsNullOrEmpty(dataField.Value) && item.IsEnabled && dataField.Id == 7 && !ushort.TryParse(dataField.Value, out _))
                                     {
                                         // Field 7 works the same way but maps a data type
                                         // description through the matching LCD data type list.

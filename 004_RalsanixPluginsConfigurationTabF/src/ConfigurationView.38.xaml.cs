@@ -409,6 +409,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     || deviceConfigItem.ControlType == ConfigControlType.Textbox_LOadCell
                                     || deviceConfigItem.ControlType == ConfigControlType.Ip_Address
                                     || deviceConfigItem.ControlType == ConfigControlType.TextBoxButton
+                                    || deviceConfigItem.ControlType == ConfigControlType.MULTI_FIELD
                                     )
                                 {
                                     // MAC address Id 17

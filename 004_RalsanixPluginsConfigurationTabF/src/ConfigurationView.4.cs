@@ -257,9 +257,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     convert = "X" + (config.Length * 2);
 
                     if (config.ControlType == ConfigControlType.Text || config.ControlType == ConfigControlType.IP || 
-                        config.ControlType == ConfigControlType.MAC || config.ControlType == ConfigControlType.TextBoxButton)
+                        config.ControlType == ConfigControlType.MAC || config.ControlType == ConfigControlType.TextBoxButton || config.ControlType == ConfigControlType.MULTI_FIELD)
                     {
-                        // Textbox
+                        // Textbox; a multi-field holds its packed number
                         hexData.Append(ReadTextboxData(config, convert, ref length));
                     }
                     else if (config.ControlType == ConfigControlType.ToggleButton)

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Ralsanix.Common.Infrastructure;
 using Ralsanix.Interfaces;
 
 namespace Ralsanix.DeviceStandIn
@@ -18,6 +19,12 @@ namespace Ralsanix.DeviceStandIn
         private byte[] configData;
         private byte[] seldelinData;
         private byte[] configName;
+
+        /// <summary>
+        /// A device type of its own (one with configuration name and SELDELIN program); NONE takes
+        /// it from the master part number on connecting.
+        /// </summary>
+        internal ConfigDeviceType ConfigType = ConfigDeviceType.NONE;
 
         public bool SetConfiguration(int deviceId, int commandId, byte[] fileData, out string strMessage)
         {
@@ -44,11 +51,17 @@ namespace Ralsanix.DeviceStandIn
 
         /// <summary>
         /// The program's file description record follows the header: address (2), version (2),
-        /// size (4), CRC (4), then the NUL-terminated name.
+        /// size (4), CRC (4), then the NUL-terminated name. A device holding no program answers an
+        /// empty one, which lets the tab list the programs it can write.
         /// </summary>
         public SeldelinProgram GetSELDELINData(int deviceId, int commandId, out string strMessage)
         {
-            if (seldelinData == null || seldelinData.Length < SELDELIN_HEADER_SIZE + 12)
+            if (seldelinData == null)
+            {
+                strMessage = SUCCESS;
+                return new SeldelinProgram { ProgramCrc = string.Empty, ProgName = string.Empty };
+            }
+            if (seldelinData.Length < SELDELIN_HEADER_SIZE + 12)
             {
                 strMessage = "No SELDELIN program on device";
                 return null;

@@ -25,7 +25,7 @@ namespace Ralsanix.DeviceStandIn
         public static readonly List<StandInDevice> Devices = new List<StandInDevice>
         {
             new StandInDevice("Ralsanix stand-in 1", "SN00000001", 0xA0B1C2D3E401),
-            new StandInDevice("Ralsanix stand-in 2", "SN00000002", 0xA0B1C2D3E402)
+            new StandInDevice("Ralsanix stand-in 2", "SN00000002", 0xA0B1C2D3E402) { ConfigType = ConfigDeviceType.DeviceSRCUNI }
         };
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Ralsanix.DeviceStandIn
             }
             // The type is the family of the master part number (3SOF-8998-* are the MCU's); Common
             // maps part numbers only under a type already set (ValidateFirmware).
-            GeneralMethods.SetDeviceType(Information.MasterPartNo.StartsWith(GeneralMethods.MCU_M_NEW_PARTNO.Remove(9)) ? ConfigDeviceType.MCU : ConfigDeviceType.NONE);
+            GeneralMethods.SetDeviceType(ConfigType != ConfigDeviceType.NONE ? ConfigType : Information.MasterPartNo.StartsWith(GeneralMethods.MCU_M_NEW_PARTNO.Remove(9)) ? ConfigDeviceType.MCU : ConfigDeviceType.NONE);
             // Connecting counts as the push-button press GetDeviceRtc reports.
             connectedAt = DateTime.Now;
             strMessage = SUCCESS;
