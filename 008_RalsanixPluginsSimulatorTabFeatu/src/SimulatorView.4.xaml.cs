@@ -354,7 +354,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// </summary>
         private void SaveAllSimuTools()
         {
-            if (SimuTools.ActiveTool != SimulatorTool.None)
+            if (SimuTools.ActiveTool != SimulatorTool.RalsanixSimulator)
             {
                 return;
             }

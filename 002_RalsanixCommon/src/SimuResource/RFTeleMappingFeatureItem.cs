@@ -60,7 +60,7 @@ namespace Ralsanix.Common.SimuResource
 		PROFINET = 3,
 		CANOPEN = 4,
 		ETHERNETIP = 5,
-		RalsanixSimulator = 6,
+		RalsanixSimulator = None,
 		CanBus_SAE_J1939 = J1939,
 		RFTele_Mapping = RF_TELEGRAM,
 		ProfinetConfig = PROFINET,
