@@ -25,7 +25,9 @@ namespace Ralsanix.DeviceStandIn
         public static readonly List<StandInDevice> Devices = new List<StandInDevice>
         {
             new StandInDevice("Ralsanix stand-in 1", "SN00000001", 0xA0B1C2D3E401),
-            new StandInDevice("Ralsanix stand-in 2", "SN00000002", 0xA0B1C2D3E402) { ConfigType = ConfigDeviceType.DeviceSRCUNI }
+            new StandInDevice("Ralsanix stand-in 2", "SN00000002", 0xA0B1C2D3E402) { ConfigType = ConfigDeviceType.DeviceSRCUNI },
+            // The Logger reads MCU-format logs only from a Mobile device.
+            new StandInDevice("Ralsanix stand-in 3", "SN00000003", 0xA0B1C2D3E403) { ConfigType = ConfigDeviceType.Mobile }
         };
 
         /// <summary>
@@ -112,7 +114,10 @@ namespace Ralsanix.DeviceStandIn
             Status = BluetoothConnectionStatus.Connected;
             GeneralMethods.SelectedDeviceId = Id;
             GeneralMethods.CurrentDeviceInfo = Information;
-            // Product and model names of the codes last written through SetDeviceInformation.
+            // Product and model names of the codes last written through SetDeviceInformation; none
+            // (empty) when the codes name no product, so the previous device's names do not stay.
+            GeneralMethods.ProductType = string.Empty;
+            GeneralMethods.ModelType = string.Empty;
             foreach (KeyValuePair<ProductStruct, List<ModelStruct>> product in GeneralMethods.ProductModelSet)
             {
                 if (product.Key.Code == FreqBand)
