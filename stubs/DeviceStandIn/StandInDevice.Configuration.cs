@@ -21,8 +21,8 @@ namespace Ralsanix.DeviceStandIn
         private byte[] configName;
 
         /// <summary>
-        /// A device type of its own (one with configuration name and SELDELIN program); NONE takes
-        /// it from the master part number on connecting.
+        /// A device type of its own (DeviceSRCUNI: configuration name and SELDELIN program; Mobile:
+        /// MCU log records); NONE takes it from the master part number on connecting.
         /// </summary>
         internal ConfigDeviceType ConfigType = ConfigDeviceType.NONE;
 
