@@ -443,9 +443,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         }
 
         /// <summary>
-        /// Fills the field list from the loaded config parameters; with merge the values already
-        /// on screen are kept. The fields take the selected device type, which a saved file must
-        /// carry to load again.
+        /// Fills the field list with the loaded config parameters offered for the current device
+        /// type (IncludeConfig); with merge the values already on screen are kept. The fields take
+        /// the selected device type, which a saved file must carry to load again.
         /// </summary>
         private bool UpdateConfigParamList(bool merge)
         {
@@ -462,7 +462,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 item.IsEnabled = true;
                 item.DeviceType = GeneralMethods.DeviceType == ConfigDeviceType.NONE ? item.DeviceType : GeneralMethods.DeviceType;
             }
-            FieldList = new List<ConfigFieldsItem>(ConfigGeneralMethods.ConfigParamItems);
+            FieldList = new List<ConfigFieldsItem>(ConfigGeneralMethods.ConfigParamItems.Where(IncludeConfig));
             return true;
         }
 
