@@ -1373,11 +1373,12 @@ namespace Ralsanix.Common
                     }
                     configFields.Add(csItem);
                 }
-                // Saved files need at least one item for the current device, with EOCU counted as
-                // OCU. Otherwise the load fails and ConfigParamItems is left as it was.
+                // Saved files need at least one item for the current device (every item has passed
+                // the device check above). Otherwise the load fails and ConfigParamItems is left as
+                // it was.
                 if (isLocal)
                 {
-                    if (configFields.Find(c => c.DeviceType == (GeneralMethods.DeviceType == ConfigDeviceType.EOCU ? ConfigDeviceType.OCU : GeneralMethods.DeviceType)) == null)
+                    if (configFields.Find(c => c.DeviceType == GeneralMethods.DeviceType) == null)
                     {
                         return false;
                     }
