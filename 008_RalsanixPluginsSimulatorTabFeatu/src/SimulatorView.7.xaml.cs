@@ -372,10 +372,16 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                             else if (scope.First().ToString().Equals(VarClass.SIMULATION_OUTPUT.ToString()))
                             {
                                 result = Simulate.SetVarValue(true, true, localindex.First(), tb.Text, type.First());
+                                // Every cycle sends a system input's DisplayValue first
+                                // (Simulate.SetVariableOutput), so the new value is kept there.
+                                if (result.Isvalid)
+                                {
+                                    tempWatchVariableInfo.First().First().DisplayValue = type.First() == VarDataType.BOOL ? bool.Parse(tb.Text) : (object)tb.Text;
+                                }
                             }
 
-                            // A null result means the variable is neither a simulation input nor a
-                            // simulation output, so nothing was sent and no error is shown.
+                            // A null result means the variable is neither a user variable nor a
+                            // system input, so nothing was sent and no error is shown.
                             if (result != null && !result.Isvalid)
                             {
                                 // SimulationState is forced on only while the validation result is

@@ -123,6 +123,9 @@ namespace Ralsanix.Interfaces
         SysInput = SVAR_IN,
         Input = SVAR_IN,
         input = SVAR_IN,
+        // The watch grid (SimulatorView.7) sends it with fSvar true, as Simulate.SetVariableOutput
+        // sends the system inputs.
+        SIMULATION_OUTPUT = SVAR_IN,
 
         SVAR_OUT = 1,
         SOUTPUT = SVAR_OUT,
@@ -136,6 +139,8 @@ namespace Ralsanix.Interfaces
         Variable = UVAR,
         Discrete = UVAR,
         System = UVAR,
+        // The watch grid sends it with fSvar false, as Simulate reads the user variables.
+        SIMULATION_INPUT = UVAR,
 
         FUNCTION = 3,
         Function = FUNCTION,
@@ -147,8 +152,6 @@ namespace Ralsanix.Interfaces
         NonSubscripted = 6,
         Transmit = 7,
         Receive = 8,
-        SIMULATION_INPUT = 9,
-        SIMULATION_OUTPUT = 10,
         BlockReturnType = 11
     }
 

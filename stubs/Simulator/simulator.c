@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native SELDELIN simulator engine Simulator.dll, which is not available.
- * It exports every cdecl entry point that 010_RalsanixValidator/src/Simulate.cs imports and
+ * It exports the cdecl entry points that 010_RalsanixValidator/src/Simulate.cs calls and
  * keeps the state the calls pass in and out: the platform limits and log callbacks given to
  * seldelinInit, a copy of the program image given to seldelinInitProg, the simulated time and
  * step index of seldelinRunCycle, and the user and system variables written and read through
@@ -57,11 +57,6 @@ static void info(const char *text)
     SeldelinLogParams params = { {0}, 0 };
     if (callbacks.infoLog)
         callbacks.infoLog(0, __LINE__, &params, text, 1);
-}
-
-uint16_t seldelinGetVersion(void)
-{
-    return 0x0100;
 }
 
 int32_t seldelinInit(SeldelinPlatformParams *pPlatformParams, SeldelinCallbackFunctions *pCallbacks)
@@ -155,28 +150,4 @@ void seldelinReset(void)
 #define CLEAR(Name) memset(vars##Name, 0, sizeof vars##Name);
     CLEAR(Bool) CLEAR(Byte) CLEAR(Usint) CLEAR(Sint) CLEAR(Word) CLEAR(Uint)
     CLEAR(Int) CLEAR(Dword) CLEAR(Udint) CLEAR(Dint) CLEAR(Time)
-}
-
-/* The stand-in has no watch list. */
-uint16_t seldelinWatchNumVars(void)
-{
-    return 0;
-}
-
-uint32_t seldelinWatchData(uint16_t index)
-{
-    (void)index;
-    return 0;
-}
-
-char *seldelinWatchDesc(uint16_t index)
-{
-    (void)index;
-    return NULL;
-}
-
-int32_t seldelinWatchReset(uint16_t index)
-{
-    (void)index;
-    return SELDELIN_ERR_INVALID_INDEX;
 }

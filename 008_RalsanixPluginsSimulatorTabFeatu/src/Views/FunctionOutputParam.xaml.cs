@@ -13,7 +13,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
         {
             InitializeComponent();
             Title = variableItem.Source;
-            dgOutputParams.ItemsSource = SimuGeneralMethods.SimuFunctions.FirstOrDefault(f => f.Instance == variableItem.Source)?.OutputParam;
+            // The running program's live output values are named "<instance>.<parameter>".
+            dgOutputParams.ItemsSource = SimuGeneralMethods.SimuPrograms[1].FunctionOutParams?.Where(p => p.Name.StartsWith(variableItem.Source + ".")).ToList();
         }
     }
 }
