@@ -196,7 +196,7 @@ namespace Ralsanix.Interfaces
         Operand = 0,
 
         Variable = 1,
-        Argument = Variable,
+        Argument = 3,
 
         Constant = 2
     }

@@ -35,10 +35,9 @@ namespace Ralsanix.Validator.Operands
                 var variable = variables.First(x => x.Source.Equals(szVarName));
                 value = variable.Value ?? SetValue(variable.Type);
                 type = variable.Type;
-                // Variable-class entries become OperandCategory.Operand and every other class
-                // becomes OperandCategory.Variable, so the two names are deliberately crossed
-                // here.
-                OptType = (variable.Class == VarClass.Variable) ? OperandCategory.Operand : OperandCategory.Variable;
+                // User variables become OperandCategory.Variable and every other class (system
+                // variables, block instances) OperandCategory.Argument, as the parser encodes them.
+                OptType = (variable.Class == VarClass.Variable) ? OperandCategory.Variable : OperandCategory.Argument;
             }
             // Fn block parameter
             else if (szVarName.Contains("."))
