@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Resources;
+using System.Runtime.InteropServices;
 using Ralsanix.Interfaces;
 using Ralsanix.Validator;
 using Ralsanix.Validator.Operands;
@@ -88,16 +90,25 @@ namespace Ralsanix.Tests
             Assert.Equal(string.Format(Resources.GetString("ERROR_UNSUPPORTED_OPERATOR"), "**"), Assert.Single(result.ErrorMessages));
         }
 
+        delegate int CopyVar(bool fSet, bool fSvar, ushort index, byte[] item);
+
         [Theory]
-        [InlineData("200", VarDataType.USINT, true)]
-        [InlineData("-3", VarDataType.SINT, true)]
-        [InlineData("70000", VarDataType.UDINT, true)]
-        [InlineData("300", VarDataType.BYTE, false)]
-        [InlineData("yes", VarDataType.BOOL, false)]
-        public void VariableValueIsWrittenToTheEngine(string value, VarDataType type, bool valid)
+        [InlineData("200", VarDataType.USINT, "Usint", 200)]
+        [InlineData("-3", VarDataType.SINT, "Sint", 0xFD)]
+        [InlineData("70000", VarDataType.UDINT, "Udint", 70000)]
+        [InlineData("300", VarDataType.BYTE, "Byte", null)]
+        [InlineData("yes", VarDataType.BOOL, "Bool", null)]
+        public void VariableValueIsWrittenToTheEngine(string value, VarDataType type, string engineType, int? stored)
         {
             var result = Simulate.SetVarValue(true, true, 3, value, type);
-            Assert.Equal(valid, result.Isvalid);
+            Assert.Equal(stored != null, result.Isvalid);
+
+            // The engine's own copy function for that type reads system variable 3 back.
+            var engine = NativeLibrary.Load("Simulator.dll", typeof(Simulate).Assembly, null);
+            var read = Marshal.GetDelegateForFunctionPointer<CopyVar>(NativeLibrary.GetExport(engine, "seldelinCopyVar" + engineType));
+            byte[] item = new byte[4];
+            Assert.Equal(0, read(false, true, 3, item));
+            Assert.Equal(stored ?? 0, BitConverter.ToInt32(item));
         }
     }
 }
