@@ -12,7 +12,9 @@ namespace Ralsanix.Tests
 {
     /// <summary>
     /// Validator (010): the tokenizer, operators evaluated on operands in precedence order, their
-    /// error results, and writing a variable into the simulator engine (the C stand-in).
+    /// error results, the operand kinds of user and system variables, and writing a variable into
+    /// the simulator engine (the C stand-in). The Parser's record and hex building reads
+    /// SimuGeneralMethods, which loads WPF, so it does not run here.
     /// </summary>
     public class ValidatorTests
     {
@@ -88,6 +90,24 @@ namespace Ralsanix.Tests
             Assert.Null(OperatorHelper.CreateOperator("**", ref result));
             Assert.False(result.Isvalid);
             Assert.Equal(string.Format(Resources.GetString("ERROR_UNSUPPORTED_OPERATOR"), "**"), Assert.Single(result.ErrorMessages));
+        }
+
+        [Fact]
+        public void UserAndSystemVariablesAreOperandsOfTheirOwnSpace()
+        {
+            // The parser takes Variable and Argument operands as assignment targets (a constant
+            // assigned to them gets their type) and encodes Argument operands as system variables.
+            var variables = new List<VariableEntry>
+            {
+                new VariableEntry { Source = "COUNT", Type = VarDataType.UINT, Class = VarClass.uservariable },
+                new VariableEntry { Source = "SPEED_OUT", Type = VarDataType.UINT, Class = VarClass.SysOutput }
+            };
+            var result = NewResult();
+            var count = OperandHelper.CreateOperand("COUNT", VarDataType.ANY, variables, ref result);
+            var speedOut = OperandHelper.CreateOperand("SPEED_OUT", VarDataType.ANY, variables, ref result);
+            Assert.Equal(OperandCategory.Variable, count.Category);
+            Assert.Equal(OperandCategory.Argument, speedOut.Category);
+            Assert.NotEqual(count.Category, speedOut.Category);
         }
 
         delegate int CopyVar(bool fSet, bool fSvar, ushort index, byte[] item);
