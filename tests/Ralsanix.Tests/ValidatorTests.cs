@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Resources;
+using System.Runtime.InteropServices;
 using Ralsanix.Interfaces;
 using Ralsanix.Validator;
 using Ralsanix.Validator.Operands;
@@ -10,7 +12,9 @@ namespace Ralsanix.Tests
 {
     /// <summary>
     /// Validator (010): the tokenizer, operators evaluated on operands in precedence order, their
-    /// error results, and writing a variable into the simulator engine (the C stand-in).
+    /// error results, the operand kinds of user and system variables, and writing a variable into
+    /// the simulator engine (the C stand-in). The Parser's record and hex building reads
+    /// SimuGeneralMethods, which loads WPF, so it does not run here.
     /// </summary>
     public class ValidatorTests
     {
@@ -88,16 +92,43 @@ namespace Ralsanix.Tests
             Assert.Equal(string.Format(Resources.GetString("ERROR_UNSUPPORTED_OPERATOR"), "**"), Assert.Single(result.ErrorMessages));
         }
 
+        [Fact]
+        public void UserAndSystemVariablesAreOperandsOfTheirOwnSpace()
+        {
+            // The parser takes Variable and Argument operands as assignment targets (a constant
+            // assigned to them gets their type) and encodes Argument operands as system variables.
+            var variables = new List<VariableEntry>
+            {
+                new VariableEntry { Source = "COUNT", Type = VarDataType.UINT, Class = VarClass.uservariable },
+                new VariableEntry { Source = "SPEED_OUT", Type = VarDataType.UINT, Class = VarClass.SysOutput }
+            };
+            var result = NewResult();
+            var count = OperandHelper.CreateOperand("COUNT", VarDataType.ANY, variables, ref result);
+            var speedOut = OperandHelper.CreateOperand("SPEED_OUT", VarDataType.ANY, variables, ref result);
+            Assert.Equal(OperandCategory.Variable, count.Category);
+            Assert.Equal(OperandCategory.Argument, speedOut.Category);
+            Assert.NotEqual(count.Category, speedOut.Category);
+        }
+
+        delegate int CopyVar(bool fSet, bool fSvar, ushort index, byte[] item);
+
         [Theory]
-        [InlineData("200", VarDataType.USINT, true)]
-        [InlineData("-3", VarDataType.SINT, true)]
-        [InlineData("70000", VarDataType.UDINT, true)]
-        [InlineData("300", VarDataType.BYTE, false)]
-        [InlineData("yes", VarDataType.BOOL, false)]
-        public void VariableValueIsWrittenToTheEngine(string value, VarDataType type, bool valid)
+        [InlineData("200", VarDataType.USINT, "Usint", 200)]
+        [InlineData("-3", VarDataType.SINT, "Sint", 0xFD)]
+        [InlineData("70000", VarDataType.UDINT, "Udint", 70000)]
+        [InlineData("300", VarDataType.BYTE, "Byte", null)]
+        [InlineData("yes", VarDataType.BOOL, "Bool", null)]
+        public void VariableValueIsWrittenToTheEngine(string value, VarDataType type, string engineType, int? stored)
         {
             var result = Simulate.SetVarValue(true, true, 3, value, type);
-            Assert.Equal(valid, result.Isvalid);
+            Assert.Equal(stored != null, result.Isvalid);
+
+            // The engine's own copy function for that type reads system variable 3 back.
+            var engine = NativeLibrary.Load("Simulator.dll", typeof(Simulate).Assembly, null);
+            var read = Marshal.GetDelegateForFunctionPointer<CopyVar>(NativeLibrary.GetExport(engine, "seldelinCopyVar" + engineType));
+            byte[] item = new byte[4];
+            Assert.Equal(0, read(false, true, 3, item));
+            Assert.Equal(stored ?? 0, BitConverter.ToInt32(item));
         }
     }
 }
