@@ -103,7 +103,16 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// </summary>
         private string AskProgramName(string current)
         {
-            var name = Microsoft.VisualBasic.Interaction.InputBox(mResourceManager.GetString("INFOMSG_PROGRAM_NAME"), mResourceManager.GetString("MSG_HEADER"), current).Trim();
+            var dialog = new InputDialog
+            {
+                Owner = Window.GetWindow(this),
+                Title = mResourceManager.GetString("MSG_HEADER"),
+                Question = mResourceManager.GetString("INFOMSG_PROGRAM_NAME"),
+                Answer = current
+            };
+            dialog.DesignUI();
+            if (dialog.ShowDialog() != true) return null;
+            var name = dialog.Answer.Trim();
             if (name.Length == 0 || name == current) return null;
 
             // The name becomes the WPF Name of the program's tab and editor.

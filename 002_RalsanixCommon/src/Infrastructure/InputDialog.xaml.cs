@@ -69,7 +69,11 @@ namespace Ralsanix.Common.Infrastructure
         #region Event Handlers
         private void BtnDialogOk_Click(object sender, RoutedEventArgs e)
         {
-            Answer = txtPassword.Visibility == Visibility.Visible ? txtPassword.Password : txtAnswer.Password;
+            // The text box's binding already holds a plain-text answer.
+            if (txtText.Visibility != Visibility.Visible)
+            {
+                Answer = txtPassword.Visibility == Visibility.Visible ? txtPassword.Password : txtAnswer.Password;
+            }
             // With an empty answer the dialog stays open and DialogResult is left unset.
             if (string.IsNullOrEmpty(this.Answer))
             {
@@ -91,7 +95,10 @@ namespace Ralsanix.Common.Infrastructure
 
         private void TxtAnswer_PasswordChanged(object sender, KeyEventArgs e)
         {
-            Answer = ((PasswordBox)sender).Password;
+            if (sender is PasswordBox box)
+            {
+                Answer = box.Password;
+            }
             // Return moves focus to OK even when there is no answer, so on an empty answer that is
             // all it does.
             if (e.Key == Key.Return)
@@ -120,8 +127,8 @@ namespace Ralsanix.Common.Infrastructure
         /// </summary>
         public void DesignUI()
         {
-            // Question must equal the LBL_PASSWORD or LBL_PIN text for the current UI culture. Any
-            // other text leaves both boxes as the XAML declares them, so set Question before
+            // Question must equal the LBL_PASSWORD or LBL_PIN text for the current UI culture to
+            // ask for a secret; any other question asks for plain text, so set Question before
             // calling this.
             ResourceManager res_man = new ResourceManager("Ralsanix.Common.Resources.CommonResources", Assembly.GetExecutingAssembly());
             if (this.Question.Equals(res_man.GetString("LBL_PASSWORD")))
@@ -135,6 +142,14 @@ namespace Ralsanix.Common.Infrastructure
                 this.txtPassword.Visibility = Visibility.Collapsed;
                 this.txtAnswer.Visibility = Visibility.Visible;
                 this.txtAnswer.Focus();
+            }
+            else
+            {
+                this.txtPassword.Visibility = Visibility.Collapsed;
+                this.txtAnswer.Visibility = Visibility.Collapsed;
+                this.txtText.Visibility = Visibility.Visible;
+                this.txtText.SelectAll();
+                this.txtText.Focus();
             }
         }
         /// <summary>
