@@ -109,10 +109,10 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                        SimuGeneralMethods.SimuVariables.FirstOrDefault(t => t.Source.Trim() == variable);
                     // These are instance variables, meaning variables with no Tag whose function
                     // type is flagged InstanceVariable. Their output parameters can be watched
-                    // under the name "instance.output", for example "Timer1.Q". This lookup throws
-                    // if a variable's Type has no matching entry in SimuFunctions.
+                    // under the name "instance.output", for example "Timer1.Q". A variable whose Type
+                    // has no matching entry in SimuFunctions is not an instance variable.
                     var funcs = SimuGeneralMethods.SimuVariables.FindAll(t => ((t.Tag == null)
-                       && SimuGeneralMethods.SimuFunctions.FirstOrDefault(y => y.Type == t.Type).InstanceVariable));
+                       && SimuGeneralMethods.SimuFunctions.FirstOrDefault(y => y.Type == t.Type)?.InstanceVariable == true));
                     // The instance.output path is used only when the name matches no plain
                     // variable. Otherwise the else branch copies the plain variable, and it throws
                     // if selectedVariable is null and there are no instance variables.
@@ -193,7 +193,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     var selectedVariable =
                        SimuGeneralMethods.SimuVariables.FirstOrDefault(t => t.Source.Trim() == variable);
                     var funcs = SimuGeneralMethods.SimuVariables.FindAll(t => ((t.Tag == null)
-                        && SimuGeneralMethods.SimuFunctions.FirstOrDefault(y => y.Type == t.Type).InstanceVariable));
+                        && SimuGeneralMethods.SimuFunctions.FirstOrDefault(y => y.Type == t.Type)?.InstanceVariable == true));
                     if (selectedVariable == null && funcs.Count > 0)
                     {
                         foreach (var function in funcs)
