@@ -179,6 +179,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     {
                         ClearToggleControl(wpDevice, tbName);
                     }
+                    else if (config.ControlType == ConfigControlType.Textarea)
+                    {
+                        ClearTextBoxControl(wpDevice, tbName);
+                    }
                     else if (config.ControlType == ConfigControlType.CheckBoxList)
                     {
                         if (config.DataType == ConfigDataType.BitProgramField)

@@ -227,11 +227,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                || GeneralMethods.DeviceType == ConfigDeviceType.Orion || supportHoist_A_B_X;
 
                 // Field 1000 is excluded from the status-display cleanup even though it is listed
-                // among the status-display parameters.
+                // among the status-display parameters. The status components are cleaned for every
+                // device type that shows them, the group of 590 only for OCU devices and Gal3.
                 if ((item.Id == 590 && hideAll && item.GroupConfig != null && item.GroupConfig.Count > 0)
                     || (item.Id != 1000 && ConfigGeneralMethods.LcdStatusParams.Exists(c => c.Id == item.Id)))
                 {
-                    if (GeneralMethods.IsSubDeviceIncludeOCU() || prevType == ConfigDeviceType.Gal3)
+                    if (item.Id != 590 || GeneralMethods.IsSubDeviceIncludeOCU() || prevType == ConfigDeviceType.Gal3)
                     {
                         if (item.Id == 590)
                         {

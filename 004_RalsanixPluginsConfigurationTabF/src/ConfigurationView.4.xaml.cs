@@ -334,10 +334,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     HandleLcdTsacConfig(cmbBox, configId);
                 }
-                else
+                else if (!configId.Contains("_"))
                 {
-                    // Any id not matched above goes to the generic handler, so new special cases
-                    // must come before this branch.
+                    // Any field id not matched above goes to the generic handler, so new special
+                    // cases must come before this branch. A component sub-field ("7_1001") whose
+                    // selection was cleared is no field of its own.
                     HandleComboboxForOtherConfig(cmbBox, configId);
                 }
             }

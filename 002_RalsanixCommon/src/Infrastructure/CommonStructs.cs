@@ -36,12 +36,28 @@ namespace Ralsanix.Common.Infrastructure
     {
         public string Description { get; set; }
         public ushort Id { get; set; }
+
+        /// <summary>
+        /// A combo box whose SelectedItem is bound to a field's string value stores this text.
+        /// </summary>
+        public override string ToString()
+        {
+            return Description;
+        }
     }
 
     public class LcdDataTypeMap
     {
         public string Description { get; set; }
         public ushort Id { get; set; }
+
+        /// <summary>
+        /// A combo box whose SelectedItem is bound to a field's string value stores this text.
+        /// </summary>
+        public override string ToString()
+        {
+            return Description;
+        }
     }
 
     public class ProductStruct
