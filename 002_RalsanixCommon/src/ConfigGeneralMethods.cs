@@ -996,10 +996,13 @@ namespace Ralsanix.Common
                             {
                                 // Telegram: missing child entries are copied from the reference's
                                 // sequence 0. Unlike latched relay, values are kept. A telegram
-                                // with no child nodes leaves ChildConfig null and this comparison
-                                // throws.
-                                if (ConfigParamItems.First(f => f.Id == TELEGRAM_ID).ChildConfig.Count != csItem.ChildConfig.Count)
+                                // with no child nodes starts from an empty ChildConfig.
+                                if (csItem.ChildConfig == null || ConfigParamItems.First(f => f.Id == TELEGRAM_ID).ChildConfig.Count != csItem.ChildConfig.Count)
                                 {
+                                    if (csItem.ChildConfig == null)
+                                    {
+                                        csItem.ChildConfig = new Dictionary<uint, Dictionary<uint, List<ConfigFieldsItem>>>();
+                                    }
                                     foreach (KeyValuePair<uint, Dictionary<uint, List<ConfigFieldsItem>>> item in ConfigParamItems.First(c => c.Id == csItem.Id).ChildConfig)
                                     {
                                         if (!csItem.ChildConfig.ContainsKey(item.Key))
@@ -1024,8 +1027,12 @@ namespace Ralsanix.Common
                         {
                             if (ConfigParamItems.Any(f => f.Id == DIGITAL_OUT_ID))
                             {
-                                if (ConfigParamItems.First(f => f.Id == DIGITAL_OUT_ID).ChildConfig.Count != csItem.ChildConfig.Count)
+                                if (csItem.ChildConfig == null || ConfigParamItems.First(f => f.Id == DIGITAL_OUT_ID).ChildConfig.Count != csItem.ChildConfig.Count)
                                 {
+                                    if (csItem.ChildConfig == null)
+                                    {
+                                        csItem.ChildConfig = new Dictionary<uint, Dictionary<uint, List<ConfigFieldsItem>>>();
+                                    }
                                     foreach (KeyValuePair<uint, Dictionary<uint, List<ConfigFieldsItem>>> item in ConfigParamItems.First(c => c.Id == csItem.Id).ChildConfig)
                                     {
                                         if (!csItem.ChildConfig.ContainsKey(item.Key))
@@ -1037,7 +1044,7 @@ namespace Ralsanix.Common
                                             // order following insertion and slot reuse.
                                             if (item.Key == TELEGRAM_FN_SEQ_ID)
                                             {
-                                                if (csItem.ChildConfig.ElementAt(csItem.ChildConfig.Count - 1).Key == LATCHED_RELAY_ID)
+                                                if (csItem.ChildConfig.Count > 0 && csItem.ChildConfig.ElementAt(csItem.ChildConfig.Count - 1).Key == LATCHED_RELAY_ID)
                                                 {
                                                     KeyValuePair<uint, Dictionary<uint, List<ConfigFieldsItem>>> telFnSeq = csItem.ChildConfig.ElementAt(csItem.ChildConfig.Count - 1);
                                                     csItem.ChildConfig.Remove(LATCHED_RELAY_ID);
