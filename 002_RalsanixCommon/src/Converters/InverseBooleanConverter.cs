@@ -27,7 +27,7 @@ namespace Ralsanix.Common.Converters
 			if (value is bool)
 			{
 				var val = (bool)value;
-				return val;
+				return !val;
 			}
 
 			return value;
