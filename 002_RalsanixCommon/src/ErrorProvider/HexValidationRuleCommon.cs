@@ -16,9 +16,9 @@ namespace Ralsanix.Common.ErrorProvider
             {
                 if (!(value is string) || !string.IsNullOrEmpty(System.Convert.ToString(value).Trim()))
                 {
-                    // The pattern is anchored only at the start. "1FZ" matches because of its
-                    // leading "1F", and leading spaces fail.
-                    Regex hexRegex = new Regex(@"^(0[xX])?[0-9a-fA-F]+");
+                    // The pattern is anchored at both ends, so "1FZ" fails,
+                    // and leading spaces fail.
+                    Regex hexRegex = new Regex(@"^(0[xX])?[0-9a-fA-F]+$");
 
                     if (!hexRegex.IsMatch(value.ToString()))
                     {
