@@ -1363,9 +1363,9 @@ namespace Ralsanix.Common
             }
             else
             {
-                // With no boot table, a product whose catalogue code is 2 counts as 2.4 GHz. First
-                // throws if ProductType is not empty and names no catalogue product.
-                if (!string.IsNullOrEmpty(ProductType) && ProductModelSet.Keys.First(p => p.Name.Equals(ProductType)).Code == 2)
+                // With no boot table, a product whose catalogue code is 2 counts as 2.4 GHz. A
+                // ProductType that names no catalogue product gives false.
+                if (!string.IsNullOrEmpty(ProductType) && ProductModelSet.Keys.Any(p => p.Name.Equals(ProductType)) && ProductModelSet.Keys.First(p => p.Name.Equals(ProductType)).Code == 2)
                 {
                     result = true;
                 }
