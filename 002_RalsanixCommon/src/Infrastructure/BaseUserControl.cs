@@ -144,7 +144,8 @@ namespace Ralsanix.Common.Infrastructure
         /// </summary>
         public void ClearValidation()
         {
-            if ((this.Parent as UIElement).Visibility == System.Windows.Visibility.Visible)
+            UIElement parentElement = this.Parent as UIElement;
+            if (this.Parent != null && (parentElement == null || parentElement.Visibility == System.Windows.Visibility.Visible))
             {
                 FindBindingsRecursively(this.Parent, delegate(FrameworkElement element, Binding binding, DependencyProperty dp)
                 {
