@@ -163,6 +163,7 @@ namespace Ralsanix.Common.Infrastructure {
         Options = this.Options,
         PairKey = this.PairKey,
         SubType = this.SubType,
+        SubConfig = this.SubConfig,
         Value = this.Value,
         Visible = this.Visible,
       };
