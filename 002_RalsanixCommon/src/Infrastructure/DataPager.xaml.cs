@@ -89,7 +89,7 @@ namespace Ralsanix.Common.Infrastructure {
     private void PreviousPage_Click(object sender, System.Windows.RoutedEventArgs e) {
       if (lstPages != null && lstPages.Count != 0) {
         // Clamped at page 1, so pressing Previous on the first page stays there.
-        CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : CurrentPageNumber - 1;
+        CurrentPageNumber = Math.Max(1, Math.Min(pageCount, CurrentPageNumber - 1));
         CurrentPage = lstPages[CurrentPageNumber - 1];
       }
     }
@@ -97,7 +97,7 @@ namespace Ralsanix.Common.Infrastructure {
     private void NextPage_Click(object sender, System.Windows.RoutedEventArgs e) {
       if (lstPages != null && lstPages.Count != 0) {
         // Clamped at pageCount, so pressing Next on the last page stays there.
-        CurrentPageNumber = CurrentPageNumber + 1 > pageCount ? pageCount : CurrentPageNumber + 1;
+        CurrentPageNumber = Math.Min(pageCount, Math.Max(1, CurrentPageNumber + 1));
         CurrentPage = lstPages[CurrentPageNumber - 1];
       }
     }
