@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Resources;
 using System.Reflection;
 
@@ -81,7 +82,7 @@ namespace Ralsanix.Common.Infrastructure
                 return;
             }
             //Validate all the bindings on the window
-            if (Validation.GetErrors(this.mainGrid) != null)
+            if (!this.HasValidationError(this.mainGrid))
             {
                 // Setting DialogResult closes a window opened with ShowDialog and makes that call
                 // return true.
@@ -109,7 +110,7 @@ namespace Ralsanix.Common.Infrastructure
             if (e.Key == Key.Return && !string.IsNullOrEmpty(this.Answer))
             {
                 //Validate all the bindings on the window
-                if (Validation.GetErrors(this.mainGrid) != null)
+                if (!this.HasValidationError(this.mainGrid))
                 {
                     this.DialogResult = true;
                 }
@@ -160,6 +161,24 @@ namespace Ralsanix.Common.Infrastructure
         {
             return Array.TrueForAll<Char>(inputText.ToCharArray(),
                delegate (Char c) { return Char.IsDigit(c) || Char.IsControl(c) || c == this.Seprator; });
+        }
+        /// <summary>
+        /// True when the element or any element below it has a binding validation error.
+        /// </summary>
+        private bool HasValidationError(DependencyObject node)
+        {
+            if (Validation.GetHasError(node))
+            {
+                return true;
+            }
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(node); i++)
+            {
+                if (this.HasValidationError(VisualTreeHelper.GetChild(node, i)))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
         #endregion Methods
         #region INotifyPropertyChanged Members
