@@ -20,8 +20,8 @@ namespace Ralsanix.Common.Infrastructure {
     }
 
     /// <summary>
-    /// Shared across all calls, so a box closed without a button returns whatever the previous call
-    /// left here.
+    /// Shared across all calls and reset before each display, so a box closed without a button
+    /// returns Cancel where the box offers Cancel, else No.
     /// </summary>
     private static MessageBoxResult mResult = MessageBoxResult.No;
 
@@ -114,6 +114,7 @@ namespace Ralsanix.Common.Infrastructure {
     /// <param name="wnd">The WND.</param>
     private static void DisplayMessageBox(string caption, string text, MessageBoxButton button, MessageBoxImage image,
       bool warning, bool remember, Window wnd = null) {
+      mResult = (button == MessageBoxButton.YesNoCancel || button == MessageBoxButton.OKCancel) ? MessageBoxResult.Cancel : MessageBoxResult.No;
           // A fresh window is built each time; with no owner given it is centred on the
           // application's main window.
           mMessageBox = new RalsanixMessageBox {
