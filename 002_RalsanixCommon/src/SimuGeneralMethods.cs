@@ -502,7 +502,7 @@ namespace Ralsanix.Common
 				{
 					return InstructionFormatType.CF;
 				}
-				if (dataType.DataType == VarDataType.Integer && int.Parse(value.ToString()) >= (int)Int16.MinValue && int.Parse(value.ToString()) <= (int)Int16.MaxValue || ((dataType.DataType == VarDataType.DWord || dataType.DataType == VarDataType.Word) && int.Parse(value.ToString()) <= (int)UInt16.MaxValue || dataType.Size == 16))
+				if (dataType.DataType == VarDataType.Integer && long.Parse(value.ToString()) >= (int)Int16.MinValue && long.Parse(value.ToString()) <= (int)Int16.MaxValue || ((dataType.DataType == VarDataType.DWord || dataType.DataType == VarDataType.Word) && long.Parse(value.ToString()) <= (int)UInt16.MaxValue || dataType.Size == 16))
 				{
 					return InstructionFormatType.XF0;
 				}
