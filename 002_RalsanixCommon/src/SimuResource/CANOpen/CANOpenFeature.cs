@@ -132,13 +132,13 @@ namespace Ralsanix.Common.SimuResource.CANOpen
             var receivePd_os = ReceivePDOs?.Clone<ReceivePDOs>();
             var srd_os = SRDOs?.Clone<SRDOs>();
             // The setters already add each clone to the constructor's FeatureItems, and that
-            // collection is then replaced by a fresh one with the five clones, nulls included.
+            // collection is then replaced by a fresh one with the clones that are set.
             return new CANOpenFeature(Name) {
                 DeviceDescription = deviceDescription, CommunicationObjects = communcationObjects,
                 TransmitPDOs = transmitPd_os, ReceivePDOs = receivePd_os, SRDOs = srd_os,
-                FeatureItems = new ObservableCollection<ICANOpenFeatureItem> {
+                FeatureItems = new ObservableCollection<ICANOpenFeatureItem>(new ICANOpenFeatureItem[] {
                     deviceDescription, communcationObjects, transmitPd_os, receivePd_os, srd_os
-                },
+                }.Where(item => item != null)),
                 RecordBytes = new List<byte>(RecordBytes)
             } as T;
         }
@@ -304,6 +304,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
                     if (ent.SubIndex == 0)
                         continue;
                     var subi = new byte[1];
+                    mappingIndex = new byte[] { };
                     var dataty = new byte[2];
                     var attri = new byte[1];
                     var defaultValue = new byte[] { };
