@@ -753,6 +753,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
                 // canOpenVar.Variable for unresolved variables; the application entries are
                 // regenerated on every call rather than accumulated.
                 var odEntriesApp = ProcessMappings();
+                CO_DataObject.ResetSubIndexCounters();
                 var odEntriesComm = GetODEntriesCommObjects();
                 int recordId = 0xC100;
                 var recordIdBytes = new byte[2];

@@ -56,10 +56,12 @@ namespace Ralsanix.Common.SimuResource.CANOpen
         }
 
         /// <summary>
-        /// Static, so sub-index counts are shared by all data objects and are never reset, and they
-        /// grow on every call.
+        /// Static and shared by all data objects; it is cleared before each record build, so
+        /// sub-index counts run across the data objects of one build only.
         /// </summary>
         private static readonly Dictionary<string, byte> subIndexCounters = new Dictionary<string, byte>();
+
+        internal static void ResetSubIndexCounters() => subIndexCounters.Clear();
 
         public void AddMappingSubEntries(ODEntryBuilder mappings, uint numberOfVars, IList<CANOpenVar> CANOpenVars)
         {
