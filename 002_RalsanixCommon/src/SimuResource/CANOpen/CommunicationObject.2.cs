@@ -154,7 +154,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
             }
             else if(SyncOption.Equals(GeneralMethods.mResourceManager.GetString("OPTION_CONSUMER")))
             {
-                entryCOBID = Option29bit ? ( nodeID_11bit + ( 0x01 << 30 ) + ( 0x01 << 29 ) ) : ( nodeID_11bit + ( 0x01 << 30 ) );
+                entryCOBID = Option29bit ? ( nodeID_11bit + ( 0x01 << 29 ) ) : nodeID_11bit;
                 entryCyclePeriod = 0;
 
                 // A consumer stores 2 as counter when counting is enabled, not the entered value.
