@@ -2,6 +2,7 @@ using Ralsanix.Common.Infrastructure;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Ralsanix.Common.SimuResource.CANOpen
@@ -99,7 +100,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
                 SyncStartValue = "0";
 
             // Inhibit time text is scaled by 10 and rounded, e.g. "2.5" gives 25.
-            var inhibitTime = (uint)Math.Round( double.Parse( InhibitTime ) * 10 );
+            var inhibitTime = (uint)Math.Round( double.Parse( InhibitTime, CultureInfo.InvariantCulture ) * 10 );
 
             // Communications Parameter
             ODEntryBuilder.Create( ( ushort )( 0x1800 + pdo_Numbering ), ObjectType.RECORD )
