@@ -104,17 +104,14 @@ namespace Ralsanix.Common.SimuResource.EthernetIP
             var netId = (NetworkIdentification)this.NetworkIdentification?.Clone();
             var EWcnMapping = (EthernetIPPacketMapping)this.EthernetIPPacketMapping?.Clone();
             // The setters above already add netId and EWcnMapping, but the FeatureItems
-            // initializer runs after them and replaces that list, so each appears once. A null
-            // item still ends up in the list.
+            // initializer runs after them and replaces that list, so each appears once. Null
+            // items are left out of the list.
             var res = new EthernetIPConfigFeature(this.Name)
             {
                 NetworkIdentification = netId,
                 EthernetIPPacketMapping = EWcnMapping,
-                FeatureItems = new ObservableCollection<IEthernetIPConfigFeatureItem>
-                {
-                    netId,
-                    EWcnMapping
-                },
+                FeatureItems = new ObservableCollection<IEthernetIPConfigFeatureItem>(
+                    new IEthernetIPConfigFeatureItem[] { netId, EWcnMapping }.Where(i => i != null)),
                 RecordBytes = new List<byte>(this.RecordBytes),
             };
             return res;
