@@ -81,11 +81,11 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mDeviceDescription) return;
+                int i = mDeviceDescription == null ? -1 : FeatureItems.IndexOf(mDeviceDescription);
                 mDeviceDescription = value;
-                // Every assignment that changes the reference appends to FeatureItems without
-                // removing the previous item, so the record built from FeatureItems grows with
-                // each reassignment.
-                FeatureItems.Add(value);
+                // Every assignment that changes the reference replaces the previous item in
+                // FeatureItems in place, or appends when there was none.
+                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("DeviceDescription");
             }
         }
@@ -99,8 +99,9 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mTransmitPGNs) return;
+                int i = mTransmitPGNs == null ? -1 : FeatureItems.IndexOf(mTransmitPGNs);
                 mTransmitPGNs = value;
-                FeatureItems.Add(value);
+                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("TransmitPGNs");
             }
         }
@@ -115,8 +116,9 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mReceivePGNs) return;
+                int i = mReceivePGNs == null ? -1 : FeatureItems.IndexOf(mReceivePGNs);
                 mReceivePGNs = value;
-                FeatureItems.Add(value);
+                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("ReceivePGNs");
             }
         }
@@ -146,7 +148,7 @@ namespace Ralsanix.Common.SimuResource.J1939
                 DeviceDescription = deviceDescription,
                 TransmitPGNs = transmitPGNs,
                 ReceivePGNs = receivePGNs,
-                FeatureItems = new ObservableCollection<IJ1939FeatureItem>() { deviceDescription, transmitPGNs, receivePGNs },
+                FeatureItems = new ObservableCollection<IJ1939FeatureItem>(new IJ1939FeatureItem[] { deviceDescription, transmitPGNs, receivePGNs }.Where(i => i != null)),
                 RecordBytes = new List<byte>(RecordBytes),
             };
             return feature;
