@@ -71,10 +71,11 @@ namespace Ralsanix.Common.SimuResource.Profinet
                 if (value == mNetworkIdentification)
                     return;
 
+                int i = mNetworkIdentification == null ? -1 : FeatureItems.IndexOf(mNetworkIdentification);
                 mNetworkIdentification = value;
-                // The setter appends to FeatureItems without removing the old value, so assigning
-                // twice leaves both entries in the list.
-                FeatureItems.Add(value);
+                // The setter replaces the old value in FeatureItems in place, so assigning twice
+                // leaves one entry in the list.
+                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("NetworkIdentification");
             }
         }
@@ -87,8 +88,9 @@ namespace Ralsanix.Common.SimuResource.Profinet
                 if (value == mProfinetPacketMapping)
                     return;
 
+                int i = mProfinetPacketMapping == null ? -1 : FeatureItems.IndexOf(mProfinetPacketMapping);
                 mProfinetPacketMapping = value;
-                FeatureItems.Add(value);
+                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("ProfinetPacketMapping");
             }
         }
@@ -107,14 +109,15 @@ namespace Ralsanix.Common.SimuResource.Profinet
             var profinetPacketMapping = (ProfinetPacketMapping) ProfinetPacketMapping?.Clone();
 
             // FeatureItems is set after the two property setters have already added the items, so
-            // the initializer replaces the doubled list with exactly these two. Either may be
-            // null.
+            // the initializer replaces the list with exactly these two. A null item is left
+            // out.
             return new ProfinetConfigFeature(Name)
             {
                 NetworkIdentification = networkIdentification,
                 ProfinetPacketMapping = profinetPacketMapping,
-                FeatureItems = new ObservableCollection<IProfinetConfigFeatureItem>()
-                    {networkIdentification, profinetPacketMapping},
+                FeatureItems = new ObservableCollection<IProfinetConfigFeatureItem>(
+                    new IProfinetConfigFeatureItem[] {networkIdentification, profinetPacketMapping}
+                        .Where(x => x != null)),
                 RecordBytes = new List<byte>(RecordBytes)
             };
         }
