@@ -115,7 +115,7 @@ namespace Ralsanix.Common.SimuResource
             {
                 TransmitTelegram = transmitTelegramClone,
                 ReceiveTegram = receiveTegramClone,
-                FeatureItems = new ObservableCollection<IRFTeleMappingFeatureItem> { transmitTelegramClone, receiveTegramClone },
+                FeatureItems = new ObservableCollection<IRFTeleMappingFeatureItem>(new IRFTeleMappingFeatureItem[] { transmitTelegramClone, receiveTegramClone }.Where(i => i != null)),
                 RecordBytes = new List<byte>(this.RecordBytes)
             };
         }
