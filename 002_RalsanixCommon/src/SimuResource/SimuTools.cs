@@ -132,7 +132,7 @@ namespace Ralsanix.Common.SimuResource
                 if (dataGrid.SelectedItem != null)
                 {
                     var selected = dataGrid.ItemContainerGenerator.ContainerFromItem(dataGrid.SelectedItem) as DataGridRow;
-                    isTransition = selected.BindingGroup.CommitEdit();
+                    isTransition = selected == null || selected.BindingGroup.CommitEdit();
                 }
             }
 
@@ -277,6 +277,10 @@ namespace Ralsanix.Common.SimuResource
                     if (saveConfirmationResult != MessageBoxResult.Cancel)
                     {
                         treeViewItem.IsSelected = true;
+                        e.Handled = true;
+                    }
+                    else
+                    {
                         e.Handled = true;
                     }
                 }
