@@ -100,7 +100,7 @@ namespace Ralsanix.Common
         {
             ValidationResult result = new ValidationResult(true, null);
             string[] ArbitaryIds = value != null ? value.ToString().Split(',') : null;
-            if (ArbitaryIds.Length > 8)
+            if (ArbitaryIds == null || ArbitaryIds.Length > 8)
             {
                 return new ValidationResult(false, ErrorMessage);
             }
@@ -157,7 +157,7 @@ namespace Ralsanix.Common
                 // leading zeros; the optional fourth may start with a letter. "1.2.3" and
                 // "1.0.0.b7" pass, while "01.2.3" fails.
                 Regex regex = new Regex("^(0|[1-9][0-9]{0,}?)\\.(0|[1-9][0-9]{0,}?)\\.(0|[1-9][0-9]{0,}?)(\\.(0|[a-zA-Z1-9][a-zA-Z0-9]{0,}?))?$");
-                if (!regex.IsMatch(value.ToString()))
+                if (value == null || !regex.IsMatch(value.ToString()))
                 {
                     result = new ValidationResult(false, ErrorMessage);
                 }
@@ -263,7 +263,15 @@ namespace Ralsanix.Common
             if (value is string id && !string.IsNullOrEmpty(id))
             {
                 // Parsed as base-16 with or without a 0x prefix, so "181" means 0x181 = 385.
-                int valueID = Convert.ToInt32(value.ToString().ToUpper(), 16);
+                int valueID;
+                try
+                {
+                    valueID = Convert.ToInt32(value.ToString().ToUpper(), 16);
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+                {
+                    return new ValidationResult(false, ErrorMessage);
+                }
                 List<(int start, int end)> ranges;
 
                 var typeString = type?.ToString();
@@ -404,18 +412,17 @@ namespace Ralsanix.Common
                     }
                     else
                     {
-                        if (value != null)
+                        foreach (string part in value.ToString().Split(';'))
                         {
                             // The 0x prefix is added for base-16 parsing, and the comparison uses
                             // unsigned 64-bit values.
-                            value = Convert.ToUInt64("0x" + value.ToString(), 16);
-                        }
+                            ulong partValue = Convert.ToUInt64("0x" + part, 16);
 
-                        if (value == null ||
-                            Convert.ToUInt64(value) < Convert.ToUInt64("0x" + MinValue, 16) ||
-                            Convert.ToUInt64(value) > Convert.ToUInt64("0x" + MaxValue, 16))
-                        {
-                            result = new ValidationResult(false, ErrorMessage);
+                            if (partValue < Convert.ToUInt64("0x" + MinValue, 16) ||
+                                partValue > Convert.ToUInt64("0x" + MaxValue, 16))
+                            {
+                                result = new ValidationResult(false, ErrorMessage);
+                            }
                         }
                     }
                 }
