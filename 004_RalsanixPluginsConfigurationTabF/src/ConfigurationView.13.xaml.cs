@@ -161,6 +161,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     //this method.
                     //Calculation done below should only be done when the user changes value in UI.
                     SetOn = true;
+                    try
+                    {
                     var semiByteBin = Convert.ToString(uint.Parse(multiField.Value), 2).
                         PadLeft((int)multiField.Length * 8, '0');
                     foreach (var item in multiField.SubConfig)
@@ -182,9 +184,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         }
                         bitNumber += (int)item.Length;
                     }
-                    // SetOn is reset only on the normal path. If the loop above throws, SetOn
-                    // stays true and later calls do nothing.
-                    SetOn = false;
+                    }
+                    finally
+                    {
+                        // SetOn is reset even if the loop above throws.
+                        SetOn = false;
+                    }
                     return;
                 }
                 foreach (var item in multiField.SubConfig)
@@ -383,17 +388,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
 
             // The boxes set as read-only in the channel and F1 branches are made editable again
-            // unconditionally here and then re-validated. This undoes any lock applied above
-            // during the same call.
+            // here only when the edited field is empty or not selected, and then re-validated.
             if (tBox != null)
             {
-                tBox.IsReadOnly = false;
+                if (string.IsNullOrEmpty(txBox.Text) || !FieldList.First(f => f.Id == Id).IsSelected)
+                    tBox.IsReadOnly = false;
                 Validate(tBox);
             }
 
             if (thBox != null)
             {
-                thBox.IsReadOnly = false;
+                if (string.IsNullOrEmpty(txBox.Text) || !FieldList.First(f => f.Id == Id).IsSelected)
+                    thBox.IsReadOnly = false;
                 Validate(thBox);
             }
         }
