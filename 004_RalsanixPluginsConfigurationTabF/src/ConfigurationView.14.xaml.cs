@@ -74,7 +74,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         }
                     }
                 }
-                else if (GeneralMethods.IsSubDeviceIncludeMcuCanopen() || GeneralMethods.IsSubDeviceIncludeMcuJ1939())
+                else if (tbtn.IsChecked == true && (GeneralMethods.IsSubDeviceIncludeMcuCanopen() || GeneralMethods.IsSubDeviceIncludeMcuJ1939()))
                 {
                     if (cfgMT.Id == 544)
                     {
