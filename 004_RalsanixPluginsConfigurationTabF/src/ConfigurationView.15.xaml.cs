@@ -104,11 +104,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                   (((freq - (double.Parse(temp.StartBand, CultureInfo.InvariantCulture) * 1000000)) /
                                                    (double.Parse(temp.ChannelSp, CultureInfo.InvariantCulture) * 1000000))).ToString();
                     var ctrlHex = (TextBox)FindName(mResourceManager.GetString("CTRL_HEX_VALUE") + CHANNEL_ID);
-                    if (ctrlHex != null)
+                    uint hexChannel;
+                    if ((ctrlHex != null) && uint.TryParse(FieldList.First(f => f.Id == CHANNEL_ID).Value, out hexChannel))
                     {
                         // The hex box shows the channel with an even number of digits, a leading
                         // zero added when needed, e.g. 5 becomes "05" and 0x1A3 becomes "01A3".
-                        var temphex = (uint.Parse(FieldList.First(f => f.Id == CHANNEL_ID).Value).ToString("X"));
+                        var temphex = hexChannel.ToString("X");
                         ctrlHex.Text = (temphex.Length % 2 != 0) ? "0" + temphex : temphex;
                     }
                 }
