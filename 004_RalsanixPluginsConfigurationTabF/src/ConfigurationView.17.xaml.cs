@@ -192,9 +192,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // ROW_WIDTH to give the margin.
                 if (count == 1 & rMarginReq)
                 {
-                    counter = ROW_WIDTH - (CONFIG_SET_MAX * configList.Count(c => (c.ControlType == ConfigControlType.Slider || c.ControlType == ConfigControlType.Numeric))
+                    counter = ROW_WIDTH - CONFIG_SET_MAX * configList.Count(c => (c.ControlType == ConfigControlType.Slider || c.ControlType == ConfigControlType.Numeric))
                                               - (cfg.Id == 580 ? 142 * configList.Count(c => c.ControlType == ConfigControlType.CheckedListBox)
-                                              : 0) - ROW_CHK_WIDTH * configList.Count(c => c.ControlType == ConfigControlType.CheckBox) - extMargin);
+                                              : 0) - ROW_CHK_WIDTH * configList.Count(c => c.ControlType == ConfigControlType.CheckBox) - extMargin;
                 }
                 extBlock.Margin = new Thickness(10, 5, counter, 5);
                 if (ext.ControlType == ConfigControlType.CheckBox)
