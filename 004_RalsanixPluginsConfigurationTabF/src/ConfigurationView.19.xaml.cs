@@ -117,6 +117,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 // 1, that is, to the last control in the row. For example, with 3
                                 // parameters and no label slot, the third control gets the fill.
                                 int rightMargin = 0, repeatCount = teleId.Value.Count;
+                                // Shared across the combos of one switch, so a latched
+                                // selection enables the combos that follow it.
+                                bool enableLatchedtime = false;
                                 // Adds one slot so the fill lands one control earlier when a label
                                 // slot is taken. This applies to the first child group of 580 and
                                 // to every 590 or 601 child group on CraneBeamMotor.
@@ -404,33 +407,42 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     }
                                     else if (param.ControlType == ConfigControlType.CheckBox)
                                     {
-                                        // Check boxes are not looked up first. A repeat call for
-                                        // the same id makes a box with an already registered name,
-                                        // and RegisterName throws on that.
-                                        CheckBox checkBox = new CheckBox();
-                                        checkBox.Name = $"{(param.Name.Contains('(') ? pattern.Replace(param.Name.Remove(param.Name.IndexOf('(')), "") : pattern.Replace(param.Name, ""))}_{id}_{pattern.Replace(cfg.MasterType, "")}_{cfg.Id}";
-                                        checkBox.Margin = new Thickness(0, 5, 0, 5);
-                                        checkBox.Width = 21;
-                                        checkBox.Style = FindResource("ZeroOneCheckbox") as System.Windows.Style;
-                                        Binding myBinding = new Binding()
+                                        // Check boxes are looked up first, so a repeat call for
+                                        // the same id reuses the box already registered.
+                                        string checkBox_Name = $"{(param.Name.Contains('(') ? pattern.Replace(param.Name.Remove(param.Name.IndexOf('(')), "") : pattern.Replace(param.Name, ""))}_{id}_{pattern.Replace(cfg.MasterType, "")}_{cfg.Id}";
+                                        CheckBox checkBox = GeneralMethods.FindChild<CheckBox>(panel, checkBox_Name);
+                                        if (checkBox == null)
                                         {
-                                            Path = new System.Windows.PropertyPath("Value"),
-                                            Source = param,
-                                            Mode = BindingMode.TwoWay,
-                                            UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
-                                        };
-                                        checkBox.SetBinding(CheckBox.IsCheckedProperty, myBinding);
-                                        // This assignment flows back through the two-way binding
-                                        // into param.Value. An empty value, or one equal to
-                                        // BOOL_FALSE_VALUE in any letter case, counts as
-                                        // unchecked.
-                                        checkBox.IsChecked = !string.IsNullOrEmpty(param.Value) && !param.Value.ToLower().Equals(BOOL_FALSE_VALUE);
+                                            checkBox = new CheckBox();
+                                            checkBox.Name = checkBox_Name;
+                                            checkBox.Margin = new Thickness(0, 5, 0, 5);
+                                            checkBox.Width = 21;
+                                            checkBox.Style = FindResource("ZeroOneCheckbox") as System.Windows.Style;
+                                            Binding myBinding = new Binding()
+                                            {
+                                                Path = new System.Windows.PropertyPath("Value"),
+                                                Source = param,
+                                                Mode = BindingMode.TwoWay,
+                                                UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
+                                            };
+                                            checkBox.SetBinding(CheckBox.IsCheckedProperty, myBinding);
+                                            // This assignment flows back through the two-way binding
+                                            // into param.Value. An empty value, or one equal to
+                                            // BOOL_FALSE_VALUE in any letter case, counts as
+                                            // unchecked.
+                                            checkBox.IsChecked = !string.IsNullOrEmpty(param.Value) && !param.Value.ToLower().Equals(BOOL_FALSE_VALUE);
 
-                                        // Check boxes show only with no device, on an MCU, or on a
-                                        // device that supports Hoist A/B/X.
-                                        checkBox.Visibility = mDevice == null || GeneralMethods.DeviceType == ConfigDeviceType.HoistCraneControlMcu || supportHoist_A_B_X ? Visibility.Visible : Visibility.Collapsed;
-                                        panel.Children.Add(checkBox);
-                                        panel.RegisterName(checkBox.Name, checkBox);
+                                            // Check boxes show only with no device, on an MCU, or on a
+                                            // device that supports Hoist A/B/X.
+                                            checkBox.Visibility = mDevice == null || GeneralMethods.DeviceType == ConfigDeviceType.HoistCraneControlMcu || supportHoist_A_B_X ? Visibility.Visible : Visibility.Collapsed;
+                                            panel.Children.Add(checkBox);
+                                            panel.RegisterName(checkBox.Name, checkBox);
+                                        }
+                                        else
+                                        {
+                                            // A reused box follows the caller's visibility, within the same device rule.
+                                            checkBox.Visibility = visibility == Visibility.Visible && (mDevice == null || GeneralMethods.DeviceType == ConfigDeviceType.HoistCraneControlMcu || supportHoist_A_B_X) ? Visibility.Visible : Visibility.Collapsed;
+                                        }
                                     }
                                     else if (param.ControlType == ConfigControlType.ToggleButton)
                                     {
@@ -476,7 +488,6 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     }
                                     else if (param.ControlType == ConfigControlType.ComboBox)
                                     {
-                                        bool enableLatchedtime = false;
                                         string comboBox_Name = $"{(param.Name.Contains('(') ? pattern.Replace(param.Name.Remove(param.Name.IndexOf('(')), "") : pattern.Replace(param.Name, ""))}_{id}_{pattern.Replace(cfg.MasterType, "")}_{cfg.Id}";
                                         ComboBox cmbBox = GeneralMethods.FindChild<ComboBox>(panel, comboBox_Name);
 
