@@ -290,7 +290,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         grpValueBinding.ValidationRules.Add(requiredValidationRule);
                         // The required rule rejects a blank selection before it reaches the stored
                         // value.
-                        battryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, grpValueBinding);
+                        battryTypeComboBox.SelectedValuePath = "BatteryType";
+                        battryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedValueProperty, grpValueBinding);
 
                         ObservableCollection<BatteryOption> batterTypeCollection = BatteryOptionList;
                         System.Windows.Data.Binding batteryTypeBinding = new System.Windows.Data.Binding
@@ -299,6 +300,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged // update the source whenever something changes.
                         };
                         battryTypeComboBox.DisplayMemberPath = "BatteryType";
+                        battryTypeComboBox.Items.Clear();
                         battryTypeComboBox.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, batteryTypeBinding);
                         BatteryOptionList.Clear();
                         // The option list is rebuilt with fresh BatteryOption copies of
@@ -319,8 +321,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         
                         // Fields 25 and 28 hold the end point and step used to work out a battery
                         // type when none is stored. Find returns null if either field is absent.
-                        string endPoint = FieldList.Find(f => f.Id == 25u).Value;
-                        string bStep = FieldList.Find(f => f.Id == 28u).Value;
+                        string endPoint = FieldList.Find(f => f.Id == 25u)?.Value;
+                        string bStep = FieldList.Find(f => f.Id == 28u)?.Value;
 
                         // When no type is stored, the type is found from end point and step,
                         // compared as strings. For example, endPoint "3" with bStep "2" selects
