@@ -86,6 +86,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 }
 
                 cmbPowerOff.SelectedIndex = 1;
+                cmbPowerOff.IsEnabled = false;
+                powerOffConfig.IsEnabled = false;
                 // The stored value is read back from the combo box so that it matches exactly what
                 // is displayed.
                 powerOffConfig.Value = cmbPowerOff.SelectedItem?.ToString()?.Trim();
@@ -95,6 +97,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     rapidStartConfig.Value = mResourceManager.GetString("FALSE");
                     rapidStopConfig.Value = mResourceManager.GetString("FALSE");
 
+                    rapidStartConfig.IsEnabled = false;
+                    rapidStopConfig.IsEnabled = false;
+
+                    btnRapidStart.IsChecked = false;
+                    btnRapidStop.IsChecked = false;
                     btnRapidStart.IsEnabled = false;
                     btnRapidStop.IsEnabled = false;
                 }
@@ -103,7 +110,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 powerOffConfig.IsEnabled = true;
                 rapidStartConfig.IsEnabled = true;
-                rapidStopConfig.IsEnabled = true;
+                if (rapidStopConfig != null)
+                    rapidStopConfig.IsEnabled = true;
 
                 if (cmbPowerOff != null)
                 {
