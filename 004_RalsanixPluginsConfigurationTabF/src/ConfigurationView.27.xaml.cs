@@ -51,9 +51,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // The level is reset to 1 for every root item and is never raised by the child
                 // search, so after this call it is 0 for an empty tree and 1 otherwise.
                 level = 1;
-                // Matching uses Contains on the tooltip, so "Set_1" also matches "Set_10"; the
+                // Matching compares the tooltip with the set name exactly; the
                 // first node found in tree order wins.
-                if (treeViewItem2.ToolTip.ToString().Contains(current))
+                if (treeViewItem2.ToolTip.ToString().Equals(current))
                 {
                     treeViewItem = treeViewItem2;
                     if (@remove)
@@ -204,7 +204,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             TreeViewItem treeViewItem = null;
             foreach (TreeViewItem treeViewItem2 in item.Items)
             {
-                if (treeViewItem2.ToolTip.ToString().Contains(current))
+                if (treeViewItem2.ToolTip.ToString().Equals(current))
                 {
                     treeViewItem = treeViewItem2;
                     if (@remove)
