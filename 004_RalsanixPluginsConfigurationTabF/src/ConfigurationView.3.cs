@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using Ralsanix.Common;
 using Ralsanix.Common.Infrastructure;
@@ -180,15 +181,15 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                             // The band value is scaled by 10^6 before writing,
                                             // then parsed as uint below, so it has to be a whole
                                             // number in uint range.
-                                            var startFreq = double.Parse(freqRangeDetails.StartBand) * 1000000;
+                                            var startFreq = double.Parse(freqRangeDetails.StartBand, CultureInfo.InvariantCulture) * 1000000;
                                             data.Value = startFreq.ToString();
                                             break;
                                         case 722:
-                                            var stopFreq = double.Parse(freqRangeDetails.StopBand) * 1000000;
+                                            var stopFreq = double.Parse(freqRangeDetails.StopBand, CultureInfo.InvariantCulture) * 1000000;
                                             data.Value = stopFreq.ToString();
                                             break;
                                         case 723:
-                                            var channelSpacing = double.Parse(freqRangeDetails.ChannelSp) * 1000000;
+                                            var channelSpacing = double.Parse(freqRangeDetails.ChannelSp, CultureInfo.InvariantCulture) * 1000000;
                                             data.Value = channelSpacing.ToString();
                                             break;
                                     }
