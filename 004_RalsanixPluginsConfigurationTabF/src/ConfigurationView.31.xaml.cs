@@ -282,10 +282,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             var cb = curWP.FindName(mResourceManager.GetString("CTRL_VALUE") + curConfig.Id) as ComboBox;
                             if (cb != null && !string.IsNullOrEmpty(cfg.Value))
                             {
-                                // In 24 bit mode FCFS is forced off and locked; in any other mode
-                                // it is unlocked and set to delayed. During load only the enabled
+                                // In 24 bit mode FCFS is unlocked and set to delayed; in any other
+                                // mode it is forced off and locked. During load only the enabled
                                 // state changes, so loaded values survive.
-                                if (cfg.Value.Equals(mResourceManager.GetString("24BIT_MODE")))
+                                if (!cfg.Value.Equals(mResourceManager.GetString("24BIT_MODE")))
                                 {
                                     if (!load)
                                         cb.SelectedItem = mResourceManager.GetString("OPTION_FCFS_OFF");
