@@ -150,51 +150,50 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             {
                                 conf.Value = string.Empty;
                             }
-
-                            // Only the first Grid child of the cell is treated as the joystick
-                            // block. A cell without a Grid keeps its children, though the values
-                            // above are already cleared.
-                            var toRemove = tabCell.Children.OfType<Grid>().FirstOrDefault();
-                            if (toRemove != null)
-                            {
-                                // Names are copied to a list first because the loop removes
-                                // children from the collection being enumerated.
-                                var labelsToRemove = toRemove.Children.OfType<Label>().Select(p => p.Name).ToList();
-                                foreach (string toRemoveName in labelsToRemove)
-                                {
-                                    // Unnamed controls are skipped because UnregisterName needs a
-                                    // registered name.
-                                    if (!string.IsNullOrEmpty(toRemoveName))
-                                    {
-                                        var name = tabCell.FindName(toRemoveName) as Label;
-                                        toRemove.Children.Remove(name);
-                                        tabCell.UnregisterName(toRemoveName);
-                                    }
-                                }
-
-                                // Combo boxes are looked up through the outer panel but
-                                // unregistered from the cell's name scope, so both scopes must
-                                // resolve these names.
-                                var comboBoxToRemove = toRemove.Children.OfType<ComboBox>().Select(p => p.Name).ToList();
-                                foreach (string toRemoveName in comboBoxToRemove)
-                                {
-                                    if (!string.IsNullOrEmpty(toRemoveName))
-                                    {
-                                        var name = panel.FindName(toRemoveName) as ComboBox;
-                                        toRemove.Children.Remove(name);
-                                        tabCell.UnregisterName(toRemoveName);
-                                    }
-                                }
-
-                                // The Grid is removed only after its named children are
-                                // unregistered, so no names stay registered for controls that are
-                                // already gone.
-                                tabCell.Children.Remove(toRemove);
-                                tabCell.UnregisterName(toRemove.Name);
-                            }
                         }
-                        else
-                            (tabCell.FindName($"{mResourceManager.GetString("CTRL_VALUE")}{2528}") as ComboBox).Visibility = Visibility.Collapsed;
+
+                        // Only the first Grid child of the cell is treated as the joystick
+                        // block, and it is removed on a full clear and on an untick alike, so a
+                        // re-tick builds it again from SubConfig. A cell without a Grid keeps its
+                        // children.
+                        var toRemove = tabCell.Children.OfType<Grid>().FirstOrDefault();
+                        if (toRemove != null)
+                        {
+                            // Names are copied to a list first because the loop removes
+                            // children from the collection being enumerated.
+                            var labelsToRemove = toRemove.Children.OfType<Label>().Select(p => p.Name).ToList();
+                            foreach (string toRemoveName in labelsToRemove)
+                            {
+                                // Unnamed controls are skipped because UnregisterName needs a
+                                // registered name.
+                                if (!string.IsNullOrEmpty(toRemoveName))
+                                {
+                                    var name = tabCell.FindName(toRemoveName) as Label;
+                                    toRemove.Children.Remove(name);
+                                    tabCell.UnregisterName(toRemoveName);
+                                }
+                            }
+
+                            // Combo boxes are looked up through the outer panel but
+                            // unregistered from the cell's name scope, so both scopes must
+                            // resolve these names.
+                            var comboBoxToRemove = toRemove.Children.OfType<ComboBox>().Select(p => p.Name).ToList();
+                            foreach (string toRemoveName in comboBoxToRemove)
+                            {
+                                if (!string.IsNullOrEmpty(toRemoveName))
+                                {
+                                    var name = panel.FindName(toRemoveName) as ComboBox;
+                                    toRemove.Children.Remove(name);
+                                    tabCell.UnregisterName(toRemoveName);
+                                }
+                            }
+
+                            // The Grid is removed only after its named children are
+                            // unregistered, so no names stay registered for controls that are
+                            // already gone.
+                            tabCell.Children.Remove(toRemove);
+                            tabCell.UnregisterName(toRemove.Name);
+                        }
                     }
                 }
             }
