@@ -135,6 +135,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     xml.WriteStartElement(mResourceManager.GetString("SUBNODE_GROUPCONFIG"));
 
+                    if (item.GroupConfig != null)
                     foreach (KeyValuePair<uint, ConfigData> configData in item.GroupConfig)
                     {
                         xml.WriteStartElement(mResourceManager.GetString("SUBNODE_SUBCONFIG"));
