@@ -117,8 +117,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                                             // When 590 is read, the next header is read at once so
                                             // a following 600 is handled with the same item; any
-                                            // other id read here is skipped by the continue below,
-                                            // and its header has already been consumed.
+                                            // other id read here has its header stepped back over
+                                            // so the next pass reads that group again.
                                             bool recursiveData = false;
                                             if (paramId == 590)
                                             {
@@ -129,7 +129,14 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                                             // Next parameter id
                                             if (recursiveData && currentIndex < data.Length)
+                                            {
                                                 paramId = GetConfigIdFromHex(data, ref hardwareHex, ref deviceTypeHex, ref groupLength, ref headerLength, ref currentIndex);
+                                                if (paramId != 600)
+                                                {
+                                                    currentIndex -= headerLength;
+                                                    continue;
+                                                }
+                                            }
 
                                             if (paramId != 600)
                                                 continue;
