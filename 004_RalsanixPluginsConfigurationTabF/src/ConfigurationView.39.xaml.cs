@@ -52,9 +52,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     // An id in the payload that matches another child is handled now, whatever
                     // child the loop is on. An id that matches no child has its header rewound, so
                     // the same chars are read again on the next pass.
-                    if (deviceConfigItem.ChildConfig.Any(c => c.Key == paramId))
+                    if (reqId == true && deviceConfigItem.ChildConfig.Any(c => c.Key == paramId))
                         cconfig.Add(paramId, deviceConfigItem.ChildConfig.First(c => c.Key == paramId).Value);
-                    else
+                    else if (reqId == true)
                         dataCounter -= idSkip;
                 }
                 else
