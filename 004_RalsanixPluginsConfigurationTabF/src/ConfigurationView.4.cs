@@ -74,11 +74,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         foreach (var data in configData) 
                         {
                             hexValue = config.Length / 8;
+                            hexValue = (config.Length % 8) == 0 ? hexValue : hexValue + 1;
                             var lValue = AppendConfigLength(BitConverter.GetBytes(UInt16.Parse(config.Id + "")), (uint)hexValue, out var sValue);
                             length += lValue;
                             hexData.Append(sValue);
 
-                            hexValue = (config.Length % 8) == 0 ? hexValue : hexValue + 1;
                             length += (long)hexValue;
 
                             if (config.Id == SEQ_INTERLOCK_ID)
@@ -597,6 +597,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 }
                                 else
                                     hexData.Append(string.Join("", hexVal));
+
+                                initLength = length;
                             }
 
                             if (config.ExtConfig != null)
