@@ -206,7 +206,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 										if (firstL.Name.Equals(mResourceManager.GetString("TEXT_LABEL")))
 										{
 											// skip
-											if(hex.Count == 0)
+											if(hex.Count <= index)
 											{
 												// Labels consume no data, but they still take a slot
 												// so that hex positions stay aligned with the field
@@ -375,7 +375,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 									cfgSize = hexId.Substring(0, 1);
 									cfsize = cfgSize.Equals("F")
 											? Convert.ToUInt32(configData.Substring((int)dataCounter + 4, 2), 16)
-											: UInt32.Parse(cfgSize);
+											: Convert.ToUInt32(cfgSize, 16);
 									idSkip = (uint)(hexId[0].Equals('F')
 															? 6
 															: 4);
@@ -431,7 +431,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 						cfgSize = contSenseEvent.Substring(0, 1);
 						cfsize = cfgSize.Equals("F")
 								? Convert.ToUInt32(configData.Substring((int)(dataCounter + 4), 2), 16)
-								: UInt32.Parse(cfgSize);
+								: Convert.ToUInt32(cfgSize, 16);
 						idSkip = (uint)(contSenseEvent[0].Equals('F')
 												? 6
 												: 4);
