@@ -363,7 +363,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // A top-level configuration gets an empty child list.
             if (ConfigGeneralMethods.ConfigParamSetParent.ContainsKey(parentConfig) && !parentConfig.Equals(currentConfig))
                 ConfigGeneralMethods.ConfigParamSetParent[parentConfig].Add(currentConfig);
-            else
+            else if (!ConfigGeneralMethods.ConfigParamSetParent.ContainsKey(parentConfig))
                 ConfigGeneralMethods.ConfigParamSetParent.Add(parentConfig, !parentConfig.Equals(currentConfig) ? new List<string> { currentConfig } : new List<string>());
 
             if (ConfigGeneralMethods.UnknownConfigParamSet.ContainsKey(currentConfig))
