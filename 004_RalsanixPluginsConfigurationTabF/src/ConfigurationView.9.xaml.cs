@@ -142,16 +142,16 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     if (powerOffComboBox.Items.Count >= selectValue)
                     {
                         // Items can be ComboBoxItem wrappers or plain values. For wrappers, the
-                        // content is assigned to SelectedItem.
+                        // wrapper itself is assigned to SelectedItem.
                         if (powerOffComboBox.Items[selectValue] is ComboBoxItem)
                         {
-                            powerOffComboBox.SelectedItem = ((ComboBoxItem)powerOffComboBox.Items[selectValue]).Content;
+                            powerOffComboBox.SelectedItem = powerOffComboBox.Items[selectValue];
                         }
                         else
                         {
                             powerOffComboBox.SelectedItem = (powerOffComboBox.Items[selectValue]);
                         }
-                        powerOffField.Value = (powerOffComboBox.SelectedItem.ToString().Trim());
+                        powerOffField.Value = ((powerOffComboBox.SelectedItem is ComboBoxItem selectedWrapper ? selectedWrapper.Content : powerOffComboBox.SelectedItem)?.ToString().Trim());
                     }
                 }
             }
@@ -252,7 +252,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         supportHoist_A_B_X = GeneralMethods.VersionCheck(ocuVersion, OCU_HS_ABX_VERSION);
                         supportLatch_Led = GeneralMethods.VersionCheck(ocuVersion, LATCH_LED_VERSION);
                         supportAplusb_Time = GeneralMethods.VersionCheck(ocuVersion, OCU_AB_TIME_VERSION);
-                        supportMultiDelatch = GeneralMethods.VersionCheck(radioChars.AppVersion, OCU_MULTI_DELATCH_VERSION);
+                        supportMultiDelatch = radioChars != null && GeneralMethods.VersionCheck(radioChars.AppVersion, OCU_MULTI_DELATCH_VERSION);
                         supportStopSwitch = GeneralMethods.VersionCheck(ocuVersion, STOP_SWITCH_LEGACY_VERSION);
                         supportMac_Association = GeneralMethods.VersionCheck(ocuVersion, MAC_ASSOCIATION_VERSION);
                         supportMasterAddress = GeneralMethods.VersionCheck(ocuVersion, MA_ADDRESS_VERSION);
