@@ -305,7 +305,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                 logLevel = EnumLogLevel.Error;
                 // The device's own message is logged only when it differs from the generic FAILED
                 // text, so the same failure is not logged twice.
-                if (e.Result != null && !e.Result.ToString().Equals(mResourceManager.GetString("FAILED")))
+                if (e.Error == null && e.Result != null && !e.Result.ToString().Equals(mResourceManager.GetString("FAILED")))
                 {
                     mDeviceSetupPlugin.Result(logLevel, deviceInfo + e.Result.ToString());
                 }
