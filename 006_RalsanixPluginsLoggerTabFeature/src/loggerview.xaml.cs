@@ -1331,12 +1331,20 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 if (System.Windows.Forms.DialogResult.OK == folderBrowserDialog.ShowDialog())
                 {
                     GeneralMethods.CursorAnimation(CusorState.Waiting);
-                    exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
-                        + "_Count" + result.Count.ToString() + ".csv");
-                    CreateCsvFromLogEntry(result, exportPath);
-                    // A successful write keeps true; this reads the worker's flag rather than
-                    // overwriting it.
-                    logDownload = logDownload == true;
+                    try
+                    {
+                        exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
+                            + "_Count" + result.Count.ToString() + ".csv");
+                        CreateCsvFromLogEntry(result, exportPath);
+                        // A successful write keeps true; this reads the worker's flag rather than
+                        // overwriting it.
+                        logDownload = logDownload == true;
+                    }
+                    catch (Exception exception)
+                    {
+                        logDownload = false;
+                        mLoggerPlugin.Result(EnumLogLevel.FAIL, string.Empty, exception, true);
+                    }
                 }
                 else
                 {
@@ -1350,10 +1358,18 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 if (System.Windows.Forms.DialogResult.OK == folderBrowserDialog.ShowDialog())
                 {
                     GeneralMethods.CursorAnimation(CusorState.Waiting);
-                    exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
-                        + "_Count" + lstMcuLog.Count.ToString() + ".csv");
-                    CreateCsvFromMcuLogEntry(lstMcuLog, exportPath);
-                    logDownload = logDownload == true;
+                    try
+                    {
+                        exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
+                            + "_Count" + lstMcuLog.Count.ToString() + ".csv");
+                        CreateCsvFromMcuLogEntry(lstMcuLog, exportPath);
+                        logDownload = logDownload == true;
+                    }
+                    catch (Exception exception)
+                    {
+                        logDownload = false;
+                        mLoggerPlugin.Result(EnumLogLevel.FAIL, string.Empty, exception, true);
+                    }
                 }
                 else
                 {
@@ -1501,8 +1517,8 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             {
                 logLevel = EnumLogLevel.FAIL;
                 strMessage += mResourceManager.GetString("FAILED");
-                // If the worker threw, e.Result is null here, so this line throws.
-                mLoggerPlugin.Result(logLevel, strMessage + e.Result.ToString());
+                // If the worker threw, its exception text is logged instead of the result.
+                mLoggerPlugin.Result(logLevel, strMessage + (e.Error != null ? e.Error.Message : Convert.ToString(e.Result)));
                 GeneralMethods.CursorAnimation(CusorState.UnWaiting);
                 RalsanixMessageBox.Show(
                     mResourceManager.GetString("MSG_HEADER"),
