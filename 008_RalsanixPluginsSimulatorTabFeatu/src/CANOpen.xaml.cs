@@ -689,14 +689,13 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             // Adds the feature with localized names
             var feature = new CANOpenFeature(name);
             feature.DeviceDescription = CreateDeviceDescription(mResourceManager.GetString("STR_DEVICE_DESCRIPTION"), feature);
-            feature.CommunicationObjects = new CommunicationObjects(mResourceManager.GetString("STR_COMMUNICATION_SERVICES"), feature)
-            {
-                NMTStartupOptions = CreateNMTStartup(mResourceManager.GetString("STR_NMT_STARTUP_OPTIONS"), feature.CommunicationObjects),
-                SYNC = CreateSYNC(mResourceManager.GetString("STR_SYNC"), feature.CommunicationObjects),
-                HeartBeat = CreateHeartbeat(mResourceManager.GetString("STR_HEARTBEAT"), feature.CommunicationObjects),
-                Emergency = CreateEmeregency(mResourceManager.GetString("STR_EMERGENCY"), feature.CommunicationObjects),
-                Timestamp = CreateTimestamp(mResourceManager.GetString("STR_TIMESTAMP"), feature.CommunicationObjects),
-            };
+            var communicationObjects = new CommunicationObjects(mResourceManager.GetString("STR_COMMUNICATION_SERVICES"), feature);
+            communicationObjects.NMTStartupOptions = CreateNMTStartup(mResourceManager.GetString("STR_NMT_STARTUP_OPTIONS"), communicationObjects);
+            communicationObjects.SYNC = CreateSYNC(mResourceManager.GetString("STR_SYNC"), communicationObjects);
+            communicationObjects.HeartBeat = CreateHeartbeat(mResourceManager.GetString("STR_HEARTBEAT"), communicationObjects);
+            communicationObjects.Emergency = CreateEmeregency(mResourceManager.GetString("STR_EMERGENCY"), communicationObjects);
+            communicationObjects.Timestamp = CreateTimestamp(mResourceManager.GetString("STR_TIMESTAMP"), communicationObjects);
+            feature.CommunicationObjects = communicationObjects;
             feature.TransmitPDOs = new TransmitPDOs(mResourceManager.GetString("STR_TRANSMIT_PDOS"), feature);
             feature.ReceivePDOs = new ReceivePDOs(mResourceManager.GetString("STR_RECEIVE_PDOS"), feature);
             feature.SRDOs = new SRDOs(mResourceManager.GetString("STR_SRDOS"), feature);
