@@ -248,7 +248,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     // deserialization.
                     var sae_sheet = JsonConvert.DeserializeObject<List<SAELibraryElement>>(EncoderDecoder.DecryptCipherTextToPlainText(json));
 
-                    sae_sheet = sae_sheet.Where(x => !x.PGN.Trim().Equals(mResourceManager.GetString("STR_NOT_AVAILABLE"))).ToList();
+                    sae_sheet = sae_sheet.Where(x => x.PGN != null && !x.PGN.Trim().Equals(mResourceManager.GetString("STR_NOT_AVAILABLE"))).ToList();
 
                     if (sae_sheet != null && sae_sheet.Count > 0)
                     {
