@@ -283,12 +283,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             try
             {
                 var cb = sender as ComboBox;
-                if (dataGridTeleVars.SelectedItem != null)
+                if (cb?.DataContext is TeleVar rowItem)
                 {
-                    // Only the selected row's variable list is refreshed. The combo is found by
+                    // Only the edited row's variable list is refreshed. The combo is found by
                     // the name cmbVariables inside that row's container, and a row without a
                     // container is skipped. Any exception is logged instead of thrown.
-                    var selectedItemObj = dataGridTeleVars.ItemContainerGenerator.ContainerFromItem(dataGridTeleVars.SelectedItem);
+                    var selectedItemObj = dataGridTeleVars.ItemContainerGenerator.ContainerFromItem(rowItem);
                     if (selectedItemObj != null)
                     {
                         var variablesComboBox = GeneralMethods.FindChild<ComboBox>(selectedItemObj, "cmbVariables");
@@ -356,10 +356,10 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 if (sender is CheckBox cb)
                 {
-                    if (dataGridTeleVars.SelectedItem is TeleVar teleVar)
+                    if (cb.DataContext is TeleVar teleVar)
                     {
                         // The Rev checkbox binding is OneWay, so this handler is what writes the
-                        // value into the selected row.
+                        // value into the clicked row.
                         teleVar.Rev = cb.IsChecked.Value;
                     }
                 }
