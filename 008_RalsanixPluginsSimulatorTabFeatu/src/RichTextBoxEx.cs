@@ -52,7 +52,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// Word around the caret as of the last TextChanged; it is read by the key handlers, so it
         /// can lag one edit behind the document.
         /// </summary>
-        private string currentWordAtPointer;
+        private string currentWordAtPointer = string.Empty;
         /// <summary>
         /// Used as the function name when the text before '(' holds nothing but the bracket,
         /// because the inserted word and the bracket can be in different runs.
