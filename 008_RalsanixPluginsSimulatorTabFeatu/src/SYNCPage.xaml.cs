@@ -138,11 +138,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     {
                         // The role is compared by its localized display text, so SyncOption holds
                         // the resource string rather than a key.
-                        if (SyncOption.Equals(GeneralMethods.mResourceManager.GetString("OPTION_PRODUCER")))
+                        if (string.Equals(SyncOption, GeneralMethods.mResourceManager.GetString("OPTION_PRODUCER")))
                         {
                             CyclePeriod = "100";
                         }
-                        else if (SyncOption.Equals(GeneralMethods.mResourceManager.GetString("OPTION_CONSUMER")))
+                        else if (string.Equals(SyncOption, GeneralMethods.mResourceManager.GetString("OPTION_CONSUMER")))
                         {
                             CyclePeriod = "300";
                         }
