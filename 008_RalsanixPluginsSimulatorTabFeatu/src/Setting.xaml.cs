@@ -101,11 +101,14 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+            // The text boxes accept any text. Empty, non-digit, negative or above-uint.MaxValue
+            // input leaves the window open and writes nothing.
+            uint cycleTime, cycleSleepTime;
+            if (!uint.TryParse(CycleTime, out cycleTime) || !uint.TryParse(CycleSleepTime, out cycleSleepTime))
+                return;
             SimuGeneralMethods.SimuSettings.ShowSimulateLogWindow = ShowLog;
-            // The text boxes accept any text. uint.Parse throws on empty, non-digit, negative or
-            // above-uint.MaxValue input, and by then ShowLog has already been written.
-            SimuGeneralMethods.SimuSettings.CycleTime = uint.Parse(CycleTime);
-            SimuGeneralMethods.SimuSettings.CycleSleepTime = uint.Parse(CycleSleepTime);
+            SimuGeneralMethods.SimuSettings.CycleTime = cycleTime;
+            SimuGeneralMethods.SimuSettings.CycleSleepTime = cycleSleepTime;
             Close();
         }
 
