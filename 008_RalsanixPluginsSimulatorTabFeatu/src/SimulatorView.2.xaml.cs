@@ -166,7 +166,10 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     FindBreakpoint(execOnlySingleCycleBreakpoint: false);
                     // Key is the expression count of the current line and Value its index, passed
                     // here as the main count and next-step id with a zero setup count.
-                    ExecuteSeldelinInstructions(UpdateUiCallback, IsFromDebugger, true, isSingleStep, 0, singleStepData.ElementAt(currentSimuLine).Key, singleStepData.ElementAt(currentSimuLine).Value);
+                    if (singleStepData.Count > currentSimuLine)
+                    {
+                        ExecuteSeldelinInstructions(UpdateUiCallback, IsFromDebugger, true, isSingleStep, 0, singleStepData.ElementAt(currentSimuLine).Key, singleStepData.ElementAt(currentSimuLine).Value);
+                    }
                 }
                 else
                 {
@@ -174,10 +177,10 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     FillSingleStepData();
                     isSetupOnly = true;
                     FindBreakpoint(execOnlySingleCycleBreakpoint: false);
-                    if (singleStepData.Count > 0)
+                    if (singleStepData.Count > currentSimuLine)
                     {
-                        // Guarded because ElementAt throws on an empty list, which happens when
-                        // the setup program has no expressions.
+                        // Guarded because ElementAt throws past the end of the list, as on an
+                        // empty list when the setup program has no expressions.
                         ExecuteSeldelinInstructions(UpdateUiCallback, IsFromDebugger, true, isSingleStep, singleStepData.ElementAt(currentSimuLine).Key, 0, singleStepData.ElementAt(currentSimuLine).Value, isSetupOnly);
                     }
                     Simulate.isSetupExecuted = false;
@@ -187,9 +190,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 if (singleStepData.Count == 0)
                     FillSingleStepData();
-                // Refilled only when empty. If it is still empty after refilling, ElementAt
-                // throws.
-                ExecuteSeldelinInstructions(UpdateUiCallback, IsFromDebugger, false, isSingleStep, 0, singleStepData.ElementAt(currentSimuLine).Key, singleStepData.ElementAt(currentSimuLine).Value);
+                // Refilled only when empty. If it is still too short after refilling, nothing
+                // is run.
+                if (singleStepData.Count > currentSimuLine)
+                {
+                    ExecuteSeldelinInstructions(UpdateUiCallback, IsFromDebugger, false, isSingleStep, 0, singleStepData.ElementAt(currentSimuLine).Key, singleStepData.ElementAt(currentSimuLine).Value);
+                }
             }
         }
         #endregion Step-1
@@ -305,7 +311,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     {
                         // Orange is the colour of the breakpoint being stopped on, so it is also
                         // treated as a breakpoint here.
-                        if (currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Enabled || currentLine.GetPropertyValue(TextElement.BackgroundProperty).Equals(Brushes.Orange))
+                        if (currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Enabled || Brushes.Orange.Equals(currentLine.GetPropertyValue(TextElement.BackgroundProperty)))
                         {
                             SimuGeneralMethods.switchTab = true;
 
@@ -346,7 +352,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
                     if (!string.IsNullOrWhiteSpace(currentLine.Text))
                     {
-                        if (currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Enabled || currentLine.GetPropertyValue(TextElement.BackgroundProperty).Equals(Brushes.Orange) || currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Disabled)
+                        if (currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Enabled || Brushes.Orange.Equals(currentLine.GetPropertyValue(TextElement.BackgroundProperty)) || currentLine.GetPropertyValue(TextElement.BackgroundProperty) == brush_Breakpoint_Disabled)
                         {
                             currentline.Add(currentLine);
                         }
@@ -817,7 +823,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                             programCount += 0;
                         }
                     }
-                    else if (singleStepData.Count > 0 && singleStepData.Count >= i)
+                    else if (singleStepData.Count > 0 && singleStepData.Count > i)
                     {
                         if (tabDynamic.SelectedIndex == 0)
                             setupCnt += singleStepData.ElementAt(i).Key;
