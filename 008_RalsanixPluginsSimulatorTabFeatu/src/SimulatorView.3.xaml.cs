@@ -588,7 +588,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 				try
 				{
 					// A program with no document gets a new empty FlowDocument.
-					rtb.Document = prg.Document == null ? new FlowDocument() : prg.Document;
+					Program docProgram = prg ?? SimuGeneralMethods.SimuPrograms[SimuGeneralMethods.SimuPrograms.Count - 1];
+					rtb.Document = docProgram.Document == null ? new FlowDocument() : docProgram.Document;
 				}
 				catch (Exception e)
 				{
