@@ -441,6 +441,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     watchVariables.Remove(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
                     activeWatchVariables.RemoveAt(dgWatchVariable.SelectedIndex);
                     comboBox.ItemsSource = debbuggerVariables;
+                    dgWatchVariable.ItemsSource = new ObservableCollection<VariableItem>(activeWatchVariables);
                 }
             }
             catch (Exception ex)
