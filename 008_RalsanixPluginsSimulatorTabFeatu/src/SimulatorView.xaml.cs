@@ -640,15 +640,15 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
             if (lines != null)
             {
-                // Numbering starts at -1 so the first non-empty line is 0. Unlike FillProgLines,
-                // comment and whitespace-only lines are counted here, so for the same lines "a",
-                // "// x", "b", b gets 2 here but index 1 in progLines.
+                // Numbering starts at -1 so the first code line is 0. As in FillProgLines,
+                // comment and whitespace-only lines are skipped, so for the same lines "a",
+                // "// x", "b", b gets index 1 here and in progLines.
                 var lineNumber = -1;
                 foreach (var item in lines)
                 {
                     var textLine = new TextRange(item.ContentStart, item.ContentEnd);
 
-                    if (!string.IsNullOrEmpty(textLine.Text))
+                    if (!(string.IsNullOrWhiteSpace(textLine.Text) || textLine.Text.StartsWith("//")))
                     {
                         lineNumber += 1;
                         if (textLine.GetPropertyValue(TextElement.BackgroundProperty) != null)
