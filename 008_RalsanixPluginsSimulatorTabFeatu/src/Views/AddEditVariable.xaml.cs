@@ -480,11 +480,16 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 // Function block instances are always stored as Coil, a type the type list never
                 // offers.
                 VarDataType dtype = modifiedClass == VarClass.FunctionBlockInstance ? VarDataType.Coil : dataType;
+                // A function block instance is allowed while fewer than MaxFbInstancesPerType
+                // other variables already instance the same block. With a maximum of 4, three existing
+                // instances allow one more and four do not. Other classes are allowed only when
+                // CheckVarLimit returns false for that class and type.
+                bool withinLimit = (modifiedClass == VarClass.FunctionBlockInstance && SimuGeneralMethods.SimuVariables.Count(v => v != updatedVar && v.Class == modifiedClass && v.FunctionBlock.Equals(CmbFunction.SelectedItem.ToString())) < SimuGeneralMethods.PlatformParameters.MaxFbInstancesPerType)
+                    || (modifiedClass != VarClass.FunctionBlockInstance && !SimuCommonFunctions.CheckVarLimit(modifiedClass, dataType, SimuGeneralMethods.PlatformParameters));
                 // Changing the class or the effective type offers to remove every reference to the
                 // variable, and No leaves the variable untouched. With Yes the references are
-                // removed here, before the limit check below, and stay removed even if that check
-                // rejects the edit.
-                if (modifiedClass != updatedVar.Class || dtype != updatedVar.Type)
+                // removed here, and only when the limit check above accepts the edit.
+                if (withinLimit && (modifiedClass != updatedVar.Class || dtype != updatedVar.Type))
                 {
                     bool hasReference;
                     List<VariableReference> referenceVariables = Variable.GetVariableReferences(updatedVar.Source, out hasReference);
@@ -498,12 +503,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                     }
                 }
 
-                // A function block instance is allowed while fewer than MaxFbInstancesPerType
-                // variables already instance the same block. With a maximum of 4, three existing
-                // instances allow one more and four do not. Other classes are allowed only when
-                // CheckVarLimit returns false for that class and type.
-                if ((modifiedClass == VarClass.FunctionBlockInstance && SimuGeneralMethods.SimuVariables.Count(v => v.Class == modifiedClass && v.FunctionBlock.Equals(CmbFunction.SelectedItem.ToString())) < SimuGeneralMethods.PlatformParameters.MaxFbInstancesPerType)
-                    || (modifiedClass != VarClass.FunctionBlockInstance && !SimuCommonFunctions.CheckVarLimit(modifiedClass, dataType, SimuGeneralMethods.PlatformParameters)))
+                if (withinLimit)
                 {
                     updatedVar.Tag = VarTag;
                     updatedVar.Class = modifiedClass;
