@@ -27,6 +27,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             InitializeComponent();
             LogText.Document = new FlowDocument();
             Loaded += SimulatorLogView_Loaded;
+            Closed += (s, e) => Simulate.OnLogRecieved -= Simulate_OnLogReceived;
 
         }
 
