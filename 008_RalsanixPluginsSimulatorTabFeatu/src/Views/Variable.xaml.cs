@@ -705,12 +705,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                                             variable.Source = uVariable.Name.ToUpper();
                                             variable.Type = (VarDataType)Enum.Parse(typeof(VarDataType), uVariable.Type);
                                             variable.Comment = uVariable.Description;
-                                            // On overwrite, access goes to UVarAccess and the
-                                            // class is forced to uservariable, whatever the file
-                                            // says. A new entry keeps the parsed Class and
-                                            // UserAccess instead.
+                                            // On overwrite, access and class are taken from the
+                                            // file, as for a new entry.
                                             variable.UVarAccess = (SvarAccessType)Enum.Parse(typeof(SvarAccessType), uVariable.UserAccess);
-                                            variable.Class = VarClass.uservariable;
+                                            variable.UserAccess = (SvarAccessType)Enum.Parse(typeof(SvarAccessType), uVariable.UserAccess);
+                                            variable.Class = (VarClass)Enum.Parse(typeof(VarClass), uVariable.Class);
                                         }
                                     });
                                 }
