@@ -337,6 +337,9 @@ namespace Ralsanix.Validator.Operands
             }
             catch (Exception excep)
             {
+                validationResult.Isvalid = false;
+                validationResult.ErrorMessages.Add(excep.Message);
+                return null;
             }
 
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
@@ -412,6 +415,9 @@ namespace Ralsanix.Validator.Operands
             }
             catch (Exception excep)
             {
+                validationResult.Isvalid = false;
+                validationResult.ErrorMessages.Add(excep.Message);
+                return null;
             }
 
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
@@ -490,6 +496,9 @@ namespace Ralsanix.Validator.Operands
             }
             catch (Exception excep)
             {
+                validationResult.Isvalid = false;
+                validationResult.ErrorMessages.Add(excep.Message);
+                return null;
             }
 
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
@@ -560,6 +569,9 @@ namespace Ralsanix.Validator.Operands
             }
             catch (Exception excep)
             {
+                validationResult.Isvalid = false;
+                validationResult.ErrorMessages.Add(excep.Message);
+                return null;
             }
 
             return new IntOperand(objResult.ToString(),objResult) {OperandType = OperandType};
