@@ -415,37 +415,36 @@ namespace Ralsanix.Validator.Operands
             try
             {
                 object result = null;
-                // The switch converts this operand's own Value to the type its tag names, and
-                // rhs.Value is never read here, so the check only proves the target can hold its
-                // current value.
+                // The switch converts rhs.Value to the type this operand's tag names, so the check
+                // proves the target can hold the assigned value.
                 switch (OperandType)
                 {                    
                     case VarDataType.VART_BOOL:
-                        result = Convert.ToBoolean(Value);
+                        result = Convert.ToBoolean(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_INT8:
                         // Convert.ToSByte and the others throw OverflowException when the value is
                         // out of range, for example 200 into VART_INT8; the catch turns that into
                         // the assignment error below.
-                        result = Convert.ToSByte(Value);
+                        result = Convert.ToSByte(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_INT16:
-                        result = Convert.ToInt16(Value);
+                        result = Convert.ToInt16(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_INT32:
-                        result = Convert.ToInt32(Value);
+                        result = Convert.ToInt32(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_UINT8:
                     case VarDataType.VART_BYTE:
-                        result = Convert.ToByte(Value);
+                        result = Convert.ToByte(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_UINT16:
                     case VarDataType.VART_WORD:
-                        result = Convert.ToUInt16(Value);
+                        result = Convert.ToUInt16(((Operand)rhs).Value);
                         break;
                     case VarDataType.VART_UINT32:
                     case VarDataType.VART_DWORD:
-                        result = Convert.ToUInt32(Value);
+                        result = Convert.ToUInt32(((Operand)rhs).Value);
                         break;
                     // An unlisted tag leaves result null, which falls to the error report below.
                     default:
