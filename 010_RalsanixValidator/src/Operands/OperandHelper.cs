@@ -46,9 +46,9 @@ namespace Ralsanix.Validator.Operands
 
                 // A reference is accepted only if it has exactly one dot, the prefix is a declared
                 // instance, and that instance's function block lists the suffix as an output.
-                // First throws if the block name is not in SimuFunctions.
+                // A block name that is not in SimuFunctions is not accepted.
                 if (fnBlocks.Length == 2 && variables.Any(x => x.Source.Equals(fnBlocks[0])) &&
-                    SimuGeneralMethods.SimuFunctions.First(f => f.Name.Equals(variables.First(x => x.Source.Equals(fnBlocks[0])).FunctionBlock)).OutputParam.Any(p => p.Name.Equals(fnBlocks[1])))
+                    SimuGeneralMethods.SimuFunctions.FirstOrDefault(f => f.Name.Equals(variables.First(x => x.Source.Equals(fnBlocks[0])).FunctionBlock))?.OutputParam.Any(p => p.Name.Equals(fnBlocks[1])) == true)
                 {
                     var fnBlockOutputParam = SimuGeneralMethods.SimuFunctions.First(f => f.Name.Equals(variables.First(x => x.Source.Equals(fnBlocks[0])).FunctionBlock)).OutputParam.First(p => p.Name.Equals(fnBlocks[1]));
                     // Outputs carry no runtime value here, so the type's default value stands in
