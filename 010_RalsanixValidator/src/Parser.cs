@@ -544,7 +544,7 @@ namespace Ralsanix.Validator
             bool isValidOperation = false;
             if ((currentIndex + 2) <= m_strarrTokens.Count)
                 if (OperatorHelper.IsOperator(m_strarrTokens[currentIndex + 1])) isValidOperation = true;
-            if ((currentIndex - 1) > 0)
+            if ((currentIndex - 1) >= 0)
                 if (OperatorHelper.IsOperator(m_strarrTokens[currentIndex - 1])) isValidOperation = true;
             return isValidOperation;
         }
