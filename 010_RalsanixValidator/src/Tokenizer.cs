@@ -80,7 +80,7 @@ namespace Ralsanix.Validator
                 // Matches ":= - ( x )", as in ":=-(2)": the minus is dropped and the position of
                 // "(" is saved so the sign can be applied inside the parentheses in the second
                 // pass.
-                if (i > 1 && m_strarrTokens.Count >= i + 2 && m_strarrTokens[i].Equals("(") &&
+                if (i > 1 && m_strarrTokens.Count > i + 2 && m_strarrTokens[i].Equals("(") &&
                     m_strarrTokens[i - 2].Equals(":=") && m_strarrTokens[i - 1].Equals("-") && m_strarrTokens[i + 2].Equals(")")) //(:=-2);
                 {
                     SetPosIndexes.Add(i);
@@ -93,11 +93,13 @@ namespace Ralsanix.Validator
                 {
                     m_strarrTokens[i] = "-" + m_strarrTokens[i];
                     m_strarrTokens.RemoveAt(i - 1);
+                    i--;
                 }
                 else if (i > 1 && m_strarrTokens[i - 1].Equals("-") && m_strarrTokens[i - 2].Equals(":=") && !m_strarrTokens[i].Equals("("))
                 {
                     m_strarrTokens[i] = "-" + m_strarrTokens[i];
                     m_strarrTokens.RemoveAt(i - 1);
+                    i--;
                 }
                 else if (i > 2 && m_strarrTokens[i - 2].Equals("-") && m_strarrTokens[i - 1].Equals("(") && m_strarrTokens[i - 3].Equals(":="))
                 {
@@ -127,11 +129,11 @@ namespace Ralsanix.Validator
             {
                 for (int i = 0; i < m_strarrTokens.Count; i++)
                 {
-                    // IndexOf returns the first ")" with the same text, so every ")" maps to the
-                    // index of the first one in the list.
-                    if (m_strarrTokens[i].Equals(")") && !val.Contains(m_strarrTokens.IndexOf(m_strarrTokens[i])))
+                    // Each ")" at or after the saved position is recorded by its own index, so
+                    // every group stops at its own ")".
+                    if (i >= SetPosIndexes[j] && m_strarrTokens[i].Equals(")") && !val.Contains(i))
                     {
-                        val.Add(m_strarrTokens.IndexOf(m_strarrTokens[i]));
+                        val.Add(i);
                         break;
                     }
 
@@ -145,6 +147,10 @@ namespace Ralsanix.Validator
                             ival = -ival;
                             m_strarrTokens[i] = ival.ToString();
 
+                        }
+                        else if (i <= SetPosIndexes[j] + 1 && m_strarrTokens[i - 1].Equals("(") && !(i + 1 < m_strarrTokens.Count && m_strarrTokens[i + 1].Equals("(")) && !keywordList.Contains(m_strarrTokens[i]) && Regex.IsMatch(m_strarrTokens[i], @"^-?[A-Za-z0-9_.]+$"))
+                        {
+                            m_strarrTokens[i] = m_strarrTokens[i].StartsWith("-") ? m_strarrTokens[i].Substring(1) : "-" + m_strarrTokens[i];
                         }
                         else if (i > 0 && (m_strarrTokens[i]).Equals("+"))
                         {
