@@ -136,7 +136,9 @@ namespace Ralsanix.Validator
                             // this method.
                             if (operatorFunction.Id == 34 || operatorFunction.Id == 36)
                             {
-                                if (operatorFunction.Id == 34)
+                                if (operatorFunction.Id == 34 &&
+                                    (RemoveSpace(szExprmain).StartsWith(operatorFunction.Name + "(", StringComparison.OrdinalIgnoreCase) ||
+                                     szExprmain.Trim().Split(' ')[0].Equals(operatorFunction.Name, StringComparison.OrdinalIgnoreCase)))
                                 {
                                     // The IF is pushed before its syntax is checked, so even a
                                     // badly formed IF has to be closed by an END_IF.
