@@ -256,7 +256,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 CheckBox revCheckBox = sender as CheckBox;
                 if (revCheckBox != null)
                 {
-                    ProfinetVar profinetVar = dataGridProfinetVars.SelectedItem as ProfinetVar;
+                    ProfinetVar profinetVar = revCheckBox.DataContext as ProfinetVar;
                     if (profinetVar != null)
                     {
                         // Rev is bound OneWay, so this handler is the only place the checkbox
@@ -300,11 +300,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 ComboBox cmbDataType = sender as ComboBox;
 
-                if (dataGridProfinetVars.SelectedItem != null)
+                if (cmbDataType?.DataContext is ProfinetVar rowItem)
                 {
                     // ContainerFromItem returns null when the row has no generated container. In
                     // that case the variable list is left unchanged.
-                    DependencyObject row = dataGridProfinetVars.ItemContainerGenerator.ContainerFromItem(dataGridProfinetVars.SelectedItem);
+                    DependencyObject row = dataGridProfinetVars.ItemContainerGenerator.ContainerFromItem(rowItem);
                     if (row != null)
                     {
                         ComboBox cmbVariables = row.FindChild<ComboBox>("cmbVariables");

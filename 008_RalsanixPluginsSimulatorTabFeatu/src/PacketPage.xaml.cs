@@ -264,7 +264,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         #region GUI_VIEWMODEL Functions
 
-        // Update Rev field of the selected variable with Checkbox state
+        // Update Rev field of the clicked row with Checkbox state
         private void RevCheckBox_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -273,7 +273,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
                 if (checkbox != null)
                 {
-                    var ethernetIPVar = dataGridEthernetIPVars.SelectedItem as EthernetIPVar;
+                    var ethernetIPVar = checkbox.DataContext as EthernetIPVar;
                     if (ethernetIPVar != null)
                     {
                         // A null IsChecked makes Value throw, and the catch below logs it.
@@ -318,11 +318,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 var varComboBox = sender as ComboBox;
 
-                if (dataGridEthernetIPVars.SelectedItem != null)
+                if (varComboBox?.DataContext is EthernetIPVar rowItem)
                 {
                     // This returns null when the row has not been generated, and then nothing is
                     // updated.
-                    var ethernetIPVar = dataGridEthernetIPVars.ItemContainerGenerator.ContainerFromItem(dataGridEthernetIPVars.SelectedItem);
+                    var ethernetIPVar = dataGridEthernetIPVars.ItemContainerGenerator.ContainerFromItem(rowItem);
                     if (ethernetIPVar != null)
                     {
                         // Update SimuVariable Field Options
