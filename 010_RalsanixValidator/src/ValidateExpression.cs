@@ -612,10 +612,10 @@ namespace Ralsanix.Validator
                                         v.Source.Equals(m_expTokens[counter - 2]) &&
                                         v.Type == VarDataType.STRUCT))
                                     {
-                                        isStatus = SimuGeneralMethods.SimuFunctions.First(f =>
+                                        isStatus = SimuGeneralMethods.SimuFunctions.FirstOrDefault(f =>
                                                 f.Name.Equals(SimuGeneralMethods.SimuVariables.First(v =>
                                                     v.Source.Equals(m_expTokens[counter - 2])).FunctionBlock))
-                                            .OutputParam.Any(p => p.Name.Equals(token));
+                                            ?.OutputParam.Any(p => p.Name.Equals(token)) == true;
                                     }
                                 }
                                 if (!isStatus)
