@@ -38,6 +38,9 @@ namespace Ralsanix.Tests
         [InlineData("y:=x xor ORDER and not NOTE", "y|:=|x|XOR|ORDER|AND|NOT|NOTE")]
         [InlineData("elsif t>=T#1H2M3S then", "ELSIF|t|>=|T#1H2M3S|THEN")]
         [InlineData("z := ANY_TO_UINT(v)<>16#FF\r\nEND_IF", "z|:=|ANY_TO_UINT|(|v|)|<>|16#FF|END_IF")]
+        [InlineData("X := -5 mod 2", "X|:=|-5|MOD|2")]
+        [InlineData("X := -(a + 1)", "X|:=|(|-a|-|1|)")]
+        [InlineData("X := -(2", "X|:=|(|-2")]
         public void StatementIsTokenised(string statement, string tokens)
         {
             Assert.Equal(tokens.Split('|'), new Tokenizer(statement).m_strarrTokens);
@@ -64,6 +67,7 @@ namespace Ralsanix.Tests
         [InlineData("1", "SHL", "3", 8u)]
         [InlineData("true", "NOT", null, false)]
         [InlineData("-6", "/", "-4", 1)]
+        [InlineData("5", ":=", "7", 7u)]
         public void OperatorEvaluatesOperands(string lhs, string op, string rhs, object expected)
         {
             var result = NewResult();
@@ -81,6 +85,16 @@ namespace Ralsanix.Tests
             Assert.Null(Eval(op, lhs, rhs, ref result));
             Assert.False(result.Isvalid);
             Assert.StartsWith(Resources.GetString(key).Split('“')[0], Assert.Single(result.ErrorMessages));
+        }
+
+        [Fact]
+        public void ShiftThatCannotConvertItsOperandIsAnError()
+        {
+            var result = NewResult();
+            var lhs = new IntOperand("a", (ushort)1) { OperandType = VarDataType.UINT };
+            var rhs = new IntOperand("3", 3u) { OperandType = VarDataType.UINT };
+            Assert.Null(OperatorHelper.CreateOperator("SHL", ref result).Eval(lhs, rhs, ref result));
+            Assert.False(result.Isvalid);
         }
 
         [Fact]
