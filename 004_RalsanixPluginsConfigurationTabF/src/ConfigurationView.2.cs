@@ -408,7 +408,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 logType = EnumLogLevel.exception;
                 // The detailed text is logged separately only when it differs from the generic
                 // FAILED string, so the same text is not logged twice.
-                if (e.Result != null && !e.Result.ToString().Equals(mResourceManager.GetString("FAILED")))
+                if (e.Error == null && e.Result != null && !e.Result.ToString().Equals(mResourceManager.GetString("FAILED")))
                 {
                     mConfigurationPlugin.Result(logType, strLog + e.Result.ToString(), null, true);
                 }
