@@ -267,10 +267,10 @@ namespace Ralsanix.Common
         /// <summary>
         /// Turn cursor to Busy   
         /// </summary>
-        public static void CursorAnimation(CusorState cursor)
+        public static void CursorAnimation(CursorState cursor)
         {
             // The cursor file is loaded on every Busy call. Null restores the default cursors.
-            Mouse.OverrideCursor = cursor == CusorState.Busy ? new Cursor(BusyCursorPath) : null;
+            Mouse.OverrideCursor = cursor == CursorState.Busy ? new Cursor(BusyCursorPath) : null;
         }
 
         public static byte[] FromHex(string hex)

@@ -192,7 +192,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.Wait);
+                GeneralMethods.CursorAnimation(CursorState.Wait);
 
                 List<ConfigFieldsItem> configList = new List<ConfigFieldsItem>();
                 foreach (ConfigFieldsItem field in FieldList)
@@ -298,7 +298,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation((CusorState.Default));
+                GeneralMethods.CursorAnimation((CursorState.Default));
             }
         }
 

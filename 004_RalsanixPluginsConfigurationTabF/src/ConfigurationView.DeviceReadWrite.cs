@@ -39,7 +39,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // of BtnRead_Click.
                         if (read || ValidateUI())
                         {
-                            GeneralMethods.CursorAnimation(CusorState.Wating);
+                            GeneralMethods.CursorAnimation(CursorState.Waiting);
                             List<ConfigFieldsItem> saveDataList = new List<ConfigFieldsItem>();
                             foreach (ConfigFieldsItem item in FieldList)
                             {
@@ -120,7 +120,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
             }
         }
 
@@ -148,7 +148,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             byte[] configData = null;
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.Wating);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 // Bytes are only prepared when the selected default set exists in ConfigParamSet.
                 // Otherwise configData stays null and the write below is reported as FAILED.
                 if (ConfigGeneralMethods.ConfigParamSet.ContainsKey(cmb_DefaultConfigSet.SelectedItem.ToString()))
@@ -157,7 +157,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 }
                 else
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Normal);
+                    GeneralMethods.CursorAnimation(CursorState.Normal);
                     mConfigurationPlugin.Result(EnumLogLevel.exception, mResourceManager.GetString("ERRMSG_DEFAULT_CONFIG_MISSING") + cmb_DefaultConfigSet.SelectedItem.ToString(), null, true);
                     RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_DEFAULT_CONFIG_MISSING"), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
@@ -182,7 +182,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             else
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
                 logType = EnumLogLevel.exception;
                 strLog += mResourceManager.GetString("FAILED");
                 mConfigurationPlugin.Result(logType, strLog, null, true);
@@ -221,9 +221,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 // The cursor is set back to normal while the dialog is open and
                                 // returned to waiting afterwards, because the background work is
                                 // still running.
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
                                 msgResult = RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("WARNMSG_CONFIG_NAME_NA"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                                GeneralMethods.CursorAnimation(CusorState.Wating);
+                                GeneralMethods.CursorAnimation(CursorState.Waiting);
                             });
                             if (msgResult == MessageBoxResult.No)
                             {
@@ -247,9 +247,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             MessageBoxResult msgResult = MessageBoxResult.No;
                             Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
                                 msgResult = RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("WARNMSG_CONFIG_WRITE_CONTINUE"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                                GeneralMethods.CursorAnimation(CusorState.Wating);
+                                GeneralMethods.CursorAnimation(CursorState.Waiting);
                             });
                             if (msgResult == MessageBoxResult.No)
                             {
@@ -336,9 +336,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         MessageBoxResult msgResult = MessageBoxResult.No;
                         Dispatcher.Invoke(() =>
                         {
-                            GeneralMethods.CursorAnimation(CusorState.Normal);
+                            GeneralMethods.CursorAnimation(CursorState.Normal);
                             msgResult = RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("WARNMSG_SELDELIN_WRITE_CONTINUE"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                            GeneralMethods.CursorAnimation(CusorState.Wating);
+                            GeneralMethods.CursorAnimation(CursorState.Waiting);
                         });
                         if (msgResult == MessageBoxResult.No)
                         {
@@ -403,7 +403,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             else
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("INFOMSG_UPLOAD_FAIL"), MessageBoxButton.OK, MessageBoxImage.Error);
                 logType = EnumLogLevel.exception;
                 // The detailed text is logged separately only when it differs from the generic
@@ -432,18 +432,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 mConfigurationPlugin.Result(EnumLogLevel.exception, errorString, null, true);
                 Dispatcher.Invoke(() =>
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Normal);
+                    GeneralMethods.CursorAnimation(CursorState.Normal);
                     RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("DEVICE_CONNECTION_ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
-                    GeneralMethods.CursorAnimation(CusorState.Wating);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
                 });
             }
             else
             {
                 Dispatcher.Invoke(() =>
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Normal);
+                    GeneralMethods.CursorAnimation(CursorState.Normal);
                     RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("DEVICE_CONNECTION_SUCCESS"), MessageBoxButton.OK, MessageBoxImage.Information);
-                    GeneralMethods.CursorAnimation(CusorState.Wating);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
                 });
             }
         }
@@ -466,7 +466,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
 
             pgBar = null;
-            GeneralMethods.CursorAnimation(CusorState.Normal);
+            GeneralMethods.CursorAnimation(CursorState.Normal);
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             load = true;
 
-            GeneralMethods.CursorAnimation(CusorState.Wating);
+            GeneralMethods.CursorAnimation(CursorState.Waiting);
             bool result = false;
             EnumLogLevel logType = EnumLogLevel.info;
             string strLog = ((RalsanixDevice)mDevice).Name + " " + ((RalsanixDevice)mDevice).SerialNumber + ";" + mResourceManager.GetString("GET_CONFIG_LABEL") + ";";
@@ -557,7 +557,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             logType = EnumLogLevel.info;
             strLog += mResourceManager.GetString("SUCCESS");
-            GeneralMethods.CursorAnimation(CusorState.Normal);
+            GeneralMethods.CursorAnimation(CursorState.Normal);
 
             //Enable/Disable add buttons
             var configFieldsItem = FieldList?.Where(x => x.Id == SD_INTERLOCK_ID || x.Id == SEQ_INTERLOCK_ID);

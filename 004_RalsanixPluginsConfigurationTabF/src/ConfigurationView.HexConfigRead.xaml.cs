@@ -66,13 +66,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 				}
 				if (allowProcess)
 				{
-					GeneralMethods.CursorAnimation(CusorState.Normal);
+					GeneralMethods.CursorAnimation(CursorState.Normal);
 					if (RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("WARNMSG_WRITE"), MessageBoxButton.YesNo, MessageBoxImage.Question, null, true) == MessageBoxResult.No)
 					{
 						// If the user declines, fileData is left unchanged.
 						return;
 					}
-					GeneralMethods.CursorAnimation(CusorState.Wait);
+					GeneralMethods.CursorAnimation(CursorState.Wait);
 					SaveHexConfig(fileTmp);
 					var lines = File.ReadAllLines(fileTmp);
 					fileData = ParseHexFile(lines);
@@ -80,7 +80,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 			}
 			else
 			{
-				GeneralMethods.CursorAnimation(CusorState.Normal);
+				GeneralMethods.CursorAnimation(CursorState.Normal);
 				// The last two characters are trimmed, which presumes the error list ends with a
 				// two-character separator.
 				mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_CONFIG_MISSING") +
@@ -110,7 +110,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 				if (min == 0 || min > delay * 1000)
 				{
 					allowProcess = false;
-					GeneralMethods.CursorAnimation(CusorState.Normal);
+					GeneralMethods.CursorAnimation(CursorState.Normal);
 					mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_PUSH_BTN"), displayRequired: true);
 					RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_PUSH_BTN"), MessageBoxButton.OK, MessageBoxImage.Error, null, false);
 				}

@@ -362,10 +362,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             if (FieldList.Any(f => f.IsSelected))
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("MSG_CLEAR_OR_MERGE_ALL"), MessageBoxButton.YesNo,
                     Ralsanix.Common.Infrastructure.MessageBoxImage.Information);
-                GeneralMethods.CursorAnimation(CusorState.Busy);
+                GeneralMethods.CursorAnimation(CursorState.Busy);
             }
             // The steps short-circuit in order. Fields are only marked if cleaning, file load,
             // parameter load and tab creation all succeed.

@@ -175,7 +175,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     // every other existing file.
                                     if (!result)
                                     {
-                                        GeneralMethods.CursorAnimation(CusorState.Normal);
+                                        GeneralMethods.CursorAnimation(CursorState.Normal);
                                         msgClicked = RalsanixMessageBox.Show(
                                         this.mResourceManager.GetString("MSG_HEADER"),
                                         string.Format(this.mResourceManager.GetString("MSG_SELDELIN_EXIST"), Path.GetFileName(filePath)),
@@ -183,7 +183,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                         MessageBoxImage.Question,
                                         Application.Current.MainWindow, out result, false, true);
 
-                                        GeneralMethods.CursorAnimation(CusorState.Wait);
+                                        GeneralMethods.CursorAnimation(CursorState.Wait);
                                     }
 
                                     // "No" skips only the file that already exists. New files are
@@ -286,7 +286,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         configName.Value = fileName;
                     }
 
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
 
                     string fileData = this.GenerateExportText(exportDialog.FileName);
 
@@ -295,7 +295,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     {
                         File.WriteAllText(exportDialog.FileName, fileData);
 
-                        GeneralMethods.CursorAnimation(CusorState.Normal);
+                        GeneralMethods.CursorAnimation(CursorState.Normal);
 
                         eventLog += this.mResourceManager.GetString("SUCCESS");
 
@@ -314,7 +314,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             catch (Exception x)
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
                 this.mConfigurationPlugin.Result(EnumLogLevel.Error, string.Empty, x, true);
                 this.mConfigurationPlugin.Result(EnumLogLevel.Error, this.mResourceManager.GetString("FAILED"), null, true);
             }
@@ -322,7 +322,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 // The cursor state is set again here, so it is applied whether export succeeds,
                 // fails or is cancelled.
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
             }
         }
 

@@ -23,7 +23,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.Busy);
+                GeneralMethods.CursorAnimation(CursorState.Busy);
                 List<uint> mSelectedIdList = new List<uint>();
                 foreach (var param in FieldList)
                 {
@@ -197,7 +197,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 mConfigurationPlugin.Result(EnumLogLevel.ERROR, mResourceManager.GetString("ERRMSG_LOAD_SAVED_CONFIG") + exception.Message, null, true);
                 return false;
             }
-            finally { GeneralMethods.CursorAnimation(CusorState.Ready); }
+            finally { GeneralMethods.CursorAnimation(CursorState.Ready); }
         }
     }
 }

@@ -193,9 +193,9 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         item.Value = "750";
                         // The cursor animation is hidden while the modal message box is shown and
                         // is restored afterwards.
-                        GeneralMethods.CursorAnimation(CusorState.Hide);
+                        GeneralMethods.CursorAnimation(CursorState.Hide);
                         RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), string.Format(mResourceManager.GetString("MSG_MCU_DELAY_RESET"),cmb_ConfigSet.SelectedItem), MessageBoxButton.OK, MessageBoxImage.Information);
-                        GeneralMethods.CursorAnimation(CusorState.Show);
+                        GeneralMethods.CursorAnimation(CursorState.Show);
                     }
                 }
             }

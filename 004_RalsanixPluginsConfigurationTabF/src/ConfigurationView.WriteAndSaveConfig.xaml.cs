@@ -92,7 +92,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // cursor is restored because nothing will run.
             if (fileData.Length > 4352)
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
                 result += mResourceManager.GetString("FAILED");
                 mConfigurationPlugin.Result(EnumLogLevel.Error, result, null, true);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_SIZE_OVERFLOW"), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -109,7 +109,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             bgConfigUpdate.RunWorkerAsync(fileData);
 
 
-            GeneralMethods.CursorAnimation(CusorState.Waiting);
+            GeneralMethods.CursorAnimation(CursorState.Waiting);
 
             pgBar = new ProgressBar
             {
@@ -121,7 +121,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // below once that has happened.
             pgBar.ShowDialog();
 
-            GeneralMethods.CursorAnimation(CusorState.Normal);
+            GeneralMethods.CursorAnimation(CursorState.Normal);
 
             // The pairing key is compared only after a successful upload on firmware that supports
             // Bluetooth pairing. A case-insensitive difference from the previous key warns the
@@ -146,7 +146,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             else if (isConfigSet)
             {
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 // This is cleared again before reconnecting so the flag reflects only the
                 // reconnect worker's run.
                 isConfigSet = false;
@@ -154,7 +154,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 bgReconnect.DoWork += BgReconnect_DoWork;
                 bgReconnect.RunWorkerCompleted += BgReconnect_RunWorkerCompleted;
                 bgReconnect.RunWorkerAsync();
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
 
                 pgBar = new ProgressBar
                 {
@@ -233,7 +233,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         }
                         else
                         {
-                            GeneralMethods.CursorAnimation(CusorState.Normal);
+                            GeneralMethods.CursorAnimation(CursorState.Normal);
                             // The last two characters of the collected list are dropped before it
                             // is logged.
                             mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_CONFIG_MISSING") + missingConfigs.ToString().Substring(0, missingConfigs.Length - 2), null, true);
@@ -242,7 +242,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     }
                     else
                     {
-                        GeneralMethods.CursorAnimation(CusorState.Normal);
+                        GeneralMethods.CursorAnimation(CursorState.Normal);
                         mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_DEFAULT_CONFIG_MISSING") + cmb_DefaultConfigSet.SelectedItem.ToString(), null, true);
                         RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("ERRMSG_DEFAULT_CONFIG_MISSING"), MessageBoxButton.OK, MessageBoxImage.Error);
                     }

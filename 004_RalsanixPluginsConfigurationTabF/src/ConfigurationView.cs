@@ -1275,7 +1275,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                 try
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
                     bool Isload = false;
                     // With a device attached and no configuration sets loaded yet, the sets are
                     // reset to the Default type; otherwise the parameters are loaded. Both paths
@@ -1321,7 +1321,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     // itself is logged separately above it.
                     load = false;
                     mConfigurationPlugin.Result(logLevel, message);
-                    GeneralMethods.CursorAnimation(CusorState.Normal);
+                    GeneralMethods.CursorAnimation(CursorState.Normal);
                 }
             }
             // This runs on every Loaded event, including the early-return-free repeat loads, so

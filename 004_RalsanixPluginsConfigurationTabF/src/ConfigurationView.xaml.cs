@@ -113,7 +113,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // not warn about a mismatch.
                         config.Value = configName;
                     }
-                    GeneralMethods.CursorAnimation(CusorState.WAIT);
+                    GeneralMethods.CursorAnimation(CursorState.WAIT);
                     if (SaveConfigurationKeys(sfd.FileName))
                     {
                         SetDefaultConfig(cmb_DefaultConfigSet.SelectedItem.ToString());
@@ -143,7 +143,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                GeneralMethods.CursorAnimation(CursorState.NORMAL);
             }
         }
 
@@ -173,7 +173,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                 if (System.Windows.Forms.DialogResult.OK == ofd.ShowDialog())
                 {
-                    GeneralMethods.CursorAnimation(CusorState.WAIT);
+                    GeneralMethods.CursorAnimation(CursorState.WAIT);
                     // The programs are copied from the folder of the chosen file before any config
                     // is parsed.
                     CopySeldelinPrograms(Path.GetDirectoryName(ofd.FileName));
@@ -253,7 +253,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             finally
             {
                 load = false;
-                GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                GeneralMethods.CursorAnimation(CursorState.NORMAL);
                 // addAll starts as null and is set to true only on success, and it is never set to
                 // false in this method. So this block never runs, and no failure entry is logged
                 // here for a cancelled dialog or an exception.
@@ -316,13 +316,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                 if (System.Windows.Forms.DialogResult.OK == sfd.ShowDialog())
                 {
-                    GeneralMethods.CursorAnimation(CusorState.WAIT);
+                    GeneralMethods.CursorAnimation(CursorState.WAIT);
 
                     SaveHexConfig(sfd.FileName);
                     strMessage += mResourceManager.GetString("SUCCESS");
                     logLevel = EnumLogLevel.DEBUG;
 
-                    GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                    GeneralMethods.CursorAnimation(CursorState.NORMAL);
 
                     RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("INFOMSG_FILE_SAVE_SUCCESS"),
                             MessageBoxButton.OK, MessageBoxImage.Information);
@@ -331,7 +331,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     strMessage += mResourceManager.GetString("FAILED");
                     logLevel = EnumLogLevel.ERROR;
-                    GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                    GeneralMethods.CursorAnimation(CursorState.NORMAL);
                 }
 
                 Environment.CurrentDirectory = oldPath;
@@ -341,7 +341,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 strMessage += mResourceManager.GetString("FAILED");
                 logLevel = EnumLogLevel.ERROR;
                 mConfigurationPlugin.Result(EnumLogLevel.ERROR, string.Empty, ex);
-                GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                GeneralMethods.CursorAnimation(CursorState.NORMAL);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("INFOMSG_FILE_SAVE_FAIL"),
                                 MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -362,7 +362,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CursorState.WAIT);
                 if (FieldList != null && FieldList.Count != 0)
                 {
                     bool? addAll = null;
@@ -398,7 +398,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                GeneralMethods.CursorAnimation(CursorState.NORMAL);
             }
         }
 
@@ -505,7 +505,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CursorState.WAIT);
 
                 // The sender is expected to be a CheckBox bound to a ConfigFieldsItem. Any other
                 // sender throws here, and the exception is logged below.
@@ -534,7 +534,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.NORMAL);
+                GeneralMethods.CursorAnimation(CursorState.NORMAL);
             }
         }
 

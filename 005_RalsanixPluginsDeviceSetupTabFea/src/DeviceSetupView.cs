@@ -185,7 +185,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
             {
                 string deviceInfo = ((RalsanixDevice)iDevice).Name + " " + ((RalsanixDevice)iDevice).SerialNumber + ";" + mResourceManager.GetString("MSG_WRITE_DEVICE_INFO") + ";";
 
-                GeneralMethods.CursorAnimation(CusorState.Wait);
+                GeneralMethods.CursorAnimation(CursorState.Wait);
 
                 // The flag is cleared before each background run and set only on success. Checking
                 // it after the modal dialog closes tells whether the step worked.
@@ -205,7 +205,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                 bgDeviceInfoUpdate.DoWork += this.BgDeviceInfoUpdate_DoWork;
                 bgDeviceInfoUpdate.RunWorkerCompleted += this.BgDeviceInfoUpdate_RunWorkerCompleted;
                 bgDeviceInfoUpdate.RunWorkerAsync(data);
-                GeneralMethods.CursorAnimation(CusorState.Wait);
+                GeneralMethods.CursorAnimation(CursorState.Wait);
                 pgBar = new ProgressBar
                 {
                     Owner = Application.Current.MainWindow,
@@ -214,7 +214,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                 // ShowDialog blocks here until a RunWorkerCompleted or DoWork handler closes
                 // pgBar. This makes the background work behave like a synchronous step.
                 pgBar.ShowDialog();
-                GeneralMethods.CursorAnimation(CusorState.Default);
+                GeneralMethods.CursorAnimation(CursorState.Default);
                 if (isDeviceInfoSet)
                 {
                     if (MessageBoxResult.No == RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("INFOMSG_UPLOAD_SUCCESS"), MessageBoxButton.YesNo, MessageBoxImage.Warning))
@@ -236,13 +236,13 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                         {
                             GeneralMethods.password = ConfigurationManager.AppSettings["MasterKeyOldFW"].ToString();
                         }
-                        GeneralMethods.CursorAnimation(CusorState.Wait);
+                        GeneralMethods.CursorAnimation(CursorState.Wait);
                         isDeviceInfoSet = false;
                         BackgroundWorker bgReconnect = new BackgroundWorker();
                         bgReconnect.DoWork += new DoWorkEventHandler(BgReconnect_DoWork);
                         bgReconnect.RunWorkerCompleted += this.BgReconnect_RunWorkerCompleted;
                         bgReconnect.RunWorkerAsync();
-                        GeneralMethods.CursorAnimation(CusorState.Wait);
+                        GeneralMethods.CursorAnimation(CursorState.Wait);
                         pgBar = new ProgressBar
                         {
                             Owner = Application.Current.MainWindow,
@@ -300,7 +300,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
             }
             else
             {
-                GeneralMethods.CursorAnimation(CusorState.Default);
+                GeneralMethods.CursorAnimation(CursorState.Default);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("INFOMSG_UPLOAD_FAIL"), MessageBoxButton.OK, MessageBoxImage.Error);
                 logLevel = EnumLogLevel.Error;
                 // The device's own message is logged only when it differs from the generic FAILED
@@ -376,20 +376,20 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                 mDeviceSetupPlugin.Result(EnumLogLevel.Error, strMessage);
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Default);
+                    GeneralMethods.CursorAnimation(CursorState.Default);
                     RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("DEVICE_CONNECTION_ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
                     // The wait cursor comes back after the message box, and RunWorkerCompleted
                     // restores the default cursor.
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
                 }));
                 return;
             }
 
             Dispatcher.Invoke(new Action(() =>
             {
-                GeneralMethods.CursorAnimation(CusorState.Default);
+                GeneralMethods.CursorAnimation(CursorState.Default);
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("DEVICE_CONNECTION_SUCCESS"), MessageBoxButton.OK, MessageBoxImage.Information);
-                GeneralMethods.CursorAnimation(CusorState.Wait);
+                GeneralMethods.CursorAnimation(CursorState.Wait);
             }));
         }
 
@@ -408,7 +408,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
                 pgBar.Close();
             }
             pgBar = null;
-            GeneralMethods.CursorAnimation(CusorState.Default);
+            GeneralMethods.CursorAnimation(CursorState.Default);
         }
 
         /// <summary>

@@ -520,11 +520,11 @@ namespace Ralsanix.Plugins.LoggerTabFeature
 
                     try
                     {
-                        GeneralMethods.CursorAnimation(CusorState.Waiting);
+                        GeneralMethods.CursorAnimation(CursorState.Waiting);
                         ExportStatToFile(System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss") + "_Count" + TotalizerDataList.Count.ToString() + ".csv"));
                         logLevel = EnumLogLevel.SUCCESS;
                         strMessage += mResourceManager.GetString("SUCCESS");
-                        GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                        GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                         RalsanixMessageBox.Show(
                             mResourceManager.GetString("MSG_HEADER"),
                             mResourceManager.GetString("MSG_EXPORT_STAT_SUCCESS"),
@@ -538,7 +538,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                             mResourceManager.GetString("MSG_HEADER"),
                             mResourceManager.GetString("MSG_EXPORT_STAT_ERR"),
                             MessageBoxButton.OK, MessageBoxImage.Error);
-                        GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                        GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                         mLoggerPlugin.Result(EnumLogLevel.FAIL, string.Empty, exception, true);
                     }
                     mLoggerPlugin.Result(logLevel, strMessage);
@@ -553,13 +553,13 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 mResourceManager.GetString("MSG_ERASE_STAT"),
                 MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 EnumLogLevel logLevel;
                 string strMessage = ((RalsanixDevice)mDevice).Name + " " + ((RalsanixDevice)mDevice).SerialNumber + ";" +
                     mResourceManager.GetString("ERASE_STAT_LABEL") + ";";
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 string password = GetPassword();
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 if (!string.IsNullOrEmpty(password))
                 {
                     string strErrorMsg;
@@ -571,7 +571,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                         lstSwitches.Items.Refresh();
                         logLevel = EnumLogLevel.SUCCESS;
                         strMessage += mResourceManager.GetString("SUCCESS");
-                        GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                        GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                         RalsanixMessageBox.Show(
                             mResourceManager.GetString("MSG_HEADER"),
                             mResourceManager.GetString("MSG_STAT_ERASE_SUCCESS"),
@@ -585,7 +585,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                         mLoggerPlugin.Result(logLevel, strMessage + strErrorMsg);
 
                         strMessage += mResourceManager.GetString("FAILED");
-                        GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                        GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                         RalsanixMessageBox.Show(
                             mResourceManager.GetString("MSG_HEADER"),
                             mResourceManager.GetString("MSG_ERASE_STAT_ERR"),
@@ -596,7 +596,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 {
                     logLevel = EnumLogLevel.FAIL;
                     strMessage += mResourceManager.GetString("FAILED") + ";" + mResourceManager.GetString("MSG_INVALID_PASSWORD");
-                    GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                    GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 }
                 mLoggerPlugin.Result(logLevel, strMessage);
             }
@@ -632,7 +632,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
 
         private void BtnGet_Click(object sender, RoutedEventArgs e)
         {
-            GeneralMethods.CursorAnimation(CusorState.Waiting);
+            GeneralMethods.CursorAnimation(CursorState.Waiting);
             EnumLogLevel logLevel;
             string strMessage = string.Empty;
 
@@ -683,7 +683,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             {
                 mLoggerPlugin.Result(logLevel, strMessage);
             }
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
         }
 
         private void BtnGetLog_Click(object sender, RoutedEventArgs e)
@@ -721,17 +721,17 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                mResourceManager.GetString("MSG_ERASE_LOG"),
                MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 string password = GetPassword();
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 if (!string.IsNullOrEmpty(password))
                 {
                     System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
                     worker.DoWork += new System.ComponentModel.DoWorkEventHandler(BgLogErase_DoWork);
                     worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(BgLogErase_RunWorkerCompleted);
                     worker.RunWorkerAsync(password);
-                    GeneralMethods.CursorAnimation(CusorState.Waiting);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
 
                     pgBar = new Common.Infrastructure.ProgressBar
                     {
@@ -742,7 +742,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 }
                 else
                 {
-                    GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                    GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                     mLoggerPlugin.Result(EnumLogLevel.FAIL,
                         ((RalsanixDevice)mDevice).Name + " " + ((RalsanixDevice)mDevice).SerialNumber + ";" +
                         mResourceManager.GetString("ERASE_LOG_LABEL") + ";" +
@@ -815,7 +815,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                         {
                             try
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                                GeneralMethods.CursorAnimation(CursorState.Waiting);
                                 if (GeneralMethods.IsSubDeviceMcuCanopen(ConfigDeviceType.Ocu)
                                     || GeneralMethods.IsSubDeviceMcuJ1939(ConfigDeviceType.Ocu)
                                     || GeneralMethods.DeviceType == ConfigDeviceType.Mobile)
@@ -853,7 +853,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                                 }
                                 logLevel = EnumLogLevel.SUCCESS;
                                 strMessage += mResourceManager.GetString("SUCCESS");
-                                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                                 RalsanixMessageBox.Show(
                                     mResourceManager.GetString("MSG_HEADER"),
                                     mResourceManager.GetString("MSG_EXPORT_SUCCESS"),
@@ -863,7 +863,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                             {
                                 logLevel = EnumLogLevel.FAIL;
                                 strMessage += mResourceManager.GetString("FAILED");
-                                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                                 RalsanixMessageBox.Show(
                                     mResourceManager.GetString("MSG_HEADER"),
                                     mResourceManager.GetString("MSG_EXPORT_ERR"),
@@ -877,7 +877,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                     {
                         logLevel = EnumLogLevel.FAIL;
                         strMessage += mResourceManager.GetString("FAILED");
-                        GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                        GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                         RalsanixMessageBox.Show(
                             mResourceManager.GetString("MSG_HEADER"),
                             mResourceManager.GetString("MSG_EXPORT_ERR"),
@@ -913,12 +913,12 @@ namespace Ralsanix.Plugins.LoggerTabFeature
 
             if (System.Windows.Forms.DialogResult.OK == openFileDialog.ShowDialog())
             {
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
                 worker.DoWork += new System.ComponentModel.DoWorkEventHandler(BgLogDownloadAll_DoWork);
                 worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(BgLogDownloadAll_RunWorkerCompleted);
                 worker.RunWorkerAsync(openFileDialog.FileName);
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
 
                 pgBar = new Ralsanix.Common.Infrastructure.ProgressBar
                 {
@@ -926,7 +926,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                     Message = mResourceManager.GetString("MSG_DOWNLOAD")
                 };
                 pgBar.ShowDialog();
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
 
                 // pgBar.ShowDialog returns only after the completed handler has closed it, so
                 // logDownload already holds the final outcome here.
@@ -1044,7 +1044,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         /// <returns></returns>
         private LoggerData GetMemoryStat()
         {
-            GeneralMethods.CursorAnimation(CusorState.Waiting);
+            GeneralMethods.CursorAnimation(CursorState.Waiting);
             EnumLogLevel logLevel;
             string strMessage = string.Empty;
             if (mDevice != null)
@@ -1092,7 +1092,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             {
                 mLoggerPlugin.Result(logLevel, strMessage);
             }
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
             return memInfo;
         }
 
@@ -1320,7 +1320,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         private void BgLogDownloadAll_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             pgBar.Close();
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
             pgBar = null;
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 
@@ -1330,7 +1330,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             {
                 if (System.Windows.Forms.DialogResult.OK == folderBrowserDialog.ShowDialog())
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Waiting);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
                     try
                     {
                         exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
@@ -1357,7 +1357,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             {
                 if (System.Windows.Forms.DialogResult.OK == folderBrowserDialog.ShowDialog())
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Waiting);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
                     try
                     {
                         exportPath = System.IO.Path.GetFullPath(folderBrowserDialog.SelectedPath + "\\Ralsanix_" + DateTime.Now.ToString("ddMMyy_hhmmss")
@@ -1460,7 +1460,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         private void BgLogDownload_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             progressBar.Close();
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
             // Success needs no worker exception and a result of exactly string.Empty. A null
             // result or any message counts as failure.
             logDownload = e.Error == null && e.Result != null && e.Result.Equals(string.Empty) ? true : false;
@@ -1492,7 +1492,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             EnumLogLevel logLevel;
             string strMessage = ((RalsanixDevice)mDevice).Name + " " + ((RalsanixDevice)mDevice).SerialNumber + ";" +
                 mResourceManager.GetString("ERASE_LOG_LABEL") + ";";
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
             if (e.Error == null && e.Result != null && e.Result.ToString().Equals(mResourceManager.GetString("SUCCESS")))
             {
                 LoggerEntryItems = new List<LoggerEntryItem>();
@@ -1519,7 +1519,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 strMessage += mResourceManager.GetString("FAILED");
                 // If the worker threw, its exception text is logged instead of the result.
                 mLoggerPlugin.Result(logLevel, strMessage + (e.Error != null ? e.Error.Message : Convert.ToString(e.Result)));
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 RalsanixMessageBox.Show(
                     mResourceManager.GetString("MSG_HEADER"),
                     mResourceManager.GetString("MSG_ERASE_LOG_ERR"),
@@ -1574,9 +1574,9 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             // Otherwise the result is empty, which other categories need in order to proceed.
             if (passworkReq || logCategory == LogCategory.Error || logCategory == LogCategory.Developer)
             {
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 password = GetPassword();
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
             }
 
             return password;
@@ -1607,7 +1607,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                 dataPager.ItemsSource = new ObservableCollection<object>(LoggerEntryItems);
                 lstLogEntry.Items.Refresh();
                 Size = 0;
-                GeneralMethods.CursorAnimation(CusorState.Waiting);
+                GeneralMethods.CursorAnimation(CursorState.Waiting);
                 EnumLogLevel logLevel = EnumLogLevel.SUCCESS;
                 string strMessage = ((RalsanixDevice)mDevice).Name + " " + ((RalsanixDevice)mDevice).SerialNumber + ";";
 
@@ -1701,7 +1701,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                         }
                         logDownload = true;
                     }
-                    GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                    GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                     if (logDownload == false)
                     {
                         logLevel = EnumLogLevel.FAIL;
@@ -1713,7 +1713,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                     }
                     mLoggerPlugin.Result(logLevel, strMessage);
                 }
-                GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+                GeneralMethods.CursorAnimation(CursorState.UnWaiting);
             }
         }
 
@@ -1722,7 +1722,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         /// </summary>
         private void GetLogInformations()
         {
-            GeneralMethods.CursorAnimation(CusorState.Waiting);
+            GeneralMethods.CursorAnimation(CursorState.Waiting);
             logDownload = false;
             LoggerEntryItems = new List<LoggerEntryItem>();
             dataPager.ItemsSource = new ObservableCollection<object>(LoggerEntryItems);
@@ -1799,7 +1799,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                     // from an earlier run cannot stop this download at once.
                     GeneralMethods.CancelProcessFlag = false;
                     worker.RunWorkerAsync(password);
-                    GeneralMethods.CursorAnimation(CusorState.Waiting);
+                    GeneralMethods.CursorAnimation(CursorState.Waiting);
 
                     progressBar = new Ralsanix.Common.Infrastructure.ProgressData(true)
                     {
@@ -1812,7 +1812,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                     progressBar.ShowDialog();
                 }
             }
-            GeneralMethods.CursorAnimation(CusorState.UnWaiting);
+            GeneralMethods.CursorAnimation(CursorState.UnWaiting);
 
             // logDownload is false from the start of this method, so a rejected password or a
             // skipped download also reports failure. The FilterLog reuse path sets it to true

@@ -106,7 +106,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
                     if (System.Windows.Forms.DialogResult.OK == dialog.ShowDialog())
                     {
-                        GeneralMethods.CursorAnimation(CusorState.WAIT);
+                        GeneralMethods.CursorAnimation(CursorState.WAIT);
                         //Validate & Generate records.
                         // The hex file is generated only after validation succeeds.
                         ValidationResult result = ValidatePRograms();
@@ -162,7 +162,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.ARROW);
+                GeneralMethods.CursorAnimation(CursorState.ARROW);
             }
         }
 
@@ -252,12 +252,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     LogExist = false;
                     return null;
                 }
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CursorState.WAIT);
 
                 var result = mValidateservice.ValidatePrograms();
                 var parserService = new Parser();
 
-                GeneralMethods.CursorAnimation(CusorState.ARROW);
+                GeneralMethods.CursorAnimation(CursorState.ARROW);
 
                 if (result != null)
                 {
@@ -612,7 +612,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.WAIT);
+                GeneralMethods.CursorAnimation(CursorState.WAIT);
                 SaveAllSimuTools();
                 var result = ValidatePRograms(); 
                 if (result != null && result.Isvalid)
@@ -639,7 +639,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 // The hash is taken of the exact encrypted text that is written to disk.
                 SimuGeneralMethods.LastSavedFileHash = SimuGeneralMethods.ComputeSHA256Hash(programs); 
                 File.WriteAllText(SimuGeneralMethods.CurrentProjectFile, programs);
-                GeneralMethods.CursorAnimation(CusorState.ARROW);
+                GeneralMethods.CursorAnimation(CursorState.ARROW);
                 mSimulatorPlugin.Result(EnumLogLevel.INFO, (string)mResourceManager.GetString("MSG_PROJECT_SAVED"));
                 return true;
             }
@@ -651,7 +651,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.ARROW);
+                GeneralMethods.CursorAnimation(CursorState.ARROW);
             }
         }
 
@@ -662,7 +662,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             if (string.IsNullOrEmpty(SimuGeneralMethods.CurrentProjectFile) || !File.Exists(SimuGeneralMethods.CurrentProjectFile) || ! SimuGeneralMethods.HasUnsavedChanges())
                 return MessageBoxResult.None;
 
-            GeneralMethods.CursorAnimation(CusorState.ARROW);
+            GeneralMethods.CursorAnimation(CursorState.ARROW);
             var isSave = RalsanixMessageBox.Show((string)mResourceManager.GetString("MSG_HEADER"), message, MessageBoxButton.YesNoCancel, Ralsanix.Common.Infrastructure.MessageBoxImage.Question, System.Windows.Application.Current.MainWindow);
             if (isSave == MessageBoxResult.Yes)
             {

@@ -129,11 +129,11 @@ namespace Ralsanix.Validator
         public bool GenerateRecords(Parser parser)
         {
             // The wait cursor is shown while function out-parameters are filled, then restored.
-            GeneralMethods.CursorAnimation(CusorState.Wait);
+            GeneralMethods.CursorAnimation(CursorState.Wait);
 
             parser.FillFunctionOutParameters();
 
-            GeneralMethods.CursorAnimation(CusorState.End);
+            GeneralMethods.CursorAnimation(CursorState.End);
 
             return parser.validationResult.Isvalid;
         }

@@ -25,8 +25,8 @@ namespace Ralsanix.Common.Infrastructure
 		BOOTLOADER = 0x2
 	}
 
-	public enum CusorState { Arrow = 0, Busy = 1, Wait = Busy, End = Arrow, Default = Arrow, Waiting = Busy, UnWaiting = Arrow,
-		Normal = Arrow, NORMAL = Arrow, Ready = Arrow, RETURN = Arrow, Hide = Arrow, WAIT = Busy, Wating = Busy, Show = Busy, ARROW = Arrow }
+	public enum CursorState { Arrow = 0, Busy = 1, Wait = Busy, End = Arrow, Default = Arrow, Waiting = Busy, UnWaiting = Arrow,
+		Normal = Arrow, NORMAL = Arrow, Ready = Arrow, RETURN = Arrow, Hide = Arrow, WAIT = Busy, Show = Busy, ARROW = Arrow }
 	/// <summary>
 	/// The explicit values keep each state's number fixed regardless of member order.
 	/// </summary>

@@ -78,13 +78,13 @@ namespace Ralsanix.Common.Infrastructure
         {            
             // Only raises the shared flag and restores the arrow cursor. The window stays open.
             GeneralMethods.CancelProcessFlag = true;
-            GeneralMethods.CursorAnimation(CusorState.Arrow);
+            GeneralMethods.CursorAnimation(CursorState.Arrow);
         }
 
         private void CancelBtn_MouseEnter(object sender, MouseEventArgs e)
         {
             // Shows the arrow while the pointer is over the button.
-            GeneralMethods.CursorAnimation(CusorState.Arrow);
+            GeneralMethods.CursorAnimation(CursorState.Arrow);
         }
 
         private void CancelBtn_MouseLeave(object sender, MouseEventArgs e)
@@ -92,9 +92,9 @@ namespace Ralsanix.Common.Infrastructure
             // The busy cursor returns only while work is unfinished and not cancelled. The
             // comparison is exact, so 99.9 still counts as unfinished.
             if (ProgressValue != 100d && !GeneralMethods.CancelProcessFlag)
-                GeneralMethods.CursorAnimation(CusorState.Busy);
+                GeneralMethods.CursorAnimation(CursorState.Busy);
             else
-                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                GeneralMethods.CursorAnimation(CursorState.Arrow);
         }
         #endregion
 

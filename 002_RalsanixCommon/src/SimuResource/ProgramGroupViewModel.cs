@@ -52,7 +52,7 @@ namespace Ralsanix.Common.SimuResource
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.Busy);
+                GeneralMethods.CursorAnimation(CursorState.Busy);
                 foreach (var program in SimuGeneralMethods.SimuPrograms)
                 {
                     ProgramViewModel childNode = new ProgramViewModel(program, this) { ChildSelectionPredicate = ChildSelectionPredicate };
@@ -66,7 +66,7 @@ namespace Ralsanix.Common.SimuResource
             }
             finally
             {
-                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                GeneralMethods.CursorAnimation(CursorState.Arrow);
             }
         }
     }

@@ -153,7 +153,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 {
                     // The busy cursor is always reset in the finally block, including after the
                     // early return on a failed check.
-                    GeneralMethods.CursorAnimation(CusorState.Busy);
+                    GeneralMethods.CursorAnimation(CursorState.Busy);
                     string fileContent = File.ReadAllText(Browse_SysVar_Filename);
                     var decryptedContent = EncoderDecoder.DecryptCipherTextToPlainText(fileContent);
 
@@ -234,7 +234,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 }
                 finally
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Ready);
+                    GeneralMethods.CursorAnimation(CursorState.Ready);
                 }
             }
         }

@@ -262,7 +262,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                             }
                             finally
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Default);
+                                GeneralMethods.CursorAnimation(CursorState.Default);
                             }
                         }
                         else

@@ -383,7 +383,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
 
                 try
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
                     // File reading, decryption and parsing run on a worker thread. Every message
                     // box and cursor change goes back through the Dispatcher. The cursor is set to
                     // Arrow before each prompt and back to Wait after it.
@@ -398,7 +398,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                GeneralMethods.CursorAnimation(CursorState.Arrow);
                                 RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("ERRMSG_DEVICE_TYPE_MISMATCH"), MessageBoxButton.OK, MessageBoxImage.Error, Application.Current.MainWindow);
                                 this.mSimulatorPlugin.Result(EnumLogLevel.errLog, this.mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), null, true);
                             });
@@ -416,7 +416,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                GeneralMethods.CursorAnimation(CursorState.Arrow);
                                 RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("WARN_MSG_SVAR_MISMATCH"), MessageBoxButton.OK, MessageBoxImage.Error, this);
                             });
                             return;
@@ -453,12 +453,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                                         // sees the updated values.
                                         if (!msgBoxRememberChoice)
                                         {
-                                            GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                            GeneralMethods.CursorAnimation(CursorState.Arrow);
                                             msgBoxResult = RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"),
                                                                           this.mResourceManager.GetString("TREE_NODE_VARIABLE") +" " + tempVar.Source + " " + this.mResourceManager.GetString("MSG_ALREADY_EXIST") + "\n" + this.mResourceManager.GetString("MSG_OVERRIDE"),
                                                                           MessageBoxButton.YesNo, MessageBoxImage.Question,
                                                                           this, out msgBoxRememberChoice, false, true);
-                                            GeneralMethods.CursorAnimation(CusorState.Wait);
+                                            GeneralMethods.CursorAnimation(CursorState.Wait);
                                         }
 
                                         if (msgBoxResult == MessageBoxResult.Yes)
@@ -503,7 +503,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 }
                 finally
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Arrow);
+                    GeneralMethods.CursorAnimation(CursorState.Arrow);
                     this.browseDialog = null;
                     // Clearing the file name also clears the read-only path box bound to it,
                     // whether the load succeeded or not.
@@ -627,7 +627,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
 
                 try
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
                     await Task.Run(() =>
                     {
                         fileContent = File.ReadAllText(Browse_Filename_Uvar);
@@ -637,7 +637,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                GeneralMethods.CursorAnimation(CursorState.Arrow);
                                 RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("ERRMSG_DEVICE_TYPE_UVAR_MISMATCH"), MessageBoxButton.OK, MessageBoxImage.Error, Application.Current.MainWindow);
                                 this.mSimulatorPlugin.Result(EnumLogLevel.errLog, this.mResourceManager.GetString("ERRMSG_FAIL_LOAD_USR_VAR"), null, true);
                             });
@@ -652,7 +652,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                GeneralMethods.CursorAnimation(CursorState.Arrow);
                                 RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("WARN_MSG_UVAR_MISMATCH"), MessageBoxButton.OK, MessageBoxImage.Error, this);
                             });
                             return;
@@ -662,7 +662,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                GeneralMethods.CursorAnimation(CursorState.Arrow);
                                 RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), this.mResourceManager.GetString("ERR_MSG_NOUVAR"), MessageBoxButton.OK, MessageBoxImage.Information, this);
                             });
                             return;
@@ -690,12 +690,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                                     {
                                         if (!msgBoxRememberChoice)
                                         {
-                                            GeneralMethods.CursorAnimation(CusorState.Arrow);
+                                            GeneralMethods.CursorAnimation(CursorState.Arrow);
                                             msgBoxResult = RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"),
                                                                           this.mResourceManager.GetString("TREE_NODE_VARIABLE") +" " + tempVar.Source + " " + this.mResourceManager.GetString("MSG_ALREADY_EXIST") + "\n" + this.mResourceManager.GetString("MSG_OVERRIDE"),
                                                                           MessageBoxButton.YesNo, MessageBoxImage.Question,
                                                                           this, out msgBoxRememberChoice, false, true);
-                                            GeneralMethods.CursorAnimation(CusorState.Wait);
+                                            GeneralMethods.CursorAnimation(CursorState.Wait);
                                         }
 
                                         if (msgBoxResult == MessageBoxResult.Yes)
@@ -735,7 +735,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 }
                 finally
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Arrow);
+                    GeneralMethods.CursorAnimation(CursorState.Arrow);
                     this.browseDialogUvar = null;
                     this.Browse_Filename_Uvar = null;
                 }
@@ -750,7 +750,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 this.Browse_Filename_Save_Uvar = this.saveFileDialog.FileName;
                 try
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Wait);
+                    GeneralMethods.CursorAnimation(CursorState.Wait);
                     var varList = SimuGeneralMethods.SimuVariables.ToList();
                     // Select's index is counted after the Where, so the saved indexes run 0, 1, 2
                     // over user variables only. For example, user variables stored at positions 2
@@ -779,7 +779,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                 }
                 finally
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Arrow);
+                    GeneralMethods.CursorAnimation(CursorState.Arrow);
                     this.saveFileDialog = null;
                     this.Browse_Filename_Save_Uvar = null;
                 }

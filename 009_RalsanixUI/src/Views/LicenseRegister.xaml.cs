@@ -204,7 +204,7 @@ namespace Ralsanix.UI.Views
 
                 if (System.Windows.Forms.DialogResult.OK == ofd.ShowDialog())
                 {
-                    GeneralMethods.CursorAnimation(CusorState.Busy);
+                    GeneralMethods.CursorAnimation(CursorState.Busy);
 
                     using (var sr = new StreamReader(ofd.FileName))
                     {
@@ -228,7 +228,7 @@ namespace Ralsanix.UI.Views
                             {
                                 WriteLicense(registerDeviceResponse.Data);
 
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                                 txtCompany.Content = CminCommon.EncoderDecoder.DecryptCipherTextToPlainText(registerDeviceResponse.Data.CompanyName);
                                 txtExpiryDate.Content = CminCommon.EncoderDecoder.DecryptCipherTextToPlainText(registerDeviceResponse.Data.ExpiryDate);
@@ -238,7 +238,7 @@ namespace Ralsanix.UI.Views
                             }
                             else
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                                 Controller.Log(EnumLogLevel.Error, mResourceManager.GetString("MSG_MAC_MISMATCH"), null, true);
                                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("MSG_MAC_MISMATCH"), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -247,7 +247,7 @@ namespace Ralsanix.UI.Views
                         }
                         else
                         {
-                            GeneralMethods.CursorAnimation(CusorState.Normal);
+                            GeneralMethods.CursorAnimation(CursorState.Normal);
 
                             //there is error message in the license file
                             if (registerDeviceResponse != null && !registerDeviceResponse.Success && !String.IsNullOrEmpty(registerDeviceResponse.Messages))
@@ -264,11 +264,11 @@ namespace Ralsanix.UI.Views
                     }
                 }
 
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
             }
             catch (Exception exc)
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                 Controller.Log(EnumLogLevel.Error, mResourceManager.GetString("MSG_LICENSE_FAIL"), null, true);
                 Controller.Log(EnumLogLevel.Error, String.Empty, exc);
@@ -298,7 +298,7 @@ namespace Ralsanix.UI.Views
         {
             try
             {
-                GeneralMethods.CursorAnimation(CusorState.Busy);
+                GeneralMethods.CursorAnimation(CursorState.Busy);
 
                 //create new http client object
                 using (HttpClient client = new HttpClient())
@@ -350,7 +350,7 @@ namespace Ralsanix.UI.Views
 
                                 WriteLicense(registerDeviceResponse);
 
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                                 txtCompany.Content = responseRoot.Data.CompanyName;
                                 txtExpiryDate.Content = responseRoot.Data.ExpiryDate;
@@ -359,7 +359,7 @@ namespace Ralsanix.UI.Views
                             }
                             else
                             {
-                                GeneralMethods.CursorAnimation(CusorState.Normal);
+                                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                                 Controller.Log(EnumLogLevel.Error, mResourceManager.GetString("MSG_LICENSE_FAIL") + responseRoot.Messages, null, true);
                                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), mResourceManager.GetString("MSG_LICENSE_FAIL"), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -370,7 +370,7 @@ namespace Ralsanix.UI.Views
             }
             catch (Exception exc)
             {
-                GeneralMethods.CursorAnimation(CusorState.Normal);
+                GeneralMethods.CursorAnimation(CursorState.Normal);
 
                 Controller.Log(EnumLogLevel.Error, mResourceManager.GetString("MSG_LICENSE_FAIL"), null, true);
                 Controller.Log(EnumLogLevel.Error, String.Empty, exc);
