@@ -25,24 +25,24 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         private readonly J1939 mJ1939;
         private List<string> lstErrorMessages;
 
-        private string mConfiguarationName;
+        private string mConfigurationName;
 
         #endregion
 
         #region Public Members
 		
-		public string ConfiguarationName
+		public string ConfigurationName
         {
-            get { return mConfiguarationName; }
+            get { return mConfigurationName; }
             set
             {
-                if (value == mConfiguarationName)
+                if (value == mConfigurationName)
                 {
                     return;
                 }
 
-                mConfiguarationName = value;
-                NotifyPropertyChange("ConfiguarationName");
+                mConfigurationName = value;
+                NotifyPropertyChange("ConfigurationName");
             }
         }
 
@@ -80,7 +80,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
             // Names are compared after ToUpper, so "Abc" and "ABC" count as duplicates. On a
             // duplicate the window stays open so another name can be entered.
-            if(mJ1939.Features.Any(x => x.Name.ToUpper().Equals(ConfiguarationName.ToUpper())))
+            if(mJ1939.Features.Any(x => x.Name.ToUpper().Equals(ConfigurationName.ToUpper())))
             {
                 RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"),
                         mResourceManager.GetString("MESSAGE_CONFIG_EXIST"),
@@ -90,7 +90,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 return;
             }
 
-            mJ1939.AddFeature(ConfiguarationName);
+            mJ1939.AddFeature(ConfigurationName);
             // The window closes only after the feature was added.
             Close();
         }

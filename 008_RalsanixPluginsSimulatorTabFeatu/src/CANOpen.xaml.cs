@@ -693,7 +693,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             communicationObjects.NMTStartupOptions = CreateNMTStartup(mResourceManager.GetString("STR_NMT_STARTUP_OPTIONS"), communicationObjects);
             communicationObjects.SYNC = CreateSYNC(mResourceManager.GetString("STR_SYNC"), communicationObjects);
             communicationObjects.HeartBeat = CreateHeartbeat(mResourceManager.GetString("STR_HEARTBEAT"), communicationObjects);
-            communicationObjects.Emergency = CreateEmeregency(mResourceManager.GetString("STR_EMERGENCY"), communicationObjects);
+            communicationObjects.Emergency = CreateEmergency(mResourceManager.GetString("STR_EMERGENCY"), communicationObjects);
             communicationObjects.Timestamp = CreateTimestamp(mResourceManager.GetString("STR_TIMESTAMP"), communicationObjects);
             feature.CommunicationObjects = communicationObjects;
             feature.TransmitPDOs = new TransmitPDOs(mResourceManager.GetString("STR_TRANSMIT_PDOS"), feature);
@@ -772,7 +772,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// <param name="name"></param>
         /// <param name="parent"></param>
         /// </summary>
-        public Emergency CreateEmeregency(string name, ICANOpenFeatureItem parent)
+        public Emergency CreateEmergency(string name, ICANOpenFeatureItem parent)
         {
             return new Emergency(name, parent)
             {

@@ -455,7 +455,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         public string GetDeviceDescriptionDeviceName(string identityNumber, string manufacturerCode, uint ecuInstance,
             uint functionInstance, uint function, uint vehicleSystem, uint vehicleSysInstance, uint industryGroup,
-            bool arbitaryAddressCapable)
+            bool arbitraryAddressCapable)
         {
             try
             {
@@ -482,7 +482,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 SetBits(ref nameBits, 49, 7, vehicleSystem);
                 SetBits(ref nameBits, 56, 4, vehicleSysInstance);
                 SetBits(ref nameBits, 60, 3, industryGroup);
-                SetBits(ref nameBits, 63, 1, (uint)(arbitaryAddressCapable ? 1 : 0));
+                SetBits(ref nameBits, 63, 1, (uint)(arbitraryAddressCapable ? 1 : 0));
 
                 byte[] deviceByte = new byte[8];
                 // BitArray.CopyTo packs bit 0 into the low bit of byte 0, which gives
@@ -796,7 +796,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
         }
 
-        private void AddConfiguartion_Click(object sender, RoutedEventArgs e)
+        private void AddConfiguration_Click(object sender, RoutedEventArgs e)
         {
             var addConfigurationWindow = new AddConfiguration(this);
             addConfigurationWindow.ShowDialog();

@@ -21,21 +21,21 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
     {
         #region Property Region
 
-        public bool EtherentEnabled
+        public bool EthernetEnabled
         {
-            get { return mEtherentEnabled; }
+            get { return mEthernetEnabled; }
 
             set
             {
                 // Equal values return early so bindings are not notified of a non-change. All
                 // flags below follow the same rule.
-                if (value == this.mEtherentEnabled)
+                if (value == this.mEthernetEnabled)
                 {
                     return;
                 }
 
-                this.mEtherentEnabled = value;
-                base.NotifyPropertyChange("EtherentEnabled");
+                this.mEthernetEnabled = value;
+                base.NotifyPropertyChange("EthernetEnabled");
             }
         }
 
@@ -256,7 +256,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 // The breakpoint list is rebuilt from the document colours, so the colours are the
                 // source of truth.
                 FillBreakPoints();
-                EnableDisableDebuggeMenu(2);
+                EnableDisableDebuggerMenu(2);
             }
         }
         #endregion Step-2
@@ -287,7 +287,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 }
             }
 
-            EnableDisableDebuggeMenu(7);
+            EnableDisableDebuggerMenu(7);
             SimuGeneralMethods.IsBreakPointDisable = false;
         }
         #endregion Step-3
@@ -327,7 +327,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 isSingleStep = false;
             }
 
-            EnableDisableDebuggeMenu(6);
+            EnableDisableDebuggerMenu(6);
         }
         #endregion Step-4
 
@@ -377,7 +377,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 // The list, the disable flag and finalbreakpoint are all reset, so no stale
                 // breakpoint affects the next scan.
                 breakpoints.Clear();
-                EnableDisableDebuggeMenu(5);
+                EnableDisableDebuggerMenu(5);
                 SimuGeneralMethods.IsBreakPointDisable = false;
                 finalbreakpoint = 0;
             }
@@ -868,7 +868,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// Enable or disable the debugger menu items.
         /// </summary>
         /// <param name="caseDebugger">The debugger menu case.</param>
-        public void EnableDisableDebuggeMenu(int caseDebugger)
+        public void EnableDisableDebuggerMenu(int caseDebugger)
         {
             // Case 1 is initial state, 2 after toggling a breakpoint, 4 a full refresh, 5 after
             // delete-all, 6 after disable-all and 7 after enable-all.

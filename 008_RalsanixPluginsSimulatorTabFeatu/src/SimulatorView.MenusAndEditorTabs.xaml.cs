@@ -40,7 +40,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 			// The flags are reset every time the submenu opens, so a device change is picked up at
 			// that moment.
 			CANBUSEnabled = true;
-			EtherentEnabled = true;
+			EthernetEnabled = true;
 			J1939Enabled = false;
 			CANOpenEnabled = false;
 			ProfinetEnabled = false;
@@ -64,7 +64,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 						case ConfigDeviceType.SAE_J1939:
 							//SAE
 							J1939Enabled = true;
-							EtherentEnabled = false;
+							EthernetEnabled = false;
 							break;
 						case ConfigDeviceType.PROFINET:
 							ProfinetEnabled = true;
@@ -77,7 +77,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 						case ConfigDeviceType.CANopen:
 						case ConfigDeviceType.Trio:
 							CANOpenEnabled = true;
-							EtherentEnabled = false;
+							EthernetEnabled = false;
 							break;
 					}
 				}
@@ -206,7 +206,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 			{
 				TeleFormat = GeneralMethods.mResourceManager.GetString("TELE_FORMAT_STANDARD_IR")
 			};
-			newFeature.ReceiveTegram = new ReceiveTegram(mResourceManager.GetString("STR_RECEIVE_TELEGRAM"), newFeature)
+			newFeature.ReceiveTegram = new ReceiveTelegram(mResourceManager.GetString("STR_RECEIVE_TELEGRAM"), newFeature)
 			{
 				TeleFormat = GeneralMethods.mResourceManager.GetString("TELE_FORMAT_STANDARD_IR")
 			};
@@ -362,7 +362,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 								Name = subNode.SelectSingleNode(strName).InnerText.Trim(),
 								Size = UInt16.Parse(subNode.SelectSingleNode(strSize).InnerText.Trim()),
 								Description = subNode.SelectSingleNode(strDescription).InnerText.Trim(),
-								DataType = GetDataTyeFromEnum(subNode.SelectSingleNode(strName).InnerText.Trim())
+								DataType = GetDataTypeFromName(subNode.SelectSingleNode(strName).InnerText.Trim())
 							});
 						}
 					}
@@ -391,7 +391,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 		/// <summary>
 		/// Names that are not VarDataType members map to UNDEFINED rather than throwing.
 		/// </summary>
-		private VarDataType GetDataTyeFromEnum(string name)
+		private VarDataType GetDataTypeFromName(string name)
 		{
 			VarDataType varDataType = VarDataType.UNDEFINED;
 			try
@@ -447,7 +447,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 								inputParam.Add(new Parameter
 								{
 									Name = param.SelectSingleNode(strName).InnerText.Trim(),
-									Type = this.GetDataTyeFromEnum(param.SelectSingleNode(strType).InnerText.Trim())
+									Type = this.GetDataTypeFromName(param.SelectSingleNode(strType).InnerText.Trim())
 								});
 							}
 
@@ -458,7 +458,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 								outputParam.Add(new Parameter
 								{
 									Name = param.SelectSingleNode(strName).InnerText.Trim(),
-									Type = this.GetDataTyeFromEnum(param.SelectSingleNode(strType).InnerText.Trim())
+									Type = this.GetDataTypeFromName(param.SelectSingleNode(strType).InnerText.Trim())
 								});
 							}
 

@@ -35,7 +35,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 		bool firstCycle = true;
 		private List<KeyValuePair<ushort, ushort>> singleStepData = new List<KeyValuePair<ushort, ushort>>();
 
-		private bool mEtherentEnabled = true;
+		private bool mEthernetEnabled = true;
 		private bool mCanbusEnabled = true;
 
 		private readonly MenuItem    smAdd          = new MenuItem();
@@ -51,7 +51,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
 		private readonly List<TabItem> openTabs           = new List<TabItem>();
 		private readonly List<string>  watchVariables     = new List<string>();
-		private readonly List<string>  debbuggerVariables = new List<string>();
+		private readonly List<string>  debuggerVariables = new List<string>();
 		private List<VariableItem>     activeWatchVariables = new List<VariableItem>();
 
 		private bool mProjectLoad       = true;
@@ -848,12 +848,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 					foreach (var param in fb.OutputParam)
 					{
 						var txt = $"{item.Source}.{param.Name}";
-						debbuggerVariables.Add(txt);
+						debuggerVariables.Add(txt);
 					}
 				}
 				else
 				{
-					debbuggerVariables.Add(item.Source);
+					debuggerVariables.Add(item.Source);
 				}
 			}
 		}
@@ -864,13 +864,13 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
 			// The list is filled only while it is empty, so variables added later do not appear
 			// until it is cleared.
-			if (debbuggerVariables == null || debbuggerVariables.Count == 0)
+			if (debuggerVariables == null || debuggerVariables.Count == 0)
 			{
 				FillWatchVariables();
 			}
 
 			varCombo.IsDropDownOpen = false;
-			varCombo.ItemsSource    = debbuggerVariables;
+			varCombo.ItemsSource    = debuggerVariables;
 		}
 
 		/// <summary>

@@ -118,7 +118,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 }
                 if (e.Key == Key.F7)
                 {
-                    BtnValidateSyntaxt_Click(null, null);
+                    BtnValidateSyntax_Click(null, null);
                 }
                 if (e.Key == Key.F11 && IsFromDebugger)
                 {
@@ -516,7 +516,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     CycleRunDebug = false;
                     ContinueRun();
                 }
-                EnableDisableDebuggeMenu(3);
+                EnableDisableDebuggerMenu(3);
             }
         }
         private void ContinueRun()
@@ -569,7 +569,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 // Programs are validated first, and hex is generated only for valid programs. A
                 // failed generation shows its errors and stops here.
-                ValidationResult validationResult = ValidatePRograms(false);
+                ValidationResult validationResult = ValidatePrograms(false);
                 if (validationResult != null && validationResult.Isvalid)
                 {
                     validationResult = mValidateservice.GenerateHex("");
@@ -650,7 +650,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     LogExist = true;
                 }
 
-                EnableDisableDebuggeMenu(1);
+                EnableDisableDebuggerMenu(1);
             }
             catch (Exception ex)
             {

@@ -109,7 +109,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         GeneralMethods.CursorAnimation(CursorState.WAIT);
                         //Validate & Generate records.
                         // The hex file is generated only after validation succeeds.
-                        ValidationResult result = ValidatePRograms();
+                        ValidationResult result = ValidatePrograms();
                         if (result != null && result.Isvalid)
                         {
                             result = mValidateservice.GenerateHex(dialog.FileName);
@@ -166,11 +166,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }
         }
 
-        private void BtnValidateSyntaxt_Click(object sender, RoutedEventArgs e)
+        private void BtnValidateSyntax_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                ValidationResult result = ValidatePRograms(true);
+                ValidationResult result = ValidatePrograms(true);
                 if (result != null && result.Isvalid)
                 {
                     // GenerateHex is called with an empty file name. Generation errors are shown
@@ -192,7 +192,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// <summary>
         /// Validate programs
         /// </summary>
-        private ValidationResult ValidatePRograms(bool emptyProgramWarning = false)
+        private ValidationResult ValidatePrograms(bool emptyProgramWarning = false)
         {
             // The programs are validated from the project, also when their tabs were closed.
             OpenTabsIfNot();
@@ -574,17 +574,17 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         {
             if (tabDynamic.SelectedItem != null)
             {
-                var opendTab = FindRichTextBox(tabDynamic.SelectedItem as TabItem);
+                var openedTab = FindRichTextBox(tabDynamic.SelectedItem as TabItem);
                 var program = SimuGeneralMethods.SimuPrograms?.FirstOrDefault(x => x.Name.Equals((tabDynamic.SelectedItem as TabItem)?.Header?.ToString()));
                 if (program.Document != null)
                 {
-                    opendTab.Document = program.Document;
+                    openedTab.Document = program.Document;
                 }
                 else
                 {
                     // When the program has no stored document, the editor is cleared so the
                     // previous tab's text does not remain.
-                    opendTab.Document.Blocks.Clear();
+                    openedTab.Document.Blocks.Clear();
                 }
             }
         }
@@ -614,7 +614,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             {
                 GeneralMethods.CursorAnimation(CursorState.WAIT);
                 SaveAllSimuTools();
-                var result = ValidatePRograms(); 
+                var result = ValidatePrograms(); 
                 if (result != null && result.Isvalid)
                 {
                     result = mValidateservice.GenerateHex(string.Empty);

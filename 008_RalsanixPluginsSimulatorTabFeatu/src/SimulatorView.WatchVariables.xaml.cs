@@ -35,7 +35,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 if (string.IsNullOrWhiteSpace(comboBox.Text))
                 {
                     comboBox.IsDropDownOpen = false;
-                    comboBox.ItemsSource = debbuggerVariables;
+                    comboBox.ItemsSource = debuggerVariables;
                 }
                 else
                 {
@@ -43,7 +43,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     // The caret is moved to the end because opening the drop-down can select the
                     // typed text, and the next keystroke would replace it.
                     textBox.Select(textBox.Text.Length, 0);
-                    comboBox.ItemsSource = debbuggerVariables
+                    comboBox.ItemsSource = debuggerVariables
                        .Where(variable => variable.ToLower().StartsWith(comboBox.Text.ToLower()))
                        .ToList();
                     // The drop-down closes when no name matches, so an empty list is never left
@@ -142,7 +142,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                                         DisplayValue = null
                                     });
                                     watchVariables.Add(variable);
-                                    debbuggerVariables.Remove(variable);
+                                    debuggerVariables.Remove(variable);
                                     result = true;
                                 }
                             }
@@ -165,7 +165,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                             DisplayValue = selectedVariable.DisplayValue,
                         });
                         watchVariables.Add(variable);
-                        debbuggerVariables.Remove(variable);
+                        debuggerVariables.Remove(variable);
                         result = true;
                     }
                 }
@@ -206,7 +206,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                                     // list before the row is overwritten. This keeps it selectable
                                     // again.
                                     watchVariables.Remove(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
-                                    debbuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
+                                    debuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
                                     activeWatchVariables[dgWatchVariable.SelectedIndex] = new VariableItem
                                     {
                                         Source = function.Source + "." + op.Name,
@@ -222,7 +222,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                                         DisplayValue = null
                                     };
                                     watchVariables.Add(variable);
-                                    debbuggerVariables.Remove(variable);
+                                    debuggerVariables.Remove(variable);
                                     result = true;
                                 }
                             }
@@ -233,7 +233,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         // The old row name must be read before the row is overwritten. After that
                         // the index points to the new item.
                         watchVariables.Remove(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
-                        debbuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
+                        debuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
                         activeWatchVariables[dgWatchVariable.SelectedIndex] = new VariableItem
                         {
                             Source = selectedVariable.Source,
@@ -249,7 +249,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                             DisplayValue = selectedVariable.DisplayValue,
                         };
                         watchVariables.Add(variable);
-                        debbuggerVariables.Remove(variable);
+                        debuggerVariables.Remove(variable);
                         result = true;
                     }
                 }
@@ -423,7 +423,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     // Return commits typed text only when it names an unwatched debugger variable.
                     // Setting SelectedItem raises SelectionChanged, which does the add or replace.
                     // Any other text is reset to the row's current name.
-                    if (!string.IsNullOrEmpty(keyVariable) && debbuggerVariables.Contains(keyVariable))
+                    if (!string.IsNullOrEmpty(keyVariable) && debuggerVariables.Contains(keyVariable))
                     {
                         comboBox.SelectedItem = keyVariable;
                     }
@@ -437,10 +437,10 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     // Delete moves the row's name back to the debugger list and takes it off the
                     // watch list before the row is removed. RemoveAt last keeps SelectedIndex
                     // pointing at the same row for the two reads before it.
-                    debbuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
+                    debuggerVariables.Add(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
                     watchVariables.Remove(activeWatchVariables[dgWatchVariable.SelectedIndex].Source);
                     activeWatchVariables.RemoveAt(dgWatchVariable.SelectedIndex);
-                    comboBox.ItemsSource = debbuggerVariables;
+                    comboBox.ItemsSource = debuggerVariables;
                     dgWatchVariable.ItemsSource = new ObservableCollection<VariableItem>(activeWatchVariables);
                 }
             }
@@ -477,7 +477,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                     {
                         // The debugger list is emptied along with the watch lists, so names are
                         // not handed back for selection here.
-                        debbuggerVariables.Clear();
+                        debuggerVariables.Clear();
                         watchVariables.Clear();
                         activeWatchVariables.Clear();
                         dgWatchVariable.ItemsSource = new ObservableCollection<VariableItem>(activeWatchVariables);

@@ -185,7 +185,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                         {
                             // A failed validation, or a null result, only marks the log as present
                             // and returns. No simulation state is set in that case.
-                            var programList = ValidatePRograms(false);
+                            var programList = ValidatePrograms(false);
                             if (programList != null && programList.Isvalid)
                             {
                                 SimuGeneralMethods.IsSimulationStart = true;
@@ -498,8 +498,8 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             }),
                DispatcherPriority.Send);
             // The debug menu is set to state 4 after a stop. The meaning of the value is defined
-            // in EnableDisableDebuggeMenu.
-            EnableDisableDebuggeMenu(4);
+            // in EnableDisableDebuggerMenu.
+            EnableDisableDebuggerMenu(4);
             IsSingleStepClick = false;
             SimuContinueDebug = false;
             tabDynamic.SelectedIndex = 1;

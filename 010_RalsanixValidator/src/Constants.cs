@@ -24,7 +24,7 @@ namespace Ralsanix.Validator
         public const string MINUS = "-";
         public const string PLUS = "+";
         public const string MOD = "MOD";
-        public const string DEVIDE = "/";
+        public const string DIVIDE = "/";
         public const string MULTIPLY = "*";
 
         public const string NOT = "NOT";
@@ -85,7 +85,7 @@ namespace Ralsanix.Validator
         ET_COMPARISON = 3, // 3 is are more than 1 bits. inside if statement we are using aggregator.
         ET_LOGICAL = 4, // 0b00000100
         ET_SHIFT_ROTATION = 5, // 0b00000101
-        ET_TYPE_CONVERTSION = 6, // 0b00000110
+        ET_TYPE_CONVERSION = 6, // 0b00000110
         ET_Other = 7, //0b00000111
         ET_BIT = 7, // 0b00000111
         ET_TIMEVALUE = 8, // 0b00001000

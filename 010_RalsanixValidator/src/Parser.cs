@@ -430,7 +430,7 @@ namespace Ralsanix.Validator
                 bool IsValidOperation = false;
                 List<string> logicOp1 =
                     SimuGeneralMethods.SimuOperators.Where(x => x.OperatorType == OperatorType.BooleanOperator).Select(x => x.Name).ToList();
-                List<string> arithMetiOp =
+                List<string> arithmeticOps =
                   SimuGeneralMethods.SimuOperators.Where(x => x.OperatorType == OperatorType.HomogeneousOperator).Select(x => x.Name).ToList();
 
                 List<string> excludeAssignLOp = SimuGeneralMethods.SimuOperators.Where(x => x.OperatorType == OperatorType.ComparisonOperator && x.Name != ":=").Select(x => x.Name).ToList();
@@ -448,35 +448,35 @@ namespace Ralsanix.Validator
                         }
                     }
                 }
-                Operand asignOperand = null;
+                Operand assignOperand = null;
                 ArrayList cloneArrExpr = new ArrayList(arrExpr);
-                bool hasOnlyAssgnOp = false;
+                bool hasOnlyAssignOp = false;
                 // Needs at least two entries to look at the final operand and operator pair.
                 if (!IsValidOperation && arrExpr.Count - 2 >= 0)
                 {
 
                     var lastelement = arrExpr[arrExpr.Count - 1];
                     var secondLastElement = arrExpr[arrExpr.Count - 2];
-                    if (lastelement is Operator && arithMetiOp.Any(x => x.Equals(((Operator)lastelement).Value)) && secondLastElement is Operand)
+                    if (lastelement is Operator && arithmeticOps.Any(x => x.Equals(((Operator)lastelement).Value)) && secondLastElement is Operand)
                     {
                         if ((((Operand)secondLastElement).Category == OperandCategory.Variable) || ((Operand)secondLastElement).Category == OperandCategory.Argument)
                         {
                             // The final operand is removed from the copy so that the type check
                             // below compares only the other operands against it.
                             cloneArrExpr.RemoveRange(arrExpr.Count - 2, 2);
-                            asignOperand = (Operand)secondLastElement;
-                            hasOnlyAssgnOp = true;
+                            assignOperand = (Operand)secondLastElement;
+                            hasOnlyAssignOp = true;
                         }
                     }
                 }
-                if (!hasOnlyAssgnOp)
+                if (!hasOnlyAssignOp)
                 {
                     return false;
                 }
                 // Check for Const with Const equation
-                bool isConstandConstEquaiton = true;
+                bool isConstAndConstEquation = true;
                 List<Operand> opArrExpr = new List<Operand>();
-                if (hasOnlyAssgnOp)
+                if (hasOnlyAssignOp)
                 {
                     foreach (var item in cloneArrExpr)
                     {
@@ -485,18 +485,18 @@ namespace Ralsanix.Validator
                             if (((Operand)item).Category == OperandCategory.Variable || ((Operand)item).Category == OperandCategory.Argument)
                             {
                                 opArrExpr.Add((Operand)item);
-                                isConstandConstEquaiton = false;
+                                isConstAndConstEquation = false;
                             }
                         }
                     }
                 }
                 // The expression still qualifies when it has variables, as long as all of them
                 // already share the target type.
-                if (!isConstandConstEquaiton && opArrExpr.All(x => x.OperandType == asignOperand.OperandType))
+                if (!isConstAndConstEquation && opArrExpr.All(x => x.OperandType == assignOperand.OperandType))
                 {
-                    isConstandConstEquaiton = true;
+                    isConstAndConstEquation = true;
                 }
-                if (isConstandConstEquaiton)
+                if (isConstAndConstEquation)
                 {
                     foreach (var item in arrExpr)
                     {
@@ -508,7 +508,7 @@ namespace Ralsanix.Validator
                             // itself. The conversion therefore stays inside arrExpr even though
                             // the local variable is discarded. A constant that is out of range
                             // adds an error message.
-                            Operand clone = ChangeTypeTo(ref operand, asignOperand, ref validationResult);
+                            Operand clone = ChangeTypeTo(ref operand, assignOperand, ref validationResult);
                             if (clone != null)
                             {
                                 operand = clone;
@@ -527,7 +527,7 @@ namespace Ralsanix.Validator
             return false;
         }
 
-        private void RearrangeExpressionForPositivieNegativeRules(ref ArrayList arrFinalExpr)
+        private void RearrangeExpressionForPositiveNegativeRules(ref ArrayList arrFinalExpr)
         {
 
         }
@@ -575,7 +575,7 @@ namespace Ralsanix.Validator
                 // per-operator retyping below is skipped.
                 bool reevaluateConstOperand = ReevaluateConstOperand(ref arrExpr);
 
-                RearrangeExpressionForPositivieNegativeRules(ref arrExpr);
+                RearrangeExpressionForPositiveNegativeRules(ref arrExpr);
 
                 var stack = new Stack();
                 int nIndex = 0;

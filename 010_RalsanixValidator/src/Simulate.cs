@@ -227,7 +227,7 @@ namespace Ralsanix.Validator
         private static void SimUnlockDelegate()
         {
         }
-        public static event ValueChangedEventHandler OnLogRecieved;
+        public static event ValueChangedEventHandler OnLogReceived;
         private static void SimDbgLogDelegate(uint id, ushort line, ref SeldelinLogParams logParam,string str, bool fConst)
         {
             // Empty messages are dropped. Each message is prefixed with the level text from the
@@ -239,9 +239,9 @@ namespace Ralsanix.Validator
                 // SimulateLogs is created only at the start of a run or build. A callback before
                 // that would hit a null list.
                 SimulateLogs.Add(str);
-                if (OnLogRecieved != null)
+                if (OnLogReceived != null)
                 {
-                    OnLogRecieved?.Invoke(str);
+                    OnLogReceived?.Invoke(str);
                 }
             }
         }
@@ -252,9 +252,9 @@ namespace Ralsanix.Validator
             {
                 str = mResourceManager.GetString("LOG_INFO") + id.ToString() + " : " + line.ToString() + " : " + fConst.ToString() + " : " + str.TrimStart('\n').TrimEnd('\n').TrimStart('\t');
                 SimulateLogs.Add(str);
-                if (OnLogRecieved != null)
+                if (OnLogReceived != null)
                 {
-                    OnLogRecieved?.Invoke(str);
+                    OnLogReceived?.Invoke(str);
                 }
             }
         }
@@ -265,9 +265,9 @@ namespace Ralsanix.Validator
             {
                 str = mResourceManager.GetString("LOG_WARN") + id.ToString() + " : " + line.ToString() + " : " + fConst.ToString() + " : " + str.TrimStart('\n').TrimEnd('\n').TrimStart('\t');
                 SimulateLogs.Add(str);
-                if (OnLogRecieved != null)
+                if (OnLogReceived != null)
                 {
-                    OnLogRecieved?.Invoke(str);
+                    OnLogReceived?.Invoke(str);
                 }
             }
         }
@@ -278,7 +278,7 @@ namespace Ralsanix.Validator
             {
                 str = mResourceManager.GetString("LOG_ERROR") + id.ToString() + " : " + line.ToString() + " : " + fConst.ToString() + " : " + str.TrimStart('\n').TrimEnd('\n').TrimStart('\t');
                 SimulateLogs.Add(str);
-                OnLogRecieved?.Invoke(str);
+                OnLogReceived?.Invoke(str);
             }
         }
 
@@ -429,7 +429,7 @@ namespace Ralsanix.Validator
                 validationResult.ErrorMessages.Add(string.Format(mResourceManager.GetString("ERROR_SIMULATE"), res.ToString()));
             }
             // Logs collected during the run are attached only at the end. Live listeners get them
-            // through OnLogRecieved.
+            // through OnLogReceived.
             validationResult.SimulateLogMessage.AddRange(SimulateLogs);
             return validationResult;
         }

@@ -82,8 +82,8 @@ namespace Ralsanix.Common.SimuResource
             }
         }
 
-        ReceiveTegram mReceiveTegram;
-        public ReceiveTegram ReceiveTegram
+        ReceiveTelegram mReceiveTegram;
+        public ReceiveTelegram ReceiveTegram
         {
             get { return mReceiveTegram; }
             set
@@ -109,13 +109,13 @@ namespace Ralsanix.Common.SimuResource
         public Object Clone()
         {
             TransmitTelegram transmitTelegramClone = (TransmitTelegram)this.TransmitTelegram?.Clone();
-            ReceiveTegram receiveTegramClone = (ReceiveTegram)this.ReceiveTegram?.Clone();
+            ReceiveTelegram receiveTelegramClone = (ReceiveTelegram)this.ReceiveTegram?.Clone();
 
             return new RFTeleMappingFeature(this.Name)
             {
                 TransmitTelegram = transmitTelegramClone,
-                ReceiveTegram = receiveTegramClone,
-                FeatureItems = new ObservableCollection<IRFTeleMappingFeatureItem>(new IRFTeleMappingFeatureItem[] { transmitTelegramClone, receiveTegramClone }.Where(i => i != null)),
+                ReceiveTegram = receiveTelegramClone,
+                FeatureItems = new ObservableCollection<IRFTeleMappingFeatureItem>(new IRFTeleMappingFeatureItem[] { transmitTelegramClone, receiveTelegramClone }.Where(i => i != null)),
                 RecordBytes = new List<byte>(this.RecordBytes)
             };
         }

@@ -117,9 +117,9 @@ namespace Ralsanix.Common.SimuResource
     /// Receive counterpart of TransmitTelegram; the layout is identical and only the identifier
     /// differs.
     /// </summary>
-    public class ReceiveTegram : BaseEntity, IRFTeleMappingFeatureItem
+    public class ReceiveTelegram : BaseEntity, IRFTeleMappingFeatureItem
     {
-        public delegate void DataUI(ReceiveTegram data);
+        public delegate void DataUI(ReceiveTelegram data);
         public event DataUI ShowPage;
 
         #region Properties
@@ -164,7 +164,7 @@ namespace Ralsanix.Common.SimuResource
         [JsonIgnore] public RFTeleMappingFeature Parent { get; set; }
         #endregion
 
-        public ReceiveTegram(string name, RFTeleMappingFeature parent)
+        public ReceiveTelegram(string name, RFTeleMappingFeature parent)
         {
             Name = name;
             Parent = parent;
@@ -176,7 +176,7 @@ namespace Ralsanix.Common.SimuResource
             List<TeleVar> teleVars = new List<TeleVar>();
             if (TeleVars.Count() > 0)
                 teleVars = TeleVars.Select(teleVar => (TeleVar)teleVar.Clone()).ToList();
-            ReceiveTegram telegram = new ReceiveTegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
+            ReceiveTelegram telegram = new ReceiveTelegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
             return telegram;
         }
 

@@ -495,7 +495,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                     List<VariableReference> referenceVariables = Variable.GetVariableReferences(updatedVar.Source, out hasReference);
                     if (hasReference)
                     {
-                        string message = Variable.BuildReferncesMessage(referenceVariables, mResourceManager);
+                        string message = Variable.BuildReferencesMessage(referenceVariables, mResourceManager);
                         if (RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), message, MessageBoxButton.YesNo, MessageBoxImage.Question, this) == MessageBoxResult.Yes)
                             Variable.RemoveAllReferences(referenceVariables);
                         else

@@ -27,7 +27,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             InitializeComponent();
             LogText.Document = new FlowDocument();
             Loaded += SimulatorLogView_Loaded;
-            Closed += (s, e) => Simulate.OnLogRecieved -= Simulate_OnLogReceived;
+            Closed += (s, e) => Simulate.OnLogReceived -= Simulate_OnLogReceived;
 
         }
 
@@ -67,7 +67,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
         private void SimulatorLogView_Loaded(object sender, RoutedEventArgs e)
         {
             this.MouseDown += SimulatorSetting_MouseDown;            
-            Simulate.OnLogRecieved += Simulate_OnLogReceived;
+            Simulate.OnLogReceived += Simulate_OnLogReceived;
             OnLoadLogWindow?.Invoke(null);
         }
 

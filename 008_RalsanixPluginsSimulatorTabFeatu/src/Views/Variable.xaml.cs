@@ -249,7 +249,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
                     // GetVariableReferences. When there are any, the prompt lists them instead of
                     // the plain question.
                     List<VariableReference> varRefs = GetVariableReferences(variableItem.Source, out hasRefs);
-                    string deleteMsg = hasRefs ? BuildReferncesMessage(varRefs, this.mResourceManager) : this.mResourceManager.GetString("QUE_DELETE_VAR");
+                    string deleteMsg = hasRefs ? BuildReferencesMessage(varRefs, this.mResourceManager) : this.mResourceManager.GetString("QUE_DELETE_VAR");
                     if (RalsanixMessageBox.Show(this.mResourceManager.GetString("MSG_HEADER"), deleteMsg, MessageBoxButton.YesNo, MessageBoxImage.Question, this) == MessageBoxResult.Yes)
                     {
                         // References are removed before the variable, and only after the user
@@ -786,7 +786,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             }
         }
 
-        public static string BuildReferncesMessage(List<VariableReference> varRefs, ResourceManager resourceManager)
+        public static string BuildReferencesMessage(List<VariableReference> varRefs, ResourceManager resourceManager)
         {
             // At most five paths are listed, and a missing path shows as an empty line. With 8
             // references, 5 paths are shown and the "more" line reports 3.

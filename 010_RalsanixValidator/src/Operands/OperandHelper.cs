@@ -275,7 +275,7 @@ namespace Ralsanix.Validator.Operands
                     validationResult.Isvalid = false;
                     return false;
                 }
-                else if (Operator.Value.Equals(Constants.MULTIPLY) || Operator.Value.Equals(Constants.DEVIDE))
+                else if (Operator.Value.Equals(Constants.MULTIPLY) || Operator.Value.Equals(Constants.DIVIDE))
                 {
                     if (((Operand)rhs).OperandType == VarDataType.WORD ||
                         ((Operand)rhs).OperandType == VarDataType.BYTE ||

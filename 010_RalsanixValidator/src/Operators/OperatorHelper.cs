@@ -33,11 +33,11 @@ namespace Ralsanix.Validator.Operators
         static readonly (ExpressionType Type, string[] Operators)[] OperatorGroups =
         {
             (ExpressionType.ET_ASSIGNMENT, new[] { Constants.ASSIGN }),
-            (ExpressionType.ET_ARITHMETIC, new[] { Constants.PLUS, Constants.MINUS, Constants.MULTIPLY, Constants.DEVIDE, Constants.MOD }),
+            (ExpressionType.ET_ARITHMETIC, new[] { Constants.PLUS, Constants.MINUS, Constants.MULTIPLY, Constants.DIVIDE, Constants.MOD }),
             (ExpressionType.ET_COMPARISON, new[] { Constants.NOT_EQUALS, Constants.EQUALS, Constants.LESSTHAN, Constants.LESSTHAN_EQUAL, Constants.GREATERTHAN, Constants.GREATERTHAN_EQUALS }),
             (ExpressionType.ET_LOGICAL, new[] { Constants.OR, Constants.XOR, Constants.AND, Constants.NOT }),
             (ExpressionType.ET_SHIFT_ROTATION, new[] { Constants.SHL, Constants.SHR, Constants.ROL, Constants.ROR }),
-            (ExpressionType.ET_TYPE_CONVERTSION, new[] { Constants.ANY_BOOL, Constants.ANY_USINT, Constants.ANY_BYTE, Constants.ANY_UINT, Constants.ANY_WORD, Constants.ANY_UDINT, Constants.ANY_DWORD, Constants.ANY_SINT, Constants.ANY_INT, Constants.ANY_DINT }),
+            (ExpressionType.ET_TYPE_CONVERSION, new[] { Constants.ANY_BOOL, Constants.ANY_USINT, Constants.ANY_BYTE, Constants.ANY_UINT, Constants.ANY_WORD, Constants.ANY_UDINT, Constants.ANY_DWORD, Constants.ANY_SINT, Constants.ANY_INT, Constants.ANY_DINT }),
             (ExpressionType.ET_BIT, new[] { Constants.Dot }),
             (ExpressionType.ET_CONDITIONAL, new[] { Constants.IF, Constants.ELSE, Constants.ELSIF, Constants.END_IF }),
         };
@@ -92,7 +92,7 @@ namespace Ralsanix.Validator.Operators
                 case Constants.PLUS:
                 case Constants.MINUS:
                 case Constants.MULTIPLY:
-                case Constants.DEVIDE:
+                case Constants.DIVIDE:
                 case Constants.MOD:
                     oprtr = new ArithmeticOperator(op);
                     break;

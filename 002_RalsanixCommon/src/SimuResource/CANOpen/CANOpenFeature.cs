@@ -127,17 +127,17 @@ namespace Ralsanix.Common.SimuResource.CANOpen
         public override T Clone<T>()
         {
             var deviceDescription = DeviceDescription?.Clone<DeviceDescription>();
-            var communcationObjects = CommunicationObjects?.Clone<CommunicationObjects>();
+            var communicationObjects = CommunicationObjects?.Clone<CommunicationObjects>();
             var transmitPd_os = TransmitPDOs?.Clone<TransmitPDOs>();
             var receivePd_os = ReceivePDOs?.Clone<ReceivePDOs>();
             var srd_os = SRDOs?.Clone<SRDOs>();
             // The setters already add each clone to the constructor's FeatureItems, and that
             // collection is then replaced by a fresh one with the clones that are set.
             return new CANOpenFeature(Name) {
-                DeviceDescription = deviceDescription, CommunicationObjects = communcationObjects,
+                DeviceDescription = deviceDescription, CommunicationObjects = communicationObjects,
                 TransmitPDOs = transmitPd_os, ReceivePDOs = receivePd_os, SRDOs = srd_os,
                 FeatureItems = new ObservableCollection<ICANOpenFeatureItem>(new ICANOpenFeatureItem[] {
-                    deviceDescription, communcationObjects, transmitPd_os, receivePd_os, srd_os
+                    deviceDescription, communicationObjects, transmitPd_os, receivePd_os, srd_os
                 }.Where(item => item != null)),
                 RecordBytes = new List<byte>(RecordBytes)
             } as T;

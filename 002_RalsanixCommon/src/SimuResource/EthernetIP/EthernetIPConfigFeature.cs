@@ -102,16 +102,16 @@ namespace Ralsanix.Common.SimuResource.EthernetIP
         public object Clone()
         {
             var netId = (NetworkIdentification)this.NetworkIdentification?.Clone();
-            var EWcnMapping = (EthernetIPPacketMapping)this.EthernetIPPacketMapping?.Clone();
-            // The setters above already add netId and EWcnMapping, but the FeatureItems
+            var packetMappingClone = (EthernetIPPacketMapping)this.EthernetIPPacketMapping?.Clone();
+            // The setters above already add netId and packetMappingClone, but the FeatureItems
             // initializer runs after them and replaces that list, so each appears once. Null
             // items are left out of the list.
             var res = new EthernetIPConfigFeature(this.Name)
             {
                 NetworkIdentification = netId,
-                EthernetIPPacketMapping = EWcnMapping,
+                EthernetIPPacketMapping = packetMappingClone,
                 FeatureItems = new ObservableCollection<IEthernetIPConfigFeatureItem>(
-                    new IEthernetIPConfigFeatureItem[] { netId, EWcnMapping }.Where(i => i != null)),
+                    new IEthernetIPConfigFeatureItem[] { netId, packetMappingClone }.Where(i => i != null)),
                 RecordBytes = new List<byte>(this.RecordBytes),
             };
             return res;

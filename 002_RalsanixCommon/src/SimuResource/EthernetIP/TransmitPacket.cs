@@ -69,10 +69,10 @@ namespace Ralsanix.Common.SimuResource.EthernetIP
         /// </summary>
         public object Clone()
         {
-            var newEwcnVars = new List<EthernetIPVar>();
+            var newEthernetIPVars = new List<EthernetIPVar>();
             if (EthernetIPVars.Count() > 0)
             {
-                newEwcnVars = EthernetIPVars
+                newEthernetIPVars = EthernetIPVars
                     .Select(ethernetIPVar => (EthernetIPVar)ethernetIPVar.Clone())
                     .ToList();
             }
@@ -80,7 +80,7 @@ namespace Ralsanix.Common.SimuResource.EthernetIP
             {
                 CrcCalculation = CrcCalculation,
                 PacketLength = PacketLength,
-                EthernetIPVars = newEwcnVars
+                EthernetIPVars = newEthernetIPVars
             };
             return res;
         }
