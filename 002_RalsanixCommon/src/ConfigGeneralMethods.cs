@@ -121,11 +121,11 @@ namespace Ralsanix.Common
         /// <summary>
         /// Relay numbers left out of the bit check for XBMCU devices.
         /// </summary>
-        public static List<uint> Xbmcu_NonCnfig_RelayList = new List<uint> { 7, 8 };
+        public static List<uint> Xbmcu_NonConfig_RelayList = new List<uint> { 7, 8 };
         /// <summary>
         /// For MCU, ESAC and SA are left out of the bit check.
         /// </summary>
-        public static List<uint> Mcu_NonCnfig_RelayList = new List<uint> { ESAC_ID, SA_ID };
+        public static List<uint> Mcu_NonConfig_RelayList = new List<uint> { ESAC_ID, SA_ID };
         public static bool? initialLoad;
         public static List<SeldelinProgram> SeldelinProgramSet = new List<SeldelinProgram>();
         #endregion
@@ -1314,8 +1314,8 @@ namespace Ralsanix.Common
                                     // would index past the array.
                                     if (item.Key != 0 &&
                                         cValue[(int)item.Key - 1] != '1' &&
-                                        (GeneralMethods.DeviceType == ConfigDeviceType.MCU && !Mcu_NonCnfig_RelayList.Contains(item.Key)
-                                        || GeneralMethods.IsDeviceXbmcu() && !Xbmcu_NonCnfig_RelayList.Contains(item.Key)))
+                                        (GeneralMethods.DeviceType == ConfigDeviceType.MCU && !Mcu_NonConfig_RelayList.Contains(item.Key)
+                                        || GeneralMethods.IsDeviceXbmcu() && !Xbmcu_NonConfig_RelayList.Contains(item.Key)))
                                     {
                                         return false;
                                     }
@@ -1389,7 +1389,7 @@ namespace Ralsanix.Common
                     {
                         return false;
                     }
-                    string unknownIbjects = string.Empty;
+                    string unknownFieldIds = string.Empty;
                     // Ids not listed for the current device in ConfigParameters.xml are removed,
                     // walking backwards so RemoveAt keeps the indexes valid. Any removal logs the
                     // Ids, for example "705, 23", and fails the load.
@@ -1397,13 +1397,13 @@ namespace Ralsanix.Common
                     {
                         if (!ConfigParamList[Enum.GetName(typeof(ConfigDeviceType), GeneralMethods.DeviceType)].ContainsKey(configFields[i].Id))
                         {
-                            unknownIbjects += ((string.IsNullOrEmpty(unknownIbjects) ? "" : ", ") + (configFields[i].Id).ToString());
+                            unknownFieldIds += ((string.IsNullOrEmpty(unknownFieldIds) ? "" : ", ") + (configFields[i].Id).ToString());
                             configFields.RemoveAt(i);
                         }
                     }
-                    if (!string.IsNullOrEmpty(unknownIbjects))
+                    if (!string.IsNullOrEmpty(unknownFieldIds))
                     {
-                        mLog.Error(string.Format(mResourceManager.GetString("ERRMSG_UNKNOWN_CONFIG_DATA"), unknownIbjects));
+                        mLog.Error(string.Format(mResourceManager.GetString("ERRMSG_UNKNOWN_CONFIG_DATA"), unknownFieldIds));
                         return false;
                     }
                     // Reference items missing from the file are added back with empty values. They
@@ -1496,8 +1496,8 @@ namespace Ralsanix.Common
                         {
                             if (configFields.Any(f => f.Id == TELEGRAM_ID) || configFields.Any(f => f.Id == LATCHED_RELAY_ID))
                             {
-                                ConfigFieldsItem tegField = configFields.First(f => f.Id == DIGITAL_OUT_ID);
-                                if (tegField.ChildConfig[TELEGRAM_ID].Count == 1)
+                                ConfigFieldsItem digitalOutField = configFields.First(f => f.Id == DIGITAL_OUT_ID);
+                                if (digitalOutField.ChildConfig[TELEGRAM_ID].Count == 1)
                                 {
                                     if (configFields.Any(f => f.Id == TELEGRAM_ID))
                                     {
@@ -1515,12 +1515,12 @@ namespace Ralsanix.Common
                                                         mResourceManager.GetString("TEL_BYTE") : inner.Name.Equals(mResourceManager.GetString("BIT")) ?
                                                         mResourceManager.GetString("TEL_BIT") : inner.Name;
                                                 }
-                                                tegField.ChildConfig[TELEGRAM_ID].Add(item.Key, item.Value);
+                                                digitalOutField.ChildConfig[TELEGRAM_ID].Add(item.Key, item.Value);
                                             }
                                         }
                                     }
                                 }
-                                if (tegField.ChildConfig[LATCHED_RELAY_ID].Count == 1)
+                                if (digitalOutField.ChildConfig[LATCHED_RELAY_ID].Count == 1)
                                 {
                                     if (configFields.Any(f => f.Id == LATCHED_RELAY_ID))
                                     {
@@ -1534,7 +1534,7 @@ namespace Ralsanix.Common
                                             BitArray bitArray = new BitArray(GeneralMethods.HexStringToByteArray(
                                                 GeneralMethods.ReverseHex(configFields.First(f => f.Id == LATCHED_RELAY_ID).Value.Substring(2))));
                                             int count = 0;
-                                            List<ConfigFieldsItem> lstField = tegField.ChildConfig[LATCHED_RELAY_ID].ElementAt(0).Value;
+                                            List<ConfigFieldsItem> lstField = digitalOutField.ChildConfig[LATCHED_RELAY_ID].ElementAt(0).Value;
                                             if (lstField.Count == 1)
                                             {
                                                 foreach (var item in bitArray)
@@ -1542,10 +1542,10 @@ namespace Ralsanix.Common
                                                     // A relay gets a digital-out latch entry when its
                                                     // bit is set or a telegram entry exists for it. The
                                                     // entry's value is the yes or no label.
-                                                    if ((bool)item || tegField.ChildConfig[TELEGRAM_ID].ContainsKey((uint)(count + 1)))
+                                                    if ((bool)item || digitalOutField.ChildConfig[TELEGRAM_ID].ContainsKey((uint)(count + 1)))
                                                     {
-                                                        List<ConfigFieldsItem> lstTegFld = new List<ConfigFieldsItem>();
-                                                        lstTegFld.Add(new ConfigFieldsItem
+                                                        List<ConfigFieldsItem> latchedRelayFields = new List<ConfigFieldsItem>();
+                                                        latchedRelayFields.Add(new ConfigFieldsItem
                                                         {
                                                             PairKey = lstField[0].PairKey,
                                                             Id = lstField[0].Id,
@@ -1561,7 +1561,7 @@ namespace Ralsanix.Common
                                                             Name = lstField[0].Name,
                                                             Value = ((bool)item) ? mResourceManager.GetString("LATCH_OPTION_YES") : mResourceManager.GetString("LATCH_OPTION_NO"),
                                                         });
-                                                        tegField.ChildConfig[LATCHED_RELAY_ID].Add((uint)(count + 1), lstTegFld);
+                                                        digitalOutField.ChildConfig[LATCHED_RELAY_ID].Add((uint)(count + 1), latchedRelayFields);
                                                     }
                                                     count++;
                                                 }

@@ -94,18 +94,18 @@ namespace Ralsanix.Common
     /// strictly ascending, non-overlapping order. "1,3-5,10" passes; "3-5,5" fails because 5 is not
     /// above the previous high of 5.
     /// </summary>
-    public class ArbitaryRangeValidationRule : ValidationRuleBase
+    public class ArbitraryRangeValidationRule : ValidationRuleBase
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             ValidationResult result = new ValidationResult(true, null);
-            string[] ArbitaryIds = value != null ? value.ToString().Split(',') : null;
-            if (ArbitaryIds == null || ArbitaryIds.Length > 8)
+            string[] ArbitraryIds = value != null ? value.ToString().Split(',') : null;
+            if (ArbitraryIds == null || ArbitraryIds.Length > 8)
             {
                 return new ValidationResult(false, ErrorMessage);
             }
             int previousRangeHighSet = -1;
-            foreach (string item in ArbitaryIds)
+            foreach (string item in ArbitraryIds)
             {
                 string rangeLoHi = item.Trim();
                 // Whitespace around an entry rejects it rather than being ignored, so "1, 2"

@@ -37,8 +37,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
     public enum DataIdentifiers : uint
     {
-        kbusfFREQUENCY = 2,
-        kbusfPOWER = 9
+        Frequency = 2,
+        Power = 9
     }
 
     public enum ConfigParam : uint

@@ -437,7 +437,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                     // For sequence 610, a byte gets an editor only if
                                                     // the 590 sequence also contains it. Otherwise a
                                                     // telegram byte warning is logged.
-                                                    if (subChildConfig.TryGetValue(590, out var associationParam) && associationParam.TryGetValue(byteItem, out var associaionBytes))
+                                                    if (subChildConfig.TryGetValue(590, out var associationParam) && associationParam.TryGetValue(byteItem, out var associationBytes))
                                                     {
                                                         AddSequenceToPanel(config, cs.Key, byteItem, config.Id != 590, null, Visibility.Visible);
                                                     }

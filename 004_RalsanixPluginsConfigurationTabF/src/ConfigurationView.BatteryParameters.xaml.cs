@@ -255,13 +255,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         Mode = BindingMode.TwoWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
                     };
-                    ComboBox battryTypeComboBox = m_panel.FindChild<ComboBox>(controlName);
+                    ComboBox batteryTypeComboBox = m_panel.FindChild<ComboBox>(controlName);
                     // Controls are built only once. On later calls only their visibility is
                     // refreshed, so the options, bindings and initial selection below run a single
                     // time per control.
-                    if (battryTypeComboBox == null)
+                    if (batteryTypeComboBox == null)
                     {
-                        battryTypeComboBox = new ComboBox
+                        batteryTypeComboBox = new ComboBox
                         {
                             Name = controlName,
                             Margin = new Thickness(0, 5, 10, 5),
@@ -274,14 +274,14 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         {
                             foreach (KeyValuePair<string, string> option in batteryTypeConfig.Options)
                             {
-                                battryTypeComboBox.Items.Add(option.Value);
+                                batteryTypeComboBox.Items.Add(option.Value);
                             }
                         }
-                        m_panel.Children.Add(battryTypeComboBox);
-                        m_panel.RegisterName(battryTypeComboBox.Name, battryTypeComboBox);
+                        m_panel.Children.Add(batteryTypeComboBox);
+                        m_panel.RegisterName(batteryTypeComboBox.Name, batteryTypeComboBox);
                         // The handler is attached only at creation, so rebuilding the view does
                         // not attach it twice.
-                        battryTypeComboBox.SelectionChanged += new SelectionChangedEventHandler(Combobox_SelectionChanged);
+                        batteryTypeComboBox.SelectionChanged += new SelectionChangedEventHandler(Combobox_SelectionChanged);
 
                         RequiredValidationRule requiredValidationRule = new RequiredValidationRule()
                         {
@@ -290,18 +290,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         grpValueBinding.ValidationRules.Add(requiredValidationRule);
                         // The required rule rejects a blank selection before it reaches the stored
                         // value.
-                        battryTypeComboBox.SelectedValuePath = "BatteryType";
-                        battryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedValueProperty, grpValueBinding);
+                        batteryTypeComboBox.SelectedValuePath = "BatteryType";
+                        batteryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedValueProperty, grpValueBinding);
 
-                        ObservableCollection<BatteryOption> batterTypeCollection = BatteryOptionList;
+                        ObservableCollection<BatteryOption> batteryTypeCollection = BatteryOptionList;
                         System.Windows.Data.Binding batteryTypeBinding = new System.Windows.Data.Binding
                         {
-                            Source = batterTypeCollection,
+                            Source = batteryTypeCollection,
                             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged // update the source whenever something changes.
                         };
-                        battryTypeComboBox.DisplayMemberPath = "BatteryType";
-                        battryTypeComboBox.Items.Clear();
-                        battryTypeComboBox.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, batteryTypeBinding);
+                        batteryTypeComboBox.DisplayMemberPath = "BatteryType";
+                        batteryTypeComboBox.Items.Clear();
+                        batteryTypeComboBox.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, batteryTypeBinding);
                         BatteryOptionList.Clear();
                         // The option list is rebuilt with fresh BatteryOption copies of
                         // ConfigGeneralMethods.BatteryOptionSet. Assigning ItemsSource directly
@@ -315,7 +315,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             Step = m.Step,
                         }
                         ));
-                        battryTypeComboBox.ItemsSource = BatteryOptionList;
+                        batteryTypeComboBox.ItemsSource = BatteryOptionList;
 
                        
                         
@@ -331,13 +331,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         if (string.IsNullOrEmpty(batteryTypeConfig.Value) && !string.IsNullOrEmpty(endPoint) && !string.IsNullOrEmpty(bStep))
                         {
                             if (BatteryOptionList.Any(b => b.EndPoint.ToString().Equals(endPoint) && b.Step.ToString().Equals(bStep)))
-                                battryTypeComboBox.SelectedIndex = battryTypeComboBox.Items.Cast<BatteryOption>().ToList().IndexOf(
-                                  battryTypeComboBox.Items.Cast<BatteryOption>().First(c => c.BatteryType.Equals(BatteryOptionList.First(b => b.EndPoint.ToString().Equals(endPoint) && b.Step.ToString().Equals(bStep)).BatteryType)));
+                                batteryTypeComboBox.SelectedIndex = batteryTypeComboBox.Items.Cast<BatteryOption>().ToList().IndexOf(
+                                  batteryTypeComboBox.Items.Cast<BatteryOption>().First(c => c.BatteryType.Equals(BatteryOptionList.First(b => b.EndPoint.ToString().Equals(endPoint) && b.Step.ToString().Equals(bStep)).BatteryType)));
                             else
                             {
                                 // If no option matches both values, nothing is selected and an
                                 // error is shown to the user.
-                                battryTypeComboBox.SelectedIndex = -1;
+                                batteryTypeComboBox.SelectedIndex = -1;
                                 mConfigurationPlugin.Result(EnumLogLevel.Error, mResourceManager.GetString("ERRMSG_INVALID_BATTERYTYPE"), displayRequired: true);
                             }
                         }
@@ -345,18 +345,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         {
                             // A stored type selects the item with the same BatteryType. An empty
                             // or unknown stored value falls back to index 0, the first option.
-                            battryTypeComboBox.SelectedIndex = !string.IsNullOrEmpty(batteryTypeConfig.Value) && battryTypeComboBox.Items.Cast<BatteryOption>().ToList().Any(c => c.BatteryType.Equals(batteryTypeConfig.Value)) ? battryTypeComboBox.Items.Cast<BatteryOption>().ToList().IndexOf(battryTypeComboBox.Items.Cast<BatteryOption>().First(c => c.BatteryType.Equals(batteryTypeConfig.Value))) : 0;
+                            batteryTypeComboBox.SelectedIndex = !string.IsNullOrEmpty(batteryTypeConfig.Value) && batteryTypeComboBox.Items.Cast<BatteryOption>().ToList().Any(c => c.BatteryType.Equals(batteryTypeConfig.Value)) ? batteryTypeComboBox.Items.Cast<BatteryOption>().ToList().IndexOf(batteryTypeComboBox.Items.Cast<BatteryOption>().First(c => c.BatteryType.Equals(batteryTypeConfig.Value))) : 0;
                         }
                         // Writing the selection back means the stored value holds a listed battery
                         // type after the first build, including the derived or fallback choice.
-                        if (battryTypeComboBox.SelectedItem != null)
+                        if (batteryTypeComboBox.SelectedItem != null)
                         {
-                            batteryTypeConfig.Value = (battryTypeComboBox.SelectedItem as BatteryOption).BatteryType;
+                            batteryTypeConfig.Value = (batteryTypeComboBox.SelectedItem as BatteryOption).BatteryType;
                         }
                     }
                     // This runs on every call, so toggling selection shows or hides an already
                     // built control.
-                    battryTypeComboBox.Visibility = batteryTypeConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+                    batteryTypeComboBox.Visibility = batteryTypeConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
                 }
                 #endregion
 
@@ -382,10 +382,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             };
                             if (field.ControlType == ConfigControlType.Textbox)
                             {
-                                TextBox txtFiled = m_panel.FindChild<TextBox>(controlName);
-                                if (txtFiled == null)
+                                TextBox txtField = m_panel.FindChild<TextBox>(controlName);
+                                if (txtField == null)
                                 {
-                                    txtFiled = new TextBox
+                                    txtField = new TextBox
                                     {
                                         Name = controlName,
                                         Width = 100,
@@ -398,13 +398,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     // An empty value is stored as "0" before the binding is
                                     // attached. The range validator and the text box then start
                                     // from a number rather than an empty string.
-                                    txtFiled.Text = field.Value;
+                                    txtField.Text = field.Value;
                                     field.Value = string.IsNullOrEmpty(field.Value) ? "0" : field.Value;
-                                    txtFiled.Text = field.Value;
-                                    txtFiled.LostFocus += new System.Windows.RoutedEventHandler(BatteryTelValue_LostFocus);
+                                    txtField.Text = field.Value;
+                                    txtField.LostFocus += new System.Windows.RoutedEventHandler(BatteryTelValue_LostFocus);
                                     // The tooltip and the error message share the same range text,
                                     // built from MinValue and MaxValue.
-                                    txtFiled.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), field.MinValue, field.MaxValue);
+                                    txtField.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), field.MinValue, field.MaxValue);
                                     // The range limits are passed as strings; the validator
                                     // compares the entered text against them.
                                     TelegramRangeValidator rangeValidator = new TelegramRangeValidator()
@@ -416,18 +416,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     grpValueBinding.ValidationRules.Add(rangeValidator);
                                     // The binding is attached after the text is set, so the
                                     // initial value does not go through the LostFocus update.
-                                    txtFiled.SetBinding(TextBox.TextProperty, grpValueBinding);
-                                    m_panel.Children.Add(txtFiled);
-                                    m_panel.RegisterName(txtFiled.Name, txtFiled);
+                                    txtField.SetBinding(TextBox.TextProperty, grpValueBinding);
+                                    m_panel.Children.Add(txtField);
+                                    m_panel.RegisterName(txtField.Name, txtField);
                                 }
-                                txtFiled.Visibility = batTelegramConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+                                txtField.Visibility = batTelegramConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
                             }
                             else if (field.ControlType == ConfigControlType.ComboBox)
                             {
-                                ComboBox battryTypeComboBox = m_panel.FindChild<ComboBox>(controlName);
-                                if (battryTypeComboBox == null)
+                                ComboBox batteryTypeComboBox = m_panel.FindChild<ComboBox>(controlName);
+                                if (batteryTypeComboBox == null)
                                 {
-                                    battryTypeComboBox = new ComboBox
+                                    batteryTypeComboBox = new ComboBox
                                     {
                                         Name = controlName,
                                         Margin = new Thickness(0, 5, 10, 5),
@@ -440,19 +440,19 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     {
                                         foreach (KeyValuePair<string, string> option in field.Options)
                                         {
-                                            battryTypeComboBox.Items.Add(option.Value);
+                                            batteryTypeComboBox.Items.Add(option.Value);
                                         }
                                     }
-                                    m_panel.Children.Add(battryTypeComboBox);
-                                    m_panel.RegisterName(battryTypeComboBox.Name, battryTypeComboBox);
-                                    battryTypeComboBox.SelectionChanged += new SelectionChangedEventHandler(MultiField_Combobox_Updated);
+                                    m_panel.Children.Add(batteryTypeComboBox);
+                                    m_panel.RegisterName(batteryTypeComboBox.Name, batteryTypeComboBox);
+                                    batteryTypeComboBox.SelectionChanged += new SelectionChangedEventHandler(MultiField_Combobox_Updated);
 
                                     RequiredValidationRule requiredValidationRule = new RequiredValidationRule()
                                     {
                                         ErrorMessage = mResourceManager.GetString("ERRMSG_SELECT_OPTION"),
                                     };
                                     grpValueBinding.ValidationRules.Add(requiredValidationRule);
-                                    battryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, grpValueBinding);
+                                    batteryTypeComboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, grpValueBinding);
 
                                     // With no stored value, the first option is chosen. While load
                                     // is set, index 0 is selected instead of looking up the
@@ -461,11 +461,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     {
                                         if (field.Options.Count > 0 && !load)
                                         {
-                                            battryTypeComboBox.SelectedItem = field.Options.ElementAt(0).Value;
+                                            batteryTypeComboBox.SelectedItem = field.Options.ElementAt(0).Value;
                                         }
                                         else
                                         {
-                                            battryTypeComboBox.SelectedIndex = 0;
+                                            batteryTypeComboBox.SelectedIndex = 0;
                                         }
                                     }
                                     else
@@ -473,19 +473,19 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                         // A stored value that is not among the items leaves
                                         // nothing selected, and the stored value is then left
                                         // unchanged.
-                                        battryTypeComboBox.SelectedItem = field.Value;
+                                        batteryTypeComboBox.SelectedItem = field.Value;
 
                                     }
                                     // The stored value is overwritten with the selected item's
                                     // text, keeping the setting in step with the control.
-                                    if (battryTypeComboBox.SelectedItem != null)
+                                    if (batteryTypeComboBox.SelectedItem != null)
                                     {
-                                        field.Value = battryTypeComboBox.SelectedItem.ToString();
+                                        field.Value = batteryTypeComboBox.SelectedItem.ToString();
                                     }
                                 }
                                 // Visibility follows the parent message field's selection, the
                                 // same rule the header labels use.
-                                battryTypeComboBox.Visibility = batTelegramConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+                                batteryTypeComboBox.Visibility = batTelegramConfig.IsSelected ? Visibility.Visible : Visibility.Collapsed;
                             }
                         }
                     }

@@ -51,7 +51,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // replaces it.
                 if (!load)
                 {
-                    FieldList.First(f => f.Id == (uint)DataIdentifiers.kbusfPOWER).Value = defaultChannelItem.Power;
+                    FieldList.First(f => f.Id == (uint)DataIdentifiers.Power).Value = defaultChannelItem.Power;
                 }
 
                 SetConfigForChannel(id, defaultChannelItem);
@@ -85,18 +85,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     }
                     // Frequency in Hz = (StartBand + channel * ChannelSp) * 1e6, with band values
                     // in MHz; e.g. start 865.1, spacing 0.2, channel 5 gives 866100000.
-                    FieldList.First(f => f.Id == (uint)DataIdentifiers.kbusfFREQUENCY).Value =
+                    FieldList.First(f => f.Id == (uint)DataIdentifiers.Frequency).Value =
                                                 ((double.Parse(temp.StartBand, CultureInfo.InvariantCulture) +
                                                   (channel * double.Parse(temp.ChannelSp, CultureInfo.InvariantCulture))) * 1000000).ToString();
                     channelApplied = true;
                 }
             }
-            if (!channelApplied && ((id == 0) || (id == (uint)DataIdentifiers.kbusfFREQUENCY)))
+            if (!channelApplied && ((id == 0) || (id == (uint)DataIdentifiers.Frequency)))
             {
                 int freq;
                 // The frequency must parse as a whole number of Hz; a decimal or empty value
                 // leaves the channel unchanged.
-                if (int.TryParse(FieldList.First(f => f.Id == (uint)DataIdentifiers.kbusfFREQUENCY).Value, out freq))
+                if (int.TryParse(FieldList.First(f => f.Id == (uint)DataIdentifiers.Frequency).Value, out freq))
                 {
                     // Reverse of the channel formula: (freq - StartBand*1e6) / (ChannelSp*1e6). A
                     // frequency off the channel grid gives a fractional value here.

@@ -127,28 +127,28 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try{
                 var pattern = new Regex("^([0-9A-F]+)(;[0-9A-F]+)*$");
-                var strRemLegecyCode = FieldList.Find(f => f.Id == REM_LEGACY_CODE_ID).Value;
+                var strRemLegacyCode = FieldList.Find(f => f.Id == REM_LEGACY_CODE_ID).Value;
                 // The pattern also allows ';' separators, but the length check of exactly 6 leaves
                 // only a single six-digit hex token. Any other input is ignored without a message.
-                if ((!string.IsNullOrEmpty(strRemLegecyCode)) && strRemLegecyCode.Length == 6 && pattern.IsMatch(strRemLegecyCode))
+                if ((!string.IsNullOrEmpty(strRemLegacyCode)) && strRemLegacyCode.Length == 6 && pattern.IsMatch(strRemLegacyCode))
                 {
                     // Example: code "2A1F03" gives channel 0x2A = 42 and field 17 the text "1F03".
-                    UInt32 legecyChannel = Convert.ToUInt32(strRemLegecyCode.Substring(0, 2), 16);
+                    UInt32 legacyChannel = Convert.ToUInt32(strRemLegacyCode.Substring(0, 2), 16);
                     if(FieldList.Find(f => f.Id == CHANNEL_ID).IsSelected)
                     {
                         // Only channels 3 to 83 are accepted; outside that range the user is
                         // warned and the channel is left as it was.
-                        if (legecyChannel < 3 || legecyChannel > 83)
+                        if (legacyChannel < 3 || legacyChannel > 83)
                         {
-                            RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), string.Format(mResourceManager.GetString("ERRMSG_INVALID_CODE"), strRemLegecyCode), MessageBoxButton.OK, MessageBoxImage.Warning, null);
+                            RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), string.Format(mResourceManager.GetString("ERRMSG_INVALID_CODE"), strRemLegacyCode), MessageBoxButton.OK, MessageBoxImage.Warning, null);
                         }
                         else
                         {
-                            FieldList.Find(f => f.Id == CHANNEL_ID).Value = legecyChannel.ToString();
+                            FieldList.Find(f => f.Id == CHANNEL_ID).Value = legacyChannel.ToString();
                             var controlHexItem = (TextBox)FindName(mResourceManager.GetString("CTRL_HEX_VALUE") + CHANNEL_ID.ToString());
                             if (controlHexItem != null)
                             {
-                                string hex =  legecyChannel.ToString("X");
+                                string hex =  legacyChannel.ToString("X");
                                 // The hex mirror is padded to an even digit count, so 5 shows as
                                 // "05" and 42 as "2A".
                                 controlHexItem.Text = (hex.Length % 2 == 0 ? "" : "0") + hex;
@@ -158,7 +158,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                     if(FieldList.Find(f => f.Id == 17).IsSelected)
                     {
-                        FieldList.Find(f => f.Id == 17).Value = strRemLegecyCode.Substring(2, 4);
+                        FieldList.Find(f => f.Id == 17).Value = strRemLegacyCode.Substring(2, 4);
                     }
                 }
             }catch(Exception ex)

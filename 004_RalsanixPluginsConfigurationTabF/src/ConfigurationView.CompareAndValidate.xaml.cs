@@ -35,7 +35,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     // comparison.
                     if (fields.Count == this.FieldList.Count)
                     {
-                        return GetConfigComparisionResult(fields);
+                        return GetConfigComparisonResult(fields);
                     }
                 }
             }
@@ -254,7 +254,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
         }
 
-        private bool GetConfigComparisionResult(List<ConfigFieldsItem> fields)
+        private bool GetConfigComparisonResult(List<ConfigFieldsItem> fields)
         {
             Comparer comparer = new Comparer();
 

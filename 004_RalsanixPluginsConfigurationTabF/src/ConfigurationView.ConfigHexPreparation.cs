@@ -615,22 +615,22 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                             if (sItem.Key != 0 && sItem.Value.Count == 3)
                                             {
                                                 string extA = string.Empty;
-                                                var phraseArra = sItem.Value[1].Value.Split(',');
+                                                var phraseArray = sItem.Value[1].Value.Split(',');
 
-                                                if (phraseArra.Length > 4)
+                                                if (phraseArray.Length > 4)
                                                     throw new Exception(string.Format(mResourceManager.GetString("ERRMSG_INVALID_DELATCH_CONFIG"),
                                                         sItem.Value[1].MaxLength, config.Name, sItem.Key));
 
-                                                if (phraseArra.Length > 1)
+                                                if (phraseArray.Length > 1)
                                                 {
-                                                    for (int i = 1; i < phraseArra.Length; i++)
-                                                        extA = extA + uint.Parse(phraseArra[i]).ToString("X2");
+                                                    for (int i = 1; i < phraseArray.Length; i++)
+                                                        extA = extA + uint.Parse(phraseArray[i]).ToString("X2");
                                                 }
 
                                                 if (sItem.Value[0].Value.Equals(mResourceManager.GetString("LATCH_OPTION_YES")))
                                                 {
                                                     hexVal[(int)sItem.Key - 1] = (2 + (string.IsNullOrEmpty(extA) ? 0 : extA.Length / 2)).ToString("X2") +
-                                                                                 uint.Parse(phraseArra[0]).ToString("X2") + GetLedCode(sItem.Value[2].Value) + extA;
+                                                                                 uint.Parse(phraseArray[0]).ToString("X2") + GetLedCode(sItem.Value[2].Value) + extA;
                                                     length += 3 + (string.IsNullOrEmpty(extA) ? 0 : extA.Length / 2);
                                                 }
                                             }

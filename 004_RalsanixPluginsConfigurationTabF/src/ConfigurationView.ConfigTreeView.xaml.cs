@@ -225,7 +225,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             this.FieldList.Find(f => f.Id == id).IsSelected = displayReq ? isSelect : displayReq;
             // The expression comes down to isSelect, so the parameter is added or removed on
             // screen according to isSelect alone.
-            this.AddRemoveParam(this.FieldList.Find(f => f.Id == id), (isSelect && !displayReq) | isSelect, false, ConfigDeviceType.Cataltp, false);
+            this.AddRemoveParam(this.FieldList.Find(f => f.Id == id), (isSelect && !displayReq) | isSelect, false, ConfigDeviceType.NONE, false);
             // The value is cleared only when the field is shown and ends up unselected.
             if (!displayReq || this.FieldList.Find(f => f.Id == id).IsSelected)
                 return;
@@ -241,7 +241,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 && !addressFields.Any<ConfigFieldsItem>(f => (f.Id == MCU_GROUP_ID || f.Id == MAC_MODE_GROUP_ID) && f.IsSelected)
                 && !addressFields.Any<ConfigFieldsItem>(f => !f.IsEnabled && f.IsSelected && f.Visible == Visibility.Visible))
             {
-                this.AllCleanAddressModeParams(addressFields, config, false, ConfigDeviceType.Cataltp);
+                this.AllCleanAddressModeParams(addressFields, config, false, ConfigDeviceType.NONE);
             }
             else if (addressFields.Count<ConfigFieldsItem>(c => c.IsSelected) == 1 && config.IsSelected)
             {
@@ -253,11 +253,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 // The field is removed together with its dependents and re-added only if it is now
                 // unselected, so an unselected field stays on screen.
-                this.AddRemoveParam(config, false, false, ConfigDeviceType.Cataltp, false);
+                this.AddRemoveParam(config, false, false, ConfigDeviceType.NONE, false);
                 this.AddRemoveDependentConfig(config, false);
                 if (!config.IsSelected)
                 {
-                    this.AddRemoveParam(config, true, false, ConfigDeviceType.Cataltp, false);
+                    this.AddRemoveParam(config, true, false, ConfigDeviceType.NONE, false);
                     // The FCFS release timeout follows the timed-release field, and config is
                     // unselected on this path, so the timeout is always deselected here.
                     if (config.Id == FCFS_TIMED_RELEASE_ID)
@@ -271,7 +271,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 System.Windows.Controls.WrapPanel childPanel = this.GetChildPanel(config);
                 if (childPanel != null && childPanel.Children.Count > 0)
-                    this.AllCleanAddressModeParams(addressFields, null, false, ConfigDeviceType.Cataltp);
+                    this.AllCleanAddressModeParams(addressFields, null, false, ConfigDeviceType.NONE);
             }
         }
         private void AddRemoveAddressParams(List<ConfigFieldsItem> lstConfig, ConfigFieldsItem config)
@@ -291,7 +291,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // Field 18 is handled only while exactly one address field is selected.
                 if (config.Id != 18U || esacVisible)
                 {
-                    this.AddRemoveParam(config, false, false, ConfigDeviceType.Cataltp, false);
+                    this.AddRemoveParam(config, false, false, ConfigDeviceType.NONE, false);
                     this.AddRemoveDependentConfig(config, false);
                 }
             }
@@ -307,13 +307,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // the opposite state are added if visible, if they are a group field, or if they are
             // field 18 while esacVisible holds.
             if (item.Id != config.Id && item.IsSelected == config.IsSelected && item.Visible == Visibility.Visible && ConfigGeneralMethods.BsacParams.Exists(b => b.Id == config.Id))
-                this.AddRemoveParam(item, false, false, ConfigDeviceType.Cataltp, false);
+                this.AddRemoveParam(item, false, false, ConfigDeviceType.NONE, false);
             else
             {
                 if (item.Id == config.Id || item.IsSelected == config.IsSelected)
                     return;
                 if (item.Visible == Visibility.Visible || (item.Visible == Visibility.Collapsed && (item.Id == MCU_GROUP_ID || item.Id == MAC_MODE_GROUP_ID)) || (item.Id == 18U && esacVisible))
-                    this.AddRemoveParam(item, true, false, ConfigDeviceType.Cataltp, false);
+                    this.AddRemoveParam(item, true, false, ConfigDeviceType.NONE, false);
             }
         }
     }

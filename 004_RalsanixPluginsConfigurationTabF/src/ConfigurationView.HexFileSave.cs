@@ -305,10 +305,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     headerDynValue.Append(configCount.ToString("X2"));
                     // One slot for each possible set in index order; an unused set is written as a
                     // zero address.
-                    foreach (string initalAddress in hexAddress)
+                    foreach (string initialAddress in hexAddress)
                     {
-                        headerDynValue.Append(string.IsNullOrEmpty(initalAddress) ?
-                            "0000" : GeneralMethods.ReverseHex(initalAddress));
+                        headerDynValue.Append(string.IsNullOrEmpty(initialAddress) ?
+                            "0000" : GeneralMethods.ReverseHex(initialAddress));
                     }
                     // The header CRC covers only the dynamic part (length, fixed zero word,
                     // default set, count, set addresses), not the leading fixed bytes.

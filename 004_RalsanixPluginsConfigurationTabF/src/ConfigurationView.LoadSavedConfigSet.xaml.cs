@@ -167,10 +167,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     var latchedRelayIdList = new List<uint>(FieldList.First(f => f.Id == 590).ChildConfig[590].Keys);
                     // Relay numbers run from 1 to DisplayLength. For example, with DisplayLength 8
-                    // the loop visits relays 1 to 8, except those in Mcu_NonCnfig_RelayList.
+                    // the loop visits relays 1 to 8, except those in Mcu_NonConfig_RelayList.
                     for (uint i = 1; i <= FieldList.First(f => f.Id == 590).DisplayLength; i++)
                     {
-                        if (!ConfigGeneralMethods.Mcu_NonCnfig_RelayList.Contains(i))
+                        if (!ConfigGeneralMethods.Mcu_NonConfig_RelayList.Contains(i))
                         {
                             HandleLatchedRelay(i, latchedRelayIdList.Contains(i), true);
                         }

@@ -111,7 +111,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         /// </summary>
         private void SetMomentaryTxOn(ToggleButton tbtn, bool reset)
         {
-            ConfigFieldsItem cfg = null, cfgMT = null, cfgDuplicate = null, cfgOrgnl = null;
+            ConfigFieldsItem cfg = null, cfgMT = null, cfgDuplicate = null, cfgOriginal = null;
             // This requires an OCU or MCU sub-device. Otherwise cfg stays null and the lookups
             // below throw. First also throws if field 20 or 21 is absent.
             if (GeneralMethods.IsSubDeviceIncludeOCU())
@@ -123,14 +123,14 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 cfg = FieldList.First(c => c.Id == 21);
                 // Both lookups match by Name and throw if the other list has no entry.
-                cfgOrgnl = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
+                cfgOriginal = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
                 cfgDuplicate = ConfigGeneralMethods.ActualConfigParamItems.First(c => c.Name.Equals(cfg.Name));
                 // Only a field already on screen is switched between the two ranges.
-                if (cfg != null && cfgOrgnl != null && cfgDuplicate != null && cfg.IsSelected)
+                if (cfg != null && cfgOriginal != null && cfgDuplicate != null && cfg.IsSelected)
                 {
                     // Switching on restores the DuplicateConfigParamItems range. This only happens
                     // if the unit currently differs from it.
-                    if (tbtn.IsChecked == true && (!cfg.Measurement.Equals(cfgOrgnl.Measurement)))
+                    if (tbtn.IsChecked == true && (!cfg.Measurement.Equals(cfgOriginal.Measurement)))
                     {
                         // Without a reset, the value is captured before removal and written back
                         // afterwards. On a reset, the current value is left as it is.
@@ -139,12 +139,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // leaves the screen with its current layout. It is re-added at the end.
                         cfg.IsSelected = false;
                         AddRemoveParam(cfg, false, false);
-                        cfg.MinValue = cfgOrgnl.MinValue;
-                        cfg.MaxValue = cfgOrgnl.MaxValue;
-                        cfg.Measurement = cfgOrgnl.Measurement;
+                        cfg.MinValue = cfgOriginal.MinValue;
+                        cfg.MaxValue = cfgOriginal.MaxValue;
+                        cfg.Measurement = cfgOriginal.Measurement;
                         cfg.Value = reset ? cfg.Value : value;
                     }
-                    else if ((tbtn.IsChecked == false) && (cfg.Measurement.Equals(cfgOrgnl.Measurement)) && cfg.IsSelected)
+                    else if ((tbtn.IsChecked == false) && (cfg.Measurement.Equals(cfgOriginal.Measurement)) && cfg.IsSelected)
                     {
                         cfg.IsSelected = false;
                         AddRemoveParam(cfg, false, false);
@@ -175,7 +175,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 }
                 return;
             }
-            cfgOrgnl = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
+            cfgOriginal = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
             cfgDuplicate = ConfigGeneralMethods.ActualConfigParamItems.First(c => c.Name.Equals(cfg.Name));
             if (cfgMT != null)
             {
@@ -186,16 +186,16 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     AddRemoveMomentary(tbtn, cfgMT);
                 }
             }
-            if (cfg != null && cfgOrgnl != null && cfgDuplicate != null && cfg.IsSelected)
+            if (cfg != null && cfgOriginal != null && cfgDuplicate != null && cfg.IsSelected)
             {
-                AddRemoveMomentaryDependentParams(tbtn, cfg, cfgDuplicate, cfgOrgnl, reset);
+                AddRemoveMomentaryDependentParams(tbtn, cfg, cfgDuplicate, cfgOriginal, reset);
             }
         }
 
         /// <summary>
         /// AddRemoveMomentaryDependentParams
         /// </summary>
-        private void AddRemoveMomentaryDependentParams(ToggleButton tbtn, ConfigFieldsItem cfg, ConfigFieldsItem cfgOrgnl, ConfigFieldsItem cfgDuplicate, bool reset)
+        private void AddRemoveMomentaryDependentParams(ToggleButton tbtn, ConfigFieldsItem cfg, ConfigFieldsItem cfgOriginal, ConfigFieldsItem cfgDuplicate, bool reset)
         {
             bool isMastertypeSame = false;
             if (tbtn.IsChecked == true)
@@ -225,7 +225,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             else
             {
                 cfg.DisplayName = String.Empty;
-                if (cfg.MasterType.Equals(cfgOrgnl.MasterType))
+                if (cfg.MasterType.Equals(cfgOriginal.MasterType))
                 {
                     isMastertypeSame = true;
                 }
@@ -233,12 +233,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     cfg.IsSelected = false;
                     AddRemoveParam(cfg, false, false);
-                    cfg.DisplayGroup = cfgOrgnl.DisplayGroup;
-                    cfg.SubType = cfgOrgnl.SubType;
-                    cfg.MasterType = cfgOrgnl.MasterType;
-                    cfg.MinValue = cfgOrgnl.MinValue;
-                    cfg.MaxValue = cfgOrgnl.MaxValue;
-                    cfg.Measurement = cfgOrgnl.Measurement;
+                    cfg.DisplayGroup = cfgOriginal.DisplayGroup;
+                    cfg.SubType = cfgOriginal.SubType;
+                    cfg.MasterType = cfgOriginal.MasterType;
+                    cfg.MinValue = cfgOriginal.MinValue;
+                    cfg.MaxValue = cfgOriginal.MaxValue;
+                    cfg.Measurement = cfgOriginal.Measurement;
                 }
             }
             // A field whose tab did not change stays where it is. Only a field that moved gets
@@ -335,13 +335,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             {
                 cfg = FieldList.First(c => c.Id == 21);
             }
-            ConfigFieldsItem cfgDuplicate = null, cfgOrgnl = null;
+            ConfigFieldsItem cfgDuplicate = null, cfgOriginal = null;
             if (cfg != null)
             {
-                cfgOrgnl = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
+                cfgOriginal = ConfigGeneralMethods.DuplicateConfigParamItems.First(c => c.Name.Equals(cfg.Name));
                 cfgDuplicate = ConfigGeneralMethods.ActualConfigParamItems.First(c => c.Name.Equals(cfg.Name));
             }
-            if (cfgOrgnl != null && cfgDuplicate != null)
+            if (cfgOriginal != null && cfgDuplicate != null)
             {
                 UpdateDelayIdOnScreen(isCheck, cfg, cfgDuplicate);
             }
@@ -360,7 +360,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         /// <summary>
         /// UpdateDelayIdOnScreen
         /// </summary>
-        private void UpdateDelayIdOnScreen(bool isCheck, ConfigFieldsItem cfg, ConfigFieldsItem cfgOrgnl)
+        private void UpdateDelayIdOnScreen(bool isCheck, ConfigFieldsItem cfg, ConfigFieldsItem cfgOriginal)
         {
             // The selection is remembered so that a field on screen before the move is shown again
             // afterwards.
@@ -375,12 +375,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     AddRemoveParam(cfg, false, false);
                 }
                 cfg.DisplayName = string.Empty;
-                cfg.DisplayGroup = cfgOrgnl.DisplayGroup;
-                cfg.SubType = cfgOrgnl.SubType;
-                cfg.MasterType = cfgOrgnl.MasterType;
-                cfg.MinValue = cfgOrgnl.MinValue;
-                cfg.MaxValue = cfgOrgnl.MaxValue;
-                cfg.Measurement = cfgOrgnl.Measurement;
+                cfg.DisplayGroup = cfgOriginal.DisplayGroup;
+                cfg.SubType = cfgOriginal.SubType;
+                cfg.MasterType = cfgOriginal.MasterType;
+                cfg.MinValue = cfgOriginal.MinValue;
+                cfg.MaxValue = cfgOriginal.MaxValue;
+                cfg.Measurement = cfgOriginal.Measurement;
             }
             if (isSelected)
             {

@@ -175,7 +175,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         /// enabled, checked telegram re-enables a disabled PTX box, and an unchecked telegram
         /// disables it. An indeterminate (null) telegram state keeps the current value.
         /// </summary>
-        private bool IsPtxEnabled(CheckBox chkTelegram, CheckBox chkPtx, bool isEanbled)
+        private bool IsPtxEnabled(CheckBox chkTelegram, CheckBox chkPtx, bool isEnabled)
         {
             if (chkTelegram.IsEnabled && chkTelegram.IsChecked == true && !chkPtx.IsEnabled)
             {
@@ -187,7 +187,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 return false;
             }
 
-            return isEanbled;
+            return isEnabled;
         }
 
         private void SetMomentaryTx(ToggleButton tbtn, bool reset = true)

@@ -310,18 +310,18 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             // Defines the checkbox hiding logic in address and alternate mode configs
             for (int checkBoxValue = 1; checkBoxValue <= cfg.DisplayLength; checkBoxValue++)
             {
-                var adressChk = wPanel.FindName(valueName + "_" + checkBoxValue) as CheckBox;
-                if (adressChk == null) continue;
+                var addressChk = wPanel.FindName(valueName + "_" + checkBoxValue) as CheckBox;
+                if (addressChk == null) continue;
                 // With both slots filled, only those two boxes stay enabled. With one slot filled,
                 // all boxes are enabled again. With neither filled, enabled states are left as
                 // they are.
                 if (parent != 0 && child != 0)
                 {
-                    adressChk.IsEnabled = checkBoxValue == parent || checkBoxValue == child;
+                    addressChk.IsEnabled = checkBoxValue == parent || checkBoxValue == child;
                 }
                 else if (parent != 0 || child != 0)
                 {
-                    adressChk.IsEnabled = true;
+                    addressChk.IsEnabled = true;
                 }
             }
 

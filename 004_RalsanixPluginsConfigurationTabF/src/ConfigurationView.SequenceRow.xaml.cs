@@ -161,7 +161,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                             // Relay child groups that are not configurable stay
                                             // hidden on CraneBeamMotor even when the control is
                                             // re-shown, and the row label is hidden with them.
-                                            if ((GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonCnfig_RelayList.Contains(childList.Key)))
+                                            if ((GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonConfig_RelayList.Contains(childList.Key)))
                                             {
                                                 stkName.Visibility = Visibility.Collapsed;
                                                 txtBox.Visibility = Visibility.Collapsed;
@@ -272,7 +272,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                         DataObject.AddPastingHandler(txtBox, new DataObjectPastingEventHandler(TextChild_Pasting));
                                                     }
                                                     //Non Config Params
-                                                    if (GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonCnfig_RelayList.Contains(childList.Key))
+                                                    if (GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonConfig_RelayList.Contains(childList.Key))
                                                     {
                                                         // On CraneBeamMotor, non-configurable relays are
                                                         // built but collapsed. enableRange keeps that
@@ -357,7 +357,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                                         myBinding.ValidationRules.Add(rangeValidator);
                                                     }
                                                     //Non Config Params
-                                                    if (GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonCnfig_RelayList.Contains(childList.Key))
+                                                    if (GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonConfig_RelayList.Contains(childList.Key))
                                                     {
                                                         enableRange = true;
                                                         stkName.Visibility = Visibility.Collapsed;
@@ -453,7 +453,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
 
                                         if (toggle != null)
                                         {
-                                            if ((GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonCnfig_RelayList.Contains(childList.Key)))
+                                            if ((GeneralMethods.DeviceType == ConfigDeviceType.CraneBeamMotor && ConfigGeneralMethods.Mcu_NonConfig_RelayList.Contains(childList.Key)))
                                             {
                                                 toggle.Visibility = Visibility.Collapsed;
                                             }
