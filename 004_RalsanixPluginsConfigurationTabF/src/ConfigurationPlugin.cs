@@ -44,14 +44,14 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         public void Register(IPluginHost pluginHost)
         {
             this.PluginHost = pluginHost;
-            // PluginHost must be assigned before the forms are built, because IntializeForms calls
+            // PluginHost must be assigned before the forms are built, because InitializeForms calls
             // into it.
-            this.IntializeForms();
+            this.InitializeForms();
         }
         /// <summary>
         /// Registers the view with the host and subscribes it to device selection changes.
         /// </summary>
-        private void IntializeForms()
+        private void InitializeForms()
         {
             ConfigurationView configurationPageView = null;
 

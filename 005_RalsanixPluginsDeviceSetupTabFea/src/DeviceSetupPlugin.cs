@@ -71,10 +71,10 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
         /// <param name="pluginHost">Mainwindow instance</param>
         public void Register(IPluginHost pluginHost)
         {
-            // PluginHost must be set before IntializeForms, because the view's constructor reads
+            // PluginHost must be set before InitializeForms, because the view's constructor reads
             // the selected device through it.
             PluginHost = pluginHost;
-            IntializeForms();
+            InitializeForms();
         }
         #endregion IPlugin methods
 
@@ -82,7 +82,7 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
         /// <summary>
         /// Initializes the forms and methods
         /// </summary>
-        private void IntializeForms()
+        private void InitializeForms()
         {
             var deviceSetupView = new DeviceSetupView(this, mResourceManager);
             TabItemFeatureList.Add(deviceSetupView);
@@ -139,12 +139,12 @@ namespace Ralsanix.Plugins.DeviceSetupTabFeature
         /// Any exception becomes a false return with strMessage left empty; the caller then falls
         /// back to its generic failure text.
         /// </summary>
-        internal bool SetModelSerialNumber(IDeviceChars device, int deviceId, int commandId, string serailNo, string radioSerial, ushort modelNo, ushort freqBand, out string strMessage)
+        internal bool SetModelSerialNumber(IDeviceChars device, int deviceId, int commandId, string serialNo, string radioSerial, ushort modelNo, ushort freqBand, out string strMessage)
         {
             strMessage = string.Empty;
             try
             {
-                return device.SetDeviceInformation(deviceId, commandId, serailNo, radioSerial, modelNo, freqBand, out strMessage);
+                return device.SetDeviceInformation(deviceId, commandId, serialNo, radioSerial, modelNo, freqBand, out strMessage);
             }
             catch (Exception ex)
             {

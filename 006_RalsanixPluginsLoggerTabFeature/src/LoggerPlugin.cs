@@ -51,12 +51,12 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         {
             // The view's constructor reads the selected device through PluginHost.
             PluginHost = pluginHost;
-            IntializeForms();
+            InitializeForms();
         }
         #endregion IPlugin methods
 
         #region Methods
-        private void IntializeForms()
+        private void InitializeForms()
         {
             var loggerView = new LoggerView(this, mResourceManager);
             TabItemFeatureList.Add(loggerView);

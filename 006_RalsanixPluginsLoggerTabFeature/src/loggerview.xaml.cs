@@ -85,7 +85,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         private LogCategory logCategory;
         private bool? logDownload;
         private string exportPath;
-        private string selectedPatrialLogItem = "100";
+        private string selectedPartialLogItem = "100";
         private Ralsanix.Common.Infrastructure.ProgressBar pgBar;
         private Ralsanix.Common.Infrastructure.ProgressData progressBar;
         private const int MB_SIZE = 1048576;
@@ -1388,7 +1388,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             string errorMessage;
             // Error and Developer logs are requested with code 0x05 and all others with 0x02. The
             // password travels as the worker argument.
-            List<McuLoggerEntry> mcuLogEntries = mLoggerPlugin.GetMcuLogs(mDevice, 1, logCategory == LogCategory.Error || logCategory == LogCategory.Developer ? (byte)0x05 : (byte)0x02, e.Argument as string, selectedPatrialLogItem, out errorMessage);
+            List<McuLoggerEntry> mcuLogEntries = mLoggerPlugin.GetMcuLogs(mDevice, 1, logCategory == LogCategory.Error || logCategory == LogCategory.Developer ? (byte)0x05 : (byte)0x02, e.Argument as string, selectedPartialLogItem, out errorMessage);
             // The shared list is cleared before the result is known, so a failed download leaves
             // no earlier logs behind.
             LogGeneralMethods.AllMcuLogs.Clear();
@@ -1425,7 +1425,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         {
             string errorMessage;
             // Unlike the MCU path, only Error uses 0x05 here; Developer is fetched with 0x02.
-            List<LoggerEntry> loggerEntries = mLoggerPlugin.GetStandardIrLogs(mDevice, 1, logCategory == LogCategory.Error ? (byte)0x05 : (byte)0x02, e.Argument as string, selectedPatrialLogItem, out errorMessage);
+            List<LoggerEntry> loggerEntries = mLoggerPlugin.GetStandardIrLogs(mDevice, 1, logCategory == LogCategory.Error ? (byte)0x05 : (byte)0x02, e.Argument as string, selectedPartialLogItem, out errorMessage);
             LogGeneralMethods.AllLogs.Clear();
             if (loggerEntries != null && loggerEntries.Count > 0)
             {
@@ -1565,14 +1565,14 @@ namespace Ralsanix.Plugins.LoggerTabFeature
         /// <summary>
         /// EnterPassword method, Prompts for a Password as per requirement.
         /// </summary>
-        /// <param name="passworkReq"></param>
+        /// <param name="passwordRequired"></param>
         /// <returns></returns>
-        private string EnterPassword(bool passworkReq = false)
+        private string EnterPassword(bool passwordRequired = false)
         {
             string password = string.Empty;
             // A password is asked for only when forced or for the Error and Developer categories.
             // Otherwise the result is empty, which other categories need in order to proceed.
-            if (passworkReq || logCategory == LogCategory.Error || logCategory == LogCategory.Developer)
+            if (passwordRequired || logCategory == LogCategory.Error || logCategory == LogCategory.Developer)
             {
                 GeneralMethods.CursorAnimation(CursorState.UnWaiting);
                 password = GetPassword();
@@ -1775,13 +1775,13 @@ namespace Ralsanix.Plugins.LoggerTabFeature
                         existingmemory = memInfo;
                         ShowMemoryStat(existingmemory);
                     }
-                    selectedPatrialLogItem = txt_PartialLog.Text;
+                    selectedPartialLogItem = txt_PartialLog.Text;
                     // The partial-log count must parse as an integer from 1 to 100. Empty text,
                     // zero, 101 or non-digits all fall back to "100", the same bounds that
                     // NumberValidationTextBox enforces while typing.
                     if (!int.TryParse(txt_PartialLog.Text, out int num) || num < 1 || num > 100)
                     {
-                        selectedPatrialLogItem = "100";
+                        selectedPartialLogItem = "100";
                     }
                     System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
                     if (GeneralMethods.IsSubDeviceMcuCanopen(ConfigDeviceType.Ocu)

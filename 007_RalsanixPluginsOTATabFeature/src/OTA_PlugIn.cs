@@ -111,13 +111,13 @@ namespace Ralsanix.Plugins.OTATabFeature
         public void Register(IPluginHost pluginHost)
         {
             PluginHost = pluginHost;
-            IntializeForms();
+            InitializeForms();
         }
         #endregion
 
         #region Support for OTA Plugins Start
 
-        private void IntializeForms()
+        private void InitializeForms()
         {
 
             OtaView oViews = new OtaView(this, mResourceManager);

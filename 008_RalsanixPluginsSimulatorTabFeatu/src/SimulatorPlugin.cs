@@ -48,7 +48,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
             PluginHost = pluginHost;
             // The host must be set before the forms are created, because creating them uses
             // PluginHost.
-            IntializeForms();
+            InitializeForms();
         }
         #endregion
 
@@ -56,7 +56,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
         /// <summary>
         /// Intialize and add one form to the tab item of Seldelin IDE
         /// </summary>
-        private void IntializeForms()
+        private void InitializeForms()
         {
             SimulatorView simulatorView = new SimulatorView(this, mResourceManager);
             TabItemFeatureList.Add(simulatorView);

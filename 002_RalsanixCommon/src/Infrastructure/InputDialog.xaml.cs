@@ -21,7 +21,7 @@ namespace Ralsanix.Common.Infrastructure
         /// <summary>
         /// Extra character that TextBoxTextAllowed accepts besides digits and control characters.
         /// </summary>
-        public char Seprator { get; set; }
+        public char Separator { get; set; }
         #endregion mMember Declaration
         #region mProperties
         public string Question
@@ -160,7 +160,7 @@ namespace Ralsanix.Common.Infrastructure
         private bool TextBoxTextAllowed(string inputText)
         {
             return Array.TrueForAll<Char>(inputText.ToCharArray(),
-               delegate (Char c) { return Char.IsDigit(c) || Char.IsControl(c) || c == this.Seprator; });
+               delegate (Char c) { return Char.IsDigit(c) || Char.IsControl(c) || c == this.Separator; });
         }
         /// <summary>
         /// True when the element or any element below it has a binding validation error.

@@ -362,13 +362,13 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             }
             ProjectFilePath += @"\" + ProjectName + ".json";
 
-            var bestAvailableSetings = SimuCommonFunctions.GetModeSettings();
+            var bestAvailableSettings = SimuCommonFunctions.GetModeSettings();
 
             ProjectInfo projInfo = new ProjectInfo
             {
                 ProjectHeader = SimuGeneralMethods.ProjectHeaderData,
                 Variables = SimuGeneralMethods.SimuVariables,
-                SimuSettings = bestAvailableSetings,
+                SimuSettings = bestAvailableSettings,
                 SignalConfiguration = new SignalConfig(),
                 ErrSimCommonInstance = ErrSim.ErrSimCommon.ErrSimCommonInstance,
 
