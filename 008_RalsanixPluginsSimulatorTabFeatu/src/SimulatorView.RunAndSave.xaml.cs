@@ -818,7 +818,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 {
                     LogExist = false;
                     //Open Main Program tab by default for simulation
-                    foreach (Program prog in SimuGeneralMethods.SimuPrograms.Where(t => t.Id == 1).ToList())
+                    foreach (Program prog in SimuGeneralMethods.SimuPrograms.Where(t => t.Id == DEFAULT_PROGRAM_ID).ToList())
                     {
                         if (prog != null)
                         {

@@ -134,9 +134,9 @@ namespace Ralsanix.Validator
                             // The Id values 34 and 36 are handled as IF and ELSIF, and 35 and 37
                             // as ELSE and END_IF, consistent with the checks and error texts in
                             // this method.
-                            if (operatorFunction.Id == 34 || operatorFunction.Id == 36)
+                            if (operatorFunction.Id == Constants.CONDITIONAL_IF_OPT || operatorFunction.Id == Constants.CONDITIONAL_ELSEIF_OPT)
                             {
-                                if (operatorFunction.Id == 34 &&
+                                if (operatorFunction.Id == Constants.CONDITIONAL_IF_OPT &&
                                     (RemoveSpace(szExprmain).StartsWith(operatorFunction.Name + "(", StringComparison.OrdinalIgnoreCase) ||
                                      szExprmain.Trim().Split(' ')[0].Equals(operatorFunction.Name, StringComparison.OrdinalIgnoreCase)))
                                 {
@@ -230,19 +230,19 @@ namespace Ralsanix.Validator
 
                                 if (!isvalidate)
                                 {
-                                    if (operatorFunction.Id == 34)
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_IF_OPT)
                                     {
                                         ifAggregate = ifAggregate + 1;
                                        
                                     }
-                                    if (operatorFunction.Id == 36)
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_ELSEIF_OPT)
                                     {
                                         elseIfAggregate = elseIfAggregate + 1;
                                         
                                     }
                                     // When every IF seen so far is already closed, an ELSIF has no
                                     // open IF to belong to.
-                                    if (operatorFunction.Id == 36 && ifAggregate == endIfAggregate)
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_ELSEIF_OPT && ifAggregate == endIfAggregate)
                                     {
                                         objvalresult.Isvalid = false;
                                         objvalresult.ErrorMessages.AddRange(AppendLineNumberInError(new List<string>()
@@ -264,18 +264,18 @@ namespace Ralsanix.Validator
                                     }
                                 }
                             }
-                            else if (operatorFunction.Id == 35 || operatorFunction.Id == 37)
+                            else if (operatorFunction.Id == Constants.CONDITIONAL_ELSE_OPT || operatorFunction.Id == Constants.CONDITIONAL_ENDIF_OPT)
                             {
                                 //Else , End_if 
                                 if (RemoveSpace(szExprmain).Split(' ')[0].Equals(operatorFunction.Name,
                                     StringComparison.OrdinalIgnoreCase) || RemoveSpace(szExprmain).Split(';')[0].Equals(operatorFunction.Name,
                                     StringComparison.OrdinalIgnoreCase))
                                 {
-                                    if (operatorFunction.Id == 35)
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_ELSE_OPT)
                                     {
                                         elseAggregate = elseAggregate + 1;
                                     }
-                                    if (operatorFunction.Id == 37)
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_ENDIF_OPT)
                                     {
                                         endIfAggregate = endIfAggregate + 1;
                                         // Each END_IF closes the most recent open IF; an END_IF
@@ -295,7 +295,7 @@ namespace Ralsanix.Validator
                                     }
                                     if (elseAggregate > ifAggregate)
                                     {
-                                        if (szExprmain.Equals(IfStatementoperators.First(o => o.Id == 35).Name))
+                                        if (szExprmain.Equals(IfStatementoperators.First(o => o.Id == Constants.CONDITIONAL_ELSE_OPT).Name))
                                         {
                                             objvalresult.Isvalid = false;
                                             objvalresult.ErrorMessages.AddRange(AppendLineNumberInError(new List<string>()
@@ -306,7 +306,7 @@ namespace Ralsanix.Validator
                                     }
                                     // END_IF has to be followed directly by ';' with nothing else
                                     // on the line.
-                                    if (operatorFunction.Id == 37 && !RemoveSpace(szExprmain).Equals(operatorFunction.Name + ";", StringComparison.OrdinalIgnoreCase))
+                                    if (operatorFunction.Id == Constants.CONDITIONAL_ENDIF_OPT && !RemoveSpace(szExprmain).Equals(operatorFunction.Name + ";", StringComparison.OrdinalIgnoreCase))
                                     {
                                         objvalresult.Isvalid = false;
                                         objvalresult.ErrorMessages.AddRange(AppendLineNumberInError(new List<string>()
