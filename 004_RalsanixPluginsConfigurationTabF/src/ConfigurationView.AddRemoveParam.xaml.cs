@@ -112,13 +112,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             if (config.Visible == Visibility.Collapsed)
                             {
                                 var param = config.GroupConfig.ElementAt(0);
-                                if (param.Value.Any(f => f.Id == 586))
+                                if (param.Value.Any(f => f.Id == ConfigGeneralMethods.PTX_TYPE_ID))
                                 {
                                     var paramItem = config.GroupConfig.ElementAt(0);
-                                    if (paramItem.Value.First(f => f.Id == 586).Value != null)
+                                    if (paramItem.Value.First(f => f.Id == ConfigGeneralMethods.PTX_TYPE_ID).Value != null)
                                     {
                                         paramItem = config.GroupConfig.ElementAt(0);
-                                        isMomentarySyncTime = !paramItem.Value.First(f => f.Id == 586).Value.Equals(mResourceManager.GetString("PTX_TYPE_NONE"));
+                                        isMomentarySyncTime = !paramItem.Value.First(f => f.Id == ConfigGeneralMethods.PTX_TYPE_ID).Value.Equals(mResourceManager.GetString("PTX_TYPE_NONE"));
                                     }
                                     else
                                     {
@@ -148,7 +148,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             // First() throws when 586, the switch or the time param is missing
                             // from the group. The outer catch then reports the whole add as
                             // failed.
-                            var PtxMode = param3.Value.First(c => c.Id == 586);
+                            var PtxMode = param3.Value.First(c => c.Id == ConfigGeneralMethods.PTX_TYPE_ID);
                             var param4 = config.GroupConfig.ElementAt(0);
                             var PtxSwitch = param4.Value.First(c => c.Id == PTX_SWITCH_ID);
                             var param5 = config.GroupConfig.ElementAt(0);

@@ -620,7 +620,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         // Attach change events for special fields
                         if (string.IsNullOrEmpty(subConfigId) || !ConfigGeneralMethods.LcdStatusParams.Exists(c => c.Id.ToString().Equals(subConfigId.Substring(1))))
                         {
-                            if (config.Id == 2)
+                            if (config.Id == (uint)DataIdentifiers.Frequency)
                             {
                                 tvalue.TextChanged += Tvalue_TextChanged;
                                 // Field 2 recomputes the channel data and legacy code as soon as
@@ -629,7 +629,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                 SetLegacyCode();
                                 bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.FrequencyValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_FREQUENCY") });
                             }
-                            else if (config.Id == 9)
+                            else if (config.Id == (uint)DataIdentifiers.Power)
                             {
                                 SetChannelData();
                             }

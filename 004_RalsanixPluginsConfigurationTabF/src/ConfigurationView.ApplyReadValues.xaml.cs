@@ -306,14 +306,14 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             // The battery type 2528 is kept consistent with the endpoint (25) and step (28)
             // fields. Nothing happens unless both of those fields exist.
-            if (item.Id == 2528)
+            if (item.Id == ConfigGeneralMethods.BATTERY_TYPE_ID)
             {
-                if (FieldList.Any(x => x.Id == 25)) // ENDPOINT
+                if (FieldList.Any(x => x.Id == ConfigGeneralMethods.BATTERY_ENDPOINT))
                 {
-                    if (FieldList.Any(x => x.Id == 28)) // STEP
+                    if (FieldList.Any(x => x.Id == ConfigGeneralMethods.BATTERY_STEP))
                     {
-                        ConfigFieldsItem endpoint = FieldList.First(f => f.Id == 25);
-                        ConfigFieldsItem step = FieldList.First(f => f.Id == 28);
+                        ConfigFieldsItem endpoint = FieldList.First(f => f.Id == ConfigGeneralMethods.BATTERY_ENDPOINT);
+                        ConfigFieldsItem step = FieldList.First(f => f.Id == ConfigGeneralMethods.BATTERY_STEP);
 
                         BatteryOption battery;
 

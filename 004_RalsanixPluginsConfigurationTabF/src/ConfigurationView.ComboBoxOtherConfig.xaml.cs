@@ -166,7 +166,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 HandleOperationModeChange(cmbBox, string.Empty);
                 SetBsac();
             }
-            else if (cfg.Id == 709 && !string.IsNullOrEmpty(cfg.Value) && !load)
+            else if (cfg.Id == DISPLAY_OPERATION_MODE_ID && !string.IsNullOrEmpty(cfg.Value) && !load)
             {
                 // Controller mode counts as newly chosen only when the selected item equals it and
                 // the displayed text does not yet. While the selection is changing, Text still
@@ -174,12 +174,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // parameters.
                 var isControllerMode = cmbBox.SelectedItem.Equals(mResourceManager.GetString(ResKey.OPTION_CONTROLLER_MODE)) && 
                                        !cmbBox.Text.Equals(mResourceManager.GetString(ResKey.OPTION_CONTROLLER_MODE));
-                AddParameterToScreen(710, ((BaseEnumEntity)cfg).IsSelected, isControllerMode);
+                AddParameterToScreen(OSM_OPERATION_MESSAGE_ID, ((BaseEnumEntity)cfg).IsSelected, isControllerMode);
                 AddParameterToScreen(TEL_TRANSMIT_RATE_ID, ((BaseEnumEntity)cfg).IsSelected, isControllerMode);
                 SetControllerMode(cfg.Value);
                 //FRND21-53751 IR operating mode for controller mode
                 //FRND21-54575 Modified to slove the problem when user change the channel, other configs changed accordingly.
-                var operationModeCfgItem = FieldList.First(c => c.Id == 500);
+                var operationModeCfgItem = FieldList.First(c => c.Id == OPERATION_MODE_ID);
                 var panel = GetChildPanel(operationModeCfgItem);
                 if (panel != null)
                 {

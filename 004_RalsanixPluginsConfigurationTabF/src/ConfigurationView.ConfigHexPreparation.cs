@@ -34,8 +34,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                if (config.Id != NOTES_ID && (!cm.LcdTsacParams.Exists(t => t.Id == config.Id) || cm.LcdTsacParams.Exists(t => t.Id == config.Id && config.Id == 900)) && (!cm.LcdStatusParams.Exists(t => t.Id == config.Id) ||
-                    cm.LcdStatusParams.Exists(t => t.Id == config.Id && config.Id == 1000)) && (config.IsSelected || config.Id == 4 || config.Id != MCU_GROUP_ID && config.Id != MAC_MODE_GROUP_ID
+                if (config.Id != NOTES_ID && (!cm.LcdTsacParams.Exists(t => t.Id == config.Id) || cm.LcdTsacParams.Exists(t => t.Id == config.Id && config.Id == cm.LCD_TSAC_ID)) && (!cm.LcdStatusParams.Exists(t => t.Id == config.Id) ||
+                    cm.LcdStatusParams.Exists(t => t.Id == config.Id && config.Id == cm.LCD_STATUS_ID)) && (config.IsSelected || config.Id == 4 || config.Id != MCU_GROUP_ID && config.Id != MAC_MODE_GROUP_ID
                     && cm.AddressModeParams.Exists(a => a.Id == config.Id) && tempFields.Any(f => f.IsSelected && cm.AddressModeParams.Exists(a => a.Id == f.Id))))
                 {
                     // Collect port mode and stop switch with legacy

@@ -108,7 +108,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             // An output gets a row when its latch bit is set or when group 590
                             // already has an entry for the same 1-based output number. This
                             // requires 590 to be present in ChildConfig, or the lookup throws.
-                            if ((bool)bit || deviceConfigItem.ChildConfig[590].ContainsKey((uint)(i + 1)))
+                            if ((bool)bit || deviceConfigItem.ChildConfig[ConfigGeneralMethods.TELEGRAM_ID].ContainsKey((uint)(i + 1)))
                             {
                                 var li = new List<ConfigFieldsItem>();
                                 // The template rows under key 0 are copied for each output, and

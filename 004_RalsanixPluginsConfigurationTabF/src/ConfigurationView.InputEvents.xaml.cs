@@ -75,7 +75,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             // Field 700 has two sub-combos: "_2" is the program name, and the PROGRAM_TYPE_ID
             // control is the type.
-            ComboBox programNameCombo = (ComboBox)this.FindName(this.mResourceManager.GetString("CTRL_VALUE") + ((uint)700).ToString() + "_2");
+            ComboBox programNameCombo = (ComboBox)this.FindName(this.mResourceManager.GetString("CTRL_VALUE") + ConfigGeneralMethods.SELDELIN_PROGRAM_ID.ToString() + "_2");
             ComboBox programTypecombo = (ComboBox)this.FindName(this.mResourceManager.GetString("CTRL_VALUE") + ConfigurationView.PROGRAM_TYPE_ID.ToString());
 
             if (programNameCombo != null && programTypecombo != null)

@@ -47,7 +47,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         {
             try
             {
-                var blc = FieldList.First(f => f.Id == 13u);
+                var blc = FieldList.First(f => f.Id == ConfigGeneralMethods.BATTERY_LEVEL);
                 string semiByte = string.Empty;
                 if (counter == 0)
                 {
