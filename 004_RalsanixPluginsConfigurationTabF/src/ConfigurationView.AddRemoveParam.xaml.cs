@@ -169,7 +169,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                                     PtxTime.Visible = config.Visible;
                                     AddToUI(parentPanel, PtxTime, 0, 0, true);
                                     PtxTime.Visible = visible;
-                                    HandleTextChanged((TextBox)txtPteTheta, false);
+                                    HandleTextChanged(txtPteTheta, false);
                                 }
                                 // PTX mode picks the control state: PTE, none (PTX off), or any
                                 // other value, which is treated as PTO.

@@ -85,7 +85,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 }
                 // The panel is only ever made visible here, never collapsed. It is shown when any
                 // selected, visible field shares this MasterType and SubType.
-                if (FieldList.Any(c => c.IsSelected && (Visibility)c.Visible == Visibility.Visible && c.MasterType.Equals(config.MasterType) && c.SubType.Equals(config.SubType)))
+                if (FieldList.Any(c => c.IsSelected && c.Visible == Visibility.Visible && c.MasterType.Equals(config.MasterType) && c.SubType.Equals(config.SubType)))
                 {
                     m_panel.Visibility = Visibility.Visible;
                 }
@@ -121,7 +121,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 WrapPanel borderPanel = GetMultiPanel(config.MasterType, borderInitialName);
                 if (borderPanel != null)
                 {
-                    if (FieldList.Any(c => c.IsSelected && (Visibility)c.Visible == Visibility.Visible && c.MasterType.Equals(config.MasterType) && c.SubType.Equals(config.SubType)))
+                    if (FieldList.Any(c => c.IsSelected && c.Visible == Visibility.Visible && c.MasterType.Equals(config.MasterType) && c.SubType.Equals(config.SubType)))
                     {
                         borderPanel.Visibility = Visibility.Visible;
                     }
@@ -140,7 +140,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // visible. An existing label is reused and only its visibility is updated.
                 if (FieldList.Exists(c => c.Id == 2528u))
                 {
-                    if ((Visibility)FieldList.First(c => c.Id == 2528u).Visible == Visibility.Visible)
+                    if (FieldList.First(c => c.Id == 2528u).Visible == Visibility.Visible)
                     {
                         ConfigFieldsItem batteryTypeConfig = FieldList.First(c => c.Id == 2528u);
                         borderValueName = mResourceManager.GetString("CTRL_BORDER_HEADER") + pattern.Replace(batteryTypeConfig.Name, "") + "_" + 2528u.ToString();
@@ -170,7 +170,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // AddBatteryParameters creates in the same order.
                 if (FieldList.Exists(c => c.Id == 13u))
                 {
-                    if ((Visibility)FieldList.First(c => c.Id == 13u).Visible == Visibility.Visible)
+                    if (FieldList.First(c => c.Id == 13u).Visible == Visibility.Visible)
                     {
                         ConfigFieldsItem batTelegramConfig = FieldList.First(c => c.Id == 13u);
                         foreach (ConfigFieldsItem field in batTelegramConfig.SubConfig)
@@ -363,7 +363,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 #region Battery Telegram Group
                 if (FieldList.Exists(c => c.Id == 13u))
                 {
-                    if ((Visibility)FieldList.First(c => c.Id == 13u).Visible == Visibility.Visible)
+                    if (FieldList.First(c => c.Id == 13u).Visible == Visibility.Visible)
                     {
                         ConfigFieldsItem batTelegramConfig = FieldList.First(c => c.Id == 13u);
                         // Control names end in _1, _2, and so on, following SubConfig order.

@@ -174,8 +174,8 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // parameters.
                 var isControllerMode = cmbBox.SelectedItem.Equals(mResourceManager.GetString(ResKey.OPTION_CONTROLLER_MODE)) && 
                                        !cmbBox.Text.Equals(mResourceManager.GetString(ResKey.OPTION_CONTROLLER_MODE));
-                AddParameterToScreen(OSM_OPERATION_MESSAGE_ID, ((BaseEnumEntity)cfg).IsSelected, isControllerMode);
-                AddParameterToScreen(TEL_TRANSMIT_RATE_ID, ((BaseEnumEntity)cfg).IsSelected, isControllerMode);
+                AddParameterToScreen(OSM_OPERATION_MESSAGE_ID, cfg.IsSelected, isControllerMode);
+                AddParameterToScreen(TEL_TRANSMIT_RATE_ID, cfg.IsSelected, isControllerMode);
                 SetControllerMode(cfg.Value);
                 //FRND21-53751 IR operating mode for controller mode
                 //FRND21-54575 Modified to slove the problem when user change the channel, other configs changed accordingly.
@@ -207,7 +207,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 // Same selected-versus-text test as for controller mode: the proximity-stop
                 // threshold is shown only on a fresh switch to proximity stop.
                 bool isProxStop = cmbBox.SelectedItem.Equals(mResourceManager.GetString(ResKey.OPTION_PROXIMITY_STOP)) && !cmbBox.Text.Equals(mResourceManager.GetString(ResKey.OPTION_PROXIMITY_STOP));
-                AddParameterToScreen(PROX_STOP_THRESHOLD_ID, ((BaseEnumEntity)cfg).IsSelected, isProxStop);
+                AddParameterToScreen(PROX_STOP_THRESHOLD_ID, cfg.IsSelected, isProxStop);
             }
             else if (cfg.Id == FCFS_TIMED_RELEASE_ID && !string.IsNullOrEmpty(cfg.Value) && !load)
             {

@@ -75,7 +75,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         {
                             hexValue = config.Length / 8;
                             hexValue = (config.Length % 8) == 0 ? hexValue : hexValue + 1;
-                            var lValue = AppendConfigLength(BitConverter.GetBytes(UInt16.Parse(config.Id + "")), (uint)hexValue, out var sValue);
+                            var lValue = AppendConfigLength(BitConverter.GetBytes(UInt16.Parse(config.Id + "")), hexValue, out var sValue);
                             length += lValue;
                             hexData.Append(sValue);
 

@@ -102,7 +102,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                         {
                             // On "No" the combo goes back to its previous text, which is still
                             // TSAC mode, and no fields are changed.
-                            cmbBox.SelectedItem = (string)cmbBox.Text;
+                            cmbBox.SelectedItem = cmbBox.Text;
                             okToSet = false;
                         }
                     }
@@ -142,7 +142,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                     {
                         // Reverts to the previous text, since Text has not yet taken the new
                         // selection.
-                        cmbBox.SelectedItem = (string)cmbBox.Text;
+                        cmbBox.SelectedItem = cmbBox.Text;
                         RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"),
                                string.Format(mResourceManager.GetString("MSG_LCD_PROFILE_NOT_SELECTED"),
                                    config.Name),

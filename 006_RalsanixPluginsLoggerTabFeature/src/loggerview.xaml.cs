@@ -901,7 +901,7 @@ namespace Ralsanix.Plugins.LoggerTabFeature
             strMessage += mResourceManager.GetString("GET_LOG_LABEL") + ";";
             // The file filter depends on the combo selection: the MCU type offers bin files and
             // every other type offers log files. This requires a combo item to be selected.
-            string SelectedBinExtension = ((string)Enum.GetName(typeof(ConfigDeviceType), ((string)cmb_DeviceType.SelectedItem)
+            string SelectedBinExtension = (Enum.GetName(typeof(ConfigDeviceType), ((string)cmb_DeviceType.SelectedItem)
                                             .GetValueFromDescription<ConfigDeviceType>())).Equals(mResourceManager.GetString("DEVICE_MCU")) ?
                                             mResourceManager.GetString("BINFILES_TEXT") + " " + mResourceManager.GetString("EXTENSION_BIN") :
                                             mResourceManager.GetString("BINFILES_TEXT") + " " + mResourceManager.GetString("EXTENSION_LOG");

@@ -175,7 +175,7 @@ namespace Ralsanix.Plugins.OTATabFeature
                 // The device is cast through object to RalsanixDevice to read its serial number,
                 // so any IRtc that is not a RalsanixDevice throws here and ends up logged with an
                 // empty string returned.
-                if (device.GetService(((RalsanixDevice)(object)device).SerialNumber, Common.GeneralMethods.serviceGuidRTC, out strMessage))
+                if (device.GetService(((RalsanixDevice)device).SerialNumber, Common.GeneralMethods.serviceGuidRTC, out strMessage))
                 {
                     return device.GetDeviceRtc(deviceId, commandId, out strMessage);
                 }
@@ -194,7 +194,7 @@ namespace Ralsanix.Plugins.OTATabFeature
             string strMessage = string.Empty;
             try
             {
-                if (!device.GetService(((RalsanixDevice)(object)device).SerialNumber, Common.GeneralMethods.serviceGuidGET, out strMessage))
+                if (!device.GetService(((RalsanixDevice)device).SerialNumber, Common.GeneralMethods.serviceGuidGET, out strMessage))
                 {
                     // A missing service is reported without an exception, so only the message with
                     // the load-failure text is logged.
@@ -215,7 +215,7 @@ namespace Ralsanix.Plugins.OTATabFeature
             string strMessage = string.Empty;
             try
             {
-                if (!device.GetService(((RalsanixDevice)(object)device).SerialNumber, Common.GeneralMethods.serviceGuidOTA, out strMessage))
+                if (!device.GetService(((RalsanixDevice)device).SerialNumber, Common.GeneralMethods.serviceGuidOTA, out strMessage))
                 {
                     Result(EnumLogLevel.Error, strMessage + mResourceManager.GetString("INFOMSG_LOAD_FAIL"), null, true);
                     return false;

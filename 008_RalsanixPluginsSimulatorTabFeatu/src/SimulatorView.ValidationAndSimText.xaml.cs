@@ -83,7 +83,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 
         private void BtnHexFileGenerate_Click(object sender, RoutedEventArgs e)
         {
-            string message = (string)mResourceManager.GetString("MSG_SAVE_HEX_PROGRAM_DATA") + ";";
+            string message = mResourceManager.GetString("MSG_SAVE_HEX_PROGRAM_DATA") + ";";
             try
             {
                 tempDoc = new Dictionary<string, FlowDocument>(); ;
@@ -640,12 +640,12 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 SimuGeneralMethods.LastSavedFileHash = SimuGeneralMethods.ComputeSHA256Hash(programs); 
                 File.WriteAllText(SimuGeneralMethods.CurrentProjectFile, programs);
                 GeneralMethods.CursorAnimation(CursorState.ARROW);
-                mSimulatorPlugin.Result(EnumLogLevel.INFO, (string)mResourceManager.GetString("MSG_PROJECT_SAVED"));
+                mSimulatorPlugin.Result(EnumLogLevel.INFO, mResourceManager.GetString("MSG_PROJECT_SAVED"));
                 return true;
             }
             catch (Exception e)
             {
-                mSimulatorPlugin.Result(EnumLogLevel.ERROR, (string)mResourceManager.GetString("ERRMSG_FAIL_SAVE_PROJECT"));
+                mSimulatorPlugin.Result(EnumLogLevel.ERROR, mResourceManager.GetString("ERRMSG_FAIL_SAVE_PROJECT"));
                 mSimulatorPlugin.Result(EnumLogLevel.ERROR, string.Empty, e, false);
                 return false;
             }
@@ -663,7 +663,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 return MessageBoxResult.None;
 
             GeneralMethods.CursorAnimation(CursorState.ARROW);
-            var isSave = RalsanixMessageBox.Show((string)mResourceManager.GetString("MSG_HEADER"), message, MessageBoxButton.YesNoCancel, Ralsanix.Common.Infrastructure.MessageBoxImage.Question, System.Windows.Application.Current.MainWindow);
+            var isSave = RalsanixMessageBox.Show(mResourceManager.GetString("MSG_HEADER"), message, MessageBoxButton.YesNoCancel, Ralsanix.Common.Infrastructure.MessageBoxImage.Question, System.Windows.Application.Current.MainWindow);
             if (isSave == MessageBoxResult.Yes)
             {
                 // Yes saves through the same handler as the Save button. The answer is returned so

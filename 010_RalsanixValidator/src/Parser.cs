@@ -1443,7 +1443,7 @@ namespace Ralsanix.Validator
                                     if (dataType != null)
                                     {
 
-                                        fVARRecordaddress = BitConverter.GetBytes((ushort)(DefaultFvarAddress));
+                                        fVARRecordaddress = BitConverter.GetBytes(DefaultFvarAddress);
 
                                         foreach (var varitem in resultOpGroup)
                                         {
