@@ -253,10 +253,8 @@ namespace Ralsanix.Common
 
         public static int GetRetryCount()
         {
-            int repeatConn;
             // A missing or non-integer setting falls back to 10 retries.
-            repeatConn = int.TryParse(ConfigurationManager.AppSettings["ConnectionRetry"], out repeatConn) ? repeatConn : 10;
-            return repeatConn;
+            return int.TryParse(ConfigurationManager.AppSettings["ConnectionRetry"], out int repeatConn) ? repeatConn : 10;
         }
 
         public static void SetDeviceType(ConfigDeviceType devType)

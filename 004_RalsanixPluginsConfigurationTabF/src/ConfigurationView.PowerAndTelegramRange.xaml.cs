@@ -306,8 +306,7 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
             }
 
             string multiKey = string.Format(mResourceManager.GetString("WRAP_INITIAL"), pattern.Replace(cfg.MasterType, "") + "_" + pattern.Replace(cfg.SubType, "") + "_" + pattern.Replace(cfg.DisplayGroup, ""));
-            panel = GetMultiPanel(cfg.MasterType, multiKey);
-            return panel;
+            return GetMultiPanel(cfg.MasterType, multiKey);
         }
 
         /// <summary>

@@ -33,9 +33,7 @@ namespace Ralsanix.Common.SimuResource
 				typeName = newTypeName;
 			}
 
-			var type = Type.GetType($"{typeName}, {assemblyName}") ?? Type.GetType(typeName);
-
-			return type;
+			return Type.GetType($"{typeName}, {assemblyName}") ?? Type.GetType(typeName);
 		}
 
 		public void BindToName(Type serializedType, out string assemblyName, out string typeName)

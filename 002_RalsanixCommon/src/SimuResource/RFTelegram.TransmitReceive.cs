@@ -72,8 +72,7 @@ namespace Ralsanix.Common.SimuResource
             List<TeleVar> teleVars = new List<TeleVar>();
             if (TeleVars.Count() > 0)
                 teleVars = TeleVars.Select(teleVar => (TeleVar)teleVar.Clone()).ToList();
-            TransmitTelegram telegram = new TransmitTelegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
-            return telegram;
+            return new TransmitTelegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
         }
 
         public byte[] GetRecordStructure()
@@ -176,8 +175,7 @@ namespace Ralsanix.Common.SimuResource
             List<TeleVar> teleVars = new List<TeleVar>();
             if (TeleVars.Count() > 0)
                 teleVars = TeleVars.Select(teleVar => (TeleVar)teleVar.Clone()).ToList();
-            ReceiveTelegram telegram = new ReceiveTelegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
-            return telegram;
+            return new ReceiveTelegram(Name, Parent) { TeleFormat = TeleFormat, DataLength = DataLength, TeleVars = teleVars };
         }
 
         public byte[] GetRecordStructure()

@@ -51,8 +51,7 @@ namespace Ralsanix.Common.SimuResource.CANOpen
             uint index = Convert.ToUInt32(canOpenVar.Object, 16);
             uint dataLength = canOpenVar.Size;
             // Example: object "6000", sub-index 1, size 8 gives 0x60000108.
-            uint mappingValue = index << 16 | ((uint)subIndex) << 8 | dataLength;
-            return mappingValue;
+            return index << 16 | ((uint)subIndex) << 8 | dataLength;
         }
 
         /// <summary>
