@@ -152,6 +152,16 @@ namespace Ralsanix.Common.SimuResource
             return isTransition;
         }
 
+        /// <summary>
+        /// Puts newItem where oldItem stands in items, or appends it when oldItem is null or not
+        /// in the list, so a feature's item list keeps its order when an item is replaced.
+        /// </summary>
+        public static void ReplaceOrAdd<T>(IList<T> items, T oldItem, T newItem) where T : class
+        {
+            int index = oldItem == null ? -1 : items.IndexOf(oldItem);
+            if (index >= 0) items[index] = newItem; else items.Add(newItem);
+        }
+
         public static void RemoveInvalidMappedVariables(List<MappingVariable> mappingVariables)
         {
             if (mappingVariables == null || mappingVariables.Count == 0)

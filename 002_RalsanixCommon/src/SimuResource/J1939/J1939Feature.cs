@@ -81,11 +81,10 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mDeviceDescription) return;
-                int i = mDeviceDescription == null ? -1 : FeatureItems.IndexOf(mDeviceDescription);
-                mDeviceDescription = value;
                 // Every assignment that changes the reference replaces the previous item in
                 // FeatureItems in place, or appends when there was none.
-                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
+                SimuTools.ReplaceOrAdd(FeatureItems, mDeviceDescription, value);
+                mDeviceDescription = value;
                 NotifyPropertyChange("DeviceDescription");
             }
         }
@@ -99,9 +98,8 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mTransmitPGNs) return;
-                int i = mTransmitPGNs == null ? -1 : FeatureItems.IndexOf(mTransmitPGNs);
+                SimuTools.ReplaceOrAdd(FeatureItems, mTransmitPGNs, value);
                 mTransmitPGNs = value;
-                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("TransmitPGNs");
             }
         }
@@ -116,9 +114,8 @@ namespace Ralsanix.Common.SimuResource.J1939
             set
             {
                 if (value == mReceivePGNs) return;
-                int i = mReceivePGNs == null ? -1 : FeatureItems.IndexOf(mReceivePGNs);
+                SimuTools.ReplaceOrAdd(FeatureItems, mReceivePGNs, value);
                 mReceivePGNs = value;
-                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("ReceivePGNs");
             }
         }

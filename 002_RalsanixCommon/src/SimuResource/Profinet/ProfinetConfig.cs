@@ -71,11 +71,10 @@ namespace Ralsanix.Common.SimuResource.Profinet
                 if (value == mNetworkIdentification)
                     return;
 
-                int i = mNetworkIdentification == null ? -1 : FeatureItems.IndexOf(mNetworkIdentification);
-                mNetworkIdentification = value;
                 // The setter replaces the old value in FeatureItems in place, so assigning twice
                 // leaves one entry in the list.
-                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
+                SimuTools.ReplaceOrAdd(FeatureItems, mNetworkIdentification, value);
+                mNetworkIdentification = value;
                 NotifyPropertyChange("NetworkIdentification");
             }
         }
@@ -88,9 +87,8 @@ namespace Ralsanix.Common.SimuResource.Profinet
                 if (value == mProfinetPacketMapping)
                     return;
 
-                int i = mProfinetPacketMapping == null ? -1 : FeatureItems.IndexOf(mProfinetPacketMapping);
+                SimuTools.ReplaceOrAdd(FeatureItems, mProfinetPacketMapping, value);
                 mProfinetPacketMapping = value;
-                if (i >= 0) FeatureItems[i] = value; else FeatureItems.Add(value);
                 NotifyPropertyChange("ProfinetPacketMapping");
             }
         }
