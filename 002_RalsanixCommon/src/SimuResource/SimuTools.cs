@@ -287,14 +287,10 @@ namespace Ralsanix.Common.SimuResource
                     if (saveConfirmationResult != MessageBoxResult.Cancel)
                     {
                         treeViewItem.IsSelected = true;
-                        e.Handled = true;
                     }
-                    else
-                    {
-                        e.Handled = true;
-                    }
+                    // The click is handled either way, so on Cancel the selection is blocked.
+                    e.Handled = true;
                 }
-                // If user Cancels, block the selection action
             }
         }
 
