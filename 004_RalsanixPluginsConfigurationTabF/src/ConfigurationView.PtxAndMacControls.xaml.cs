@@ -35,24 +35,21 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     bndgTxBox.ValidationRules.RemoveAt(i);
                 }
-
-                // The editable state, tooltip and new rule are set once per existing rule, so with
-                // several rules a RangeValidator is added per pass. With zero rules nothing here
-                // runs, and the box keeps its old state and tooltip.
-                txBoxSwitch.IsReadOnly = false;
-                txBoxSwitch.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
-                    cfgSwitch.MaxValue);
-
-                var validationRule = new RangeValidator
-                {
-                    ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
-                        cfgSwitch.MaxValue),
-                    MinValue = cfgSwitch.MinValue.ToString(),
-                    MaxValue = cfgSwitch.MaxValue.ToString()
-                };
-
-                bndgTxBox.ValidationRules.Add(validationRule);
             }
+
+            txBoxSwitch.IsReadOnly = false;
+            txBoxSwitch.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
+                cfgSwitch.MaxValue);
+
+            var validationRule = new RangeValidator
+            {
+                ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
+                    cfgSwitch.MaxValue),
+                MinValue = cfgSwitch.MinValue.ToString(),
+                MaxValue = cfgSwitch.MaxValue.ToString()
+            };
+
+            bndgTxBox.ValidationRules.Add(validationRule);
 
             for (var i = bndgSwtBox.ValidationRules.Count - 1; i >= 0; i--)
             {
@@ -60,22 +57,20 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     bndgSwtBox.ValidationRules.RemoveAt(i);
                 }
-
-                txBoxSwitchTime.IsEnabled = true;
-                txBoxSwitchTime.IsReadOnly = false;
-                txBoxSwitchTime.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"),
-                    cfgSwTime.MinValue, cfgSwTime.MaxValue);
-
-                var validationRule = new RangeValidator
-                {
-                    ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwTime.MinValue,
-                        cfgSwTime.MaxValue),
-                    MinValue = cfgSwTime.MinValue.ToString(),
-                    MaxValue = cfgSwTime.MaxValue.ToString()
-                };
-
-                bndgSwtBox.ValidationRules.Add(validationRule);
             }
+
+            txBoxSwitchTime.IsEnabled = true;
+            txBoxSwitchTime.IsReadOnly = false;
+            txBoxSwitchTime.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"),
+                cfgSwTime.MinValue, cfgSwTime.MaxValue);
+
+            bndgSwtBox.ValidationRules.Add(new RangeValidator
+            {
+                ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwTime.MinValue,
+                    cfgSwTime.MaxValue),
+                MinValue = cfgSwTime.MinValue.ToString(),
+                MaxValue = cfgSwTime.MaxValue.ToString()
+            });
 
             // First throws if field 590 is missing, so this method needs that field in FieldList.
             var display10Cfg = FieldList.First(c => c.Id == 590);
@@ -118,21 +113,21 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     bndgTxBox.ValidationRules.RemoveAt(i);
                 }
-
-                txBoxSwitch.IsReadOnly = false;
-                txBoxSwitch.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
-                    cfgSwitch.MaxValue);
-
-                var validationRule = new RangeValidator
-                {
-                    ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
-                        cfgSwitch.MaxValue),
-                    MinValue = cfgSwitch.MinValue.ToString(),
-                    MaxValue = cfgSwitch.MaxValue.ToString()
-                };
-
-                bndgTxBox.ValidationRules.Add(validationRule);
             }
+
+            txBoxSwitch.IsReadOnly = false;
+            txBoxSwitch.ToolTip = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
+                cfgSwitch.MaxValue);
+
+            var validationRule = new RangeValidator
+            {
+                ErrorMessage = string.Format(mResourceManager.GetString("TT_PARAM_RANGE"), cfgSwitch.MinValue,
+                    cfgSwitch.MaxValue),
+                MinValue = cfgSwitch.MinValue.ToString(),
+                MaxValue = cfgSwitch.MaxValue.ToString()
+            };
+
+            bndgTxBox.ValidationRules.Add(validationRule);
 
             for (var i = bndgSwtBox.ValidationRules.Count - 1; i >= 0; i--)
             {
@@ -140,13 +135,12 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                 {
                     bndgSwtBox.ValidationRules.RemoveAt(i);
                 }
-
-                // The switch-time value is forced to "0" and shown as the tooltip, and the box is
-                // disabled, so no time can be entered in this mode. Like the range rule above,
-                // this runs only when the binding already has at least one validation rule.
-                txBoxSwitchTime.ToolTip = cfgSwTime.Value = "0";
-                txBoxSwitchTime.IsEnabled = false;
             }
+
+            // The switch-time value is forced to "0" and shown as the tooltip, and the box is
+            // disabled, so no time can be entered in this mode.
+            txBoxSwitchTime.ToolTip = cfgSwTime.Value = "0";
+            txBoxSwitchTime.IsEnabled = false;
 
             var display10Cfg = FieldList.First(c => c.Id == 590);
             var strPteEnablePrefix = mResourceManager.GetString("CTRL_CB_KEY") + PTX_ID.ToString();
