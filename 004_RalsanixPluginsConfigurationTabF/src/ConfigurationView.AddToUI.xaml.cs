@@ -1046,12 +1046,13 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             bindingObj.ValidationRules.Add(new Ralsanix.Common.ErrorProvider.LengthValidator { ErrorMessage = string.Format(mResourceManager.GetString("ERRMSG_INVALID_LENGTH"), (config.Length * 2).ToString()), MinLength = (config.Length * 2).ToString(), MaxLength = (config.Length * 2).ToString(), ValidationType = Ralsanix.Common.ErrorProvider.LengthValidator.DataType.Hex });
                             bindingObj.ValidationRules.Add(new Ralsanix.Common.LegacyCodeValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_INVALID_CODE") });
                         }
+
+                        wrapPanel.Children.Add(tvalue);
+                        wrapPanel.RegisterName(tvalue.Name, tvalue);
                     }
 
                     bindingObj.ValidationRules.Add(new Ralsanix.Common.RequiredValidationRule { ErrorMessage = mResourceManager.GetString("ERRMSG_EMPTY_VALUE") });
                     tvalue.SetBinding(TextBox.TextProperty, bindingObj);
-                    wrapPanel.Children.Add(tvalue);
-                    wrapPanel.RegisterName(tvalue.Name, tvalue);
                     if (!isGroup && !config.IsSelected)
                     {
                         tvalue.Visibility = Visibility.Collapsed;
@@ -1107,11 +1108,11 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
                             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
                             VerticalScrollBarVisibility = ScrollBarVisibility.Auto
                         };
+                        wrapPanel.Children.Add(tvalue);
+                        wrapPanel.RegisterName(tvalue.Name, tvalue);
                     }
 
                     tvalue.SetBinding(TextBox.TextProperty, bindingObj);
-                    wrapPanel.Children.Add(tvalue);
-                    wrapPanel.RegisterName(tvalue.Name, tvalue);
                     if (!isGroup && !config.IsSelected)
                     {
                         tvalue.Visibility = Visibility.Collapsed;
