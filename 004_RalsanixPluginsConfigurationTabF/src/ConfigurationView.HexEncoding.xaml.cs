@@ -311,10 +311,10 @@ namespace Ralsanix.Plugins.ConfigurationTabFeature
         private int AppendConfigLength(byte[] id, uint length, out string hex)
         {
             byte[] byte_arr, len;
-            // Lengths of 255 or more put 0 in the high nibble of the second byte and carry only
-            // the low byte of the length in a third byte. For example length 300 gives a third
-            // byte of 0x2C, because the high byte of the ushort is not written.
-            if (length >= 255)
+            // Lengths above 255 put 0 in the high nibble of the second byte and carry only the
+            // low byte of the length in a third byte, which the reader adds to 256
+            // (GetConfigIdFromHex). For example length 300 gives a third byte of 0x2C.
+            if (length > 255)
             {
                 byte_arr = new byte[3];
                 byte_arr[0] = id[0];
