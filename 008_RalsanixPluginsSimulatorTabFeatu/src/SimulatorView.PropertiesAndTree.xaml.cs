@@ -670,8 +670,7 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
 		private void TabCloseAll_Click(object sender, RoutedEventArgs e)
 		{
             // The method loops over a copy, because CloseTab removes entries from openTabs during
-            // the loop. A tab the user cancels is still dropped afterwards by the Clear below,
-            // without being saved.
+            // the loop. A tab the user cancels stays open.
             List<TabItem> originalList = new List<TabItem>(openTabs);
 
             tabDynamic.SelectedIndex = 0;
@@ -681,7 +680,6 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 tabDynamic.SelectedIndex = 0;
             }
 
-			openTabs.Clear();
 			tabDynamic.DataContext = null;
 			tabDynamic.DataContext = openTabs;
 		}
