@@ -385,9 +385,10 @@ namespace Ralsanix.Common.SimuResource.CANOpen
                 for( byte i = 1; i <= ConsumerItems.Count; i++)
                 {
                     EmergencyConsumerItem item = ConsumerItems[i-1];
-                    // Each consumer entry is built from this object's own identifier; only the
-                    // consumer's 29-bit flag is used.
-                    arrayBuilder.WithSubEntry( i, DataType.UNSIGNED32, ( item.Option29bit ? ( nodeID_11bit + ( 0x01 << 29 ) ) : nodeID_11bit ), AccessType.RW);
+                    // Each consumer entry is built from the consumer's own identifier and 29-bit
+                    // flag.
+                    var consumerID = Convert.ToUInt32(item.CANID, 16);
+                    arrayBuilder.WithSubEntry( i, DataType.UNSIGNED32, ( item.Option29bit ? ( consumerID + ( 0x01 << 29 ) ) : consumerID ), AccessType.RW);
                 }
             }
 
