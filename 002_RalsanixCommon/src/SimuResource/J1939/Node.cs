@@ -174,8 +174,8 @@ namespace Ralsanix.Common.SimuResource.J1939
                 bool isSACapable = Parent?.Parent?.DeviceDescription?.MultiSourceAddress ?? false;
                 // The record id depends on the device. With multi-source support it is 0x1300 plus
                 // the index, for example index 2 gives 0x1302, and the extra SA byte comes later.
-                // Otherwise every record uses 0x1100 and the index is ignored.
-                ushort pgnValue = (ushort) (isSACapable ? 0x1300 + index : 0x1100);
+                // Otherwise it is 0x1100 plus the index.
+                ushort pgnValue = (ushort) (isSACapable ? 0x1300 + index : 0x1100 + index);
 
                 byte[] num_ = new byte[2];
                 byte[] pgn_ = new byte[3];
