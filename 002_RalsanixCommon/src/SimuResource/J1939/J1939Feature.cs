@@ -132,7 +132,7 @@ namespace Ralsanix.Common.SimuResource.J1939
 
         /// <summary>
         /// Child items are cloned before the feature is built, so the copy shares no description or
-        /// PGN list with the source.
+        /// PGN list with the source; the copied PGN lists have the copy as their parent.
         /// </summary>
         public object Clone()
         {
@@ -148,6 +148,8 @@ namespace Ralsanix.Common.SimuResource.J1939
                 FeatureItems = new ObservableCollection<IJ1939FeatureItem>(new IJ1939FeatureItem[] { deviceDescription, transmitPGNs, receivePGNs }.Where(i => i != null)),
                 RecordBytes = new List<byte>(RecordBytes),
             };
+            if (transmitPGNs != null) transmitPGNs.Parent = feature;
+            if (receivePGNs != null) receivePGNs.Parent = feature;
             return feature;
         }
 

@@ -65,7 +65,11 @@ namespace Ralsanix.Common.SimuResource.J1939
         {
             TransmitPGNs pgns = new TransmitPGNs(Name, Parent);
             foreach (IPGN item in PGNs)
-                pgns.PGNs.Add(item.Clone() as IPGN);
+            {
+                var pgn = (TransmitPGN)item.Clone();
+                pgn.Parent = pgns;
+                pgns.PGNs.Add(pgn);
+            }
 
             return pgns;
         }
@@ -175,7 +179,11 @@ namespace Ralsanix.Common.SimuResource.J1939
         {
             ReceivePGNs pgns = new ReceivePGNs(Name, Parent);
             foreach (IPGN item in PGNs)
-                pgns.PGNs.Add(item.Clone() as IPGN);
+            {
+                var pgn = (ReceivePGN)item.Clone();
+                pgn.Parent = pgns;
+                pgns.PGNs.Add(pgn);
+            }
 
             return pgns;
         }
