@@ -692,9 +692,11 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                 {
                     var start = item.Document.ContentStart;
                     var end = item.Document.ContentEnd;
-                    // Each standard program overwrites the result, so only the last standard
-                    // program that has a document decides whether the project counts as empty.
+                    // The project counts as empty only when every standard program that has a
+                    // document is empty; the first one with text ends the search.
                     result = string.IsNullOrEmpty(new TextRange(start, end).Text.Trim());
+                    if (!result)
+                        break;
                 }
             }
             if (result)
