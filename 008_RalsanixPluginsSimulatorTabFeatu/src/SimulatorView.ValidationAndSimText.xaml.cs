@@ -436,11 +436,9 @@ namespace Ralsanix.Plugins.SimulatorTabFeature
                                         // tag.
                                         if (SimuGeneralMethods.SimuVariables.Any(x => x.Source.Equals(token.Split('.')[0].Trim())) || SimuGeneralMethods.SimuVariables.Any(x => !string.IsNullOrEmpty(x.Tag) && x.Tag.Equals(token.Split('.')[0].Trim())))
                                         {
-                                            // The source or tag choice here follows
-                                            // isSimulationTag, which was decided on the whole
-                                            // dotted token.
-                                            hasSimVar = isSimulationTag ? 
-                                                SimuGeneralMethods.SimuVariables.First(x => token.Split('.')[0].Trim().Equals(x.Tag)) : 
+                                            // As for a whole token, a tag match on the part
+                                            // before the dot comes before a source match.
+                                            hasSimVar = SimuGeneralMethods.SimuVariables.FirstOrDefault(x => token.Split('.')[0].Trim().Equals(x.Tag)) ??
                                                 SimuGeneralMethods.SimuVariables.First(x => token.Split('.')[0].Trim().Equals(x.Source));
                                             var localState = new Run
                                             {
