@@ -258,96 +258,107 @@ namespace Ralsanix.Plugins.SimulatorTabFeature.Views
             var deviceType = Enum.GetName(typeof(ConfigDeviceType), selectedDeviceType);
             mSimulatorView.ResetProject();
 
-            // This runs on the thread pool, so the file is read and decrypted again from the
-            // stored path. All UI work inside goes through the Dispatcher.
-            await Task.Run(() =>
+            try
             {
-                string fileContent = File.ReadAllText(Browse_SysVar_Filename);
-                var decryptedContent = EncoderDecoder.DecryptCipherTextToPlainText(fileContent);
-
-                SysVariableJson sysVarJson = JsonConvert.DeserializeObject<SysVariableJson>(decryptedContent);
-
-                SimuGeneralMethods.ProjectHeaderData = new ProjectHeaderData
+                // This runs on the thread pool, so the file is read and decrypted again from the
+                // stored path. All UI work inside goes through the Dispatcher.
+                await Task.Run(() =>
                 {
-                    ProjVersion = sysVarJson.FileVersion,
-                    ProjectId = 1, // Currently, there is no usage of id, so adding 1 by default
-                    ProjectName = ProjectName,
-                    FwVersion = FwVersion,
-                    DeviceType = deviceType,
-                    SvarFilePath = Browse_SysVar_Filename,
-                    SeldelinVersion = sysVarJson.SeldelinVersion
-                };
+                    string fileContent = File.ReadAllText(Browse_SysVar_Filename);
+                    var decryptedContent = EncoderDecoder.DecryptCipherTextToPlainText(fileContent);
 
-                // Names are upper-cased before the duplicate check. Type and UserAccess must match
-                // member names exactly. Any class other than the input key counts as Output.
-                foreach (var item in sysVarJson.SysVar)
-                {
-                    VariableEntry tempVar = new VariableEntry
+                    SysVariableJson sysVarJson = JsonConvert.DeserializeObject<SysVariableJson>(decryptedContent);
+
+                    SimuGeneralMethods.ProjectHeaderData = new ProjectHeaderData
                     {
-                        LocalIndex = item.Index,
-                        Source = item.Name.ToUpper(),
-                        Type = (VarDataType)Enum.Parse(typeof(VarDataType), item.Type),
-                        Comment = item.Description,
-                        UserAccess = (SvarAccessType)Enum.Parse(typeof(SvarAccessType), item.UserAccess),
-                        Class = item.Class.Equals(mResourceManager.GetString("JSONFILE_KEY_INPUT"), StringComparison.OrdinalIgnoreCase) ?
-                                              VarClass.Input : VarClass.Output,
+                        ProjVersion = sysVarJson.FileVersion,
+                        ProjectId = 1, // Currently, there is no usage of id, so adding 1 by default
+                        ProjectName = ProjectName,
+                        FwVersion = FwVersion,
+                        DeviceType = deviceType,
+                        SvarFilePath = Browse_SysVar_Filename,
+                        SeldelinVersion = sysVarJson.SeldelinVersion
                     };
-                
-                    // A true result means the limit for this class and type is reached. Loading
-                    // stops at the first such variable, and the variables added before it stay in
-                    // the list.
-                    if (!SimuCommonFunctions.CheckVarLimit(tempVar.Class, tempVar.Type, sysVarJson.PlatformParams))
+
+                    // Names are upper-cased before the duplicate check. Type and UserAccess must match
+                    // member names exactly. Any class other than the input key counts as Output.
+                    foreach (var item in sysVarJson.SysVar)
                     {
-                        // The ordinal check runs against every entry already in SimuVariables. The
-                        // first duplicate stops loading.
-                        if (!SimuGeneralMethods.SimuVariables.Any(v => v.Source.Equals(tempVar.Source)))
+                        VariableEntry tempVar = new VariableEntry
                         {
-                            SimuGeneralMethods.SimuVariables.Add(tempVar);
+                            LocalIndex = item.Index,
+                            Source = item.Name.ToUpper(),
+                            Type = (VarDataType)Enum.Parse(typeof(VarDataType), item.Type),
+                            Comment = item.Description,
+                            UserAccess = (SvarAccessType)Enum.Parse(typeof(SvarAccessType), item.UserAccess),
+                            Class = item.Class.Equals(mResourceManager.GetString("JSONFILE_KEY_INPUT"), StringComparison.OrdinalIgnoreCase) ?
+                                                  VarClass.Input : VarClass.Output,
+                        };
+                
+                        // A true result means the limit for this class and type is reached. Loading
+                        // stops at the first such variable, and the variables added before it stay in
+                        // the list.
+                        if (!SimuCommonFunctions.CheckVarLimit(tempVar.Class, tempVar.Type, sysVarJson.PlatformParams))
+                        {
+                            // The ordinal check runs against every entry already in SimuVariables. The
+                            // first duplicate stops loading.
+                            if (!SimuGeneralMethods.SimuVariables.Any(v => v.Source.Equals(tempVar.Source)))
+                            {
+                                SimuGeneralMethods.SimuVariables.Add(tempVar);
+                            }
+                            else
+                            {
+                                // Without a running Application no message is shown, but loading still
+                                // stops.
+                                if (Application.Current != null)
+                                {
+                                    // Invoke is synchronous, so the background loop waits until the
+                                    // message box is closed. The owner window must be used on the UI
+                                    // thread.
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        RalsanixMessageBox.Show(
+                                        mResourceManager.GetString("MSG_HEADER"),
+                                        string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class), MessageBoxButton.OK, Ralsanix.Common.Infrastructure.MessageBoxImage.Error,
+                                        this);
+                                        mSimulatorPlugin.Result(EnumLogLevel.Fatal, string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class));
+                                    });
+                                }
+
+                                break;
+                            }
                         }
                         else
                         {
-                            // Without a running Application no message is shown, but loading still
-                            // stops.
+
                             if (Application.Current != null)
                             {
-                                // Invoke is synchronous, so the background loop waits until the
-                                // message box is closed. The owner window must be used on the UI
-                                // thread.
                                 Application.Current.Dispatcher.Invoke(() =>
-                                {
-                                    RalsanixMessageBox.Show(
-                                    mResourceManager.GetString("MSG_HEADER"),
-                                    string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class), MessageBoxButton.OK, Ralsanix.Common.Infrastructure.MessageBoxImage.Error,
-                                    this);
-                                    mSimulatorPlugin.Result(EnumLogLevel.Fatal, string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class));
-                                });
+                            {
+                                RalsanixMessageBox.Show(
+                                            mResourceManager.GetString("MSG_HEADER"),
+                                            string.Format(mResourceManager.GetString("ERRMSG_VARIABLE_LIMIT"), tempVar.Type, tempVar.Class), MessageBoxButton.OK, Ralsanix.Common.Infrastructure.MessageBoxImage.Error,
+                                            this);
+                                mSimulatorPlugin.Result(EnumLogLevel.Fatal, string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class));
+                            });
                             }
-
                             break;
                         }
                     }
-                    else
-                    {
 
-                        if (Application.Current != null)
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                        {
-                            RalsanixMessageBox.Show(
-                                        mResourceManager.GetString("MSG_HEADER"),
-                                        string.Format(mResourceManager.GetString("ERRMSG_VARIABLE_LIMIT"), tempVar.Type, tempVar.Class), MessageBoxButton.OK, Ralsanix.Common.Infrastructure.MessageBoxImage.Error,
-                                        this);
-                            mSimulatorPlugin.Result(EnumLogLevel.Fatal, string.Format(mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"), tempVar.Type, tempVar.Class));
-                        });
-                        }
-                        break;
-                    }
-                }
+                    // This is set even when loading stopped early.
+                    SimuGeneralMethods.PlatformParameters = sysVarJson.PlatformParams;
 
-                // This is set even when loading stopped early.
-                SimuGeneralMethods.PlatformParameters = sysVarJson.PlatformParams;
-
-            });
+                });
+            }
+            catch (Exception ex)
+            {
+                // A missing or unreadable system variable file is reported like a failed browse,
+                // and the dialog stays open.
+                mSimulatorPlugin.Result(EnumLogLevel.Fatal, mResourceManager.GetString("ERRMSG_FAIL_LOAD_SYS_VAR"));
+                mSimulatorPlugin.Result(EnumLogLevel.Fatal, string.Empty, ex, false);
+                return;
+            }
 
             // The reset has to come before projInfo captures ErrSimCommonInstance, so the new
             // project stores the reset state.
