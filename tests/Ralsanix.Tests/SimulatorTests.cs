@@ -9,6 +9,9 @@ using EipFeature = Ralsanix.Common.SimuResource.EthernetIP.EthernetIPConfigFeatu
 using EipMapping = Ralsanix.Common.SimuResource.EthernetIP.EthernetIPPacketMapping;
 using EipTransmit = Ralsanix.Common.SimuResource.EthernetIP.TransmitPacket;
 using PnIdentification = Ralsanix.Common.SimuResource.Profinet.NetworkIdentification;
+using Emergency = Ralsanix.Common.SimuResource.CANOpen.Emergency;
+using EmergencyConsumerItem = Ralsanix.Common.SimuResource.CANOpen.EmergencyConsumerItem;
+using Ralsanix.Common.SimuResource.J1939;
 
 namespace Ralsanix.Tests
 {
@@ -75,6 +78,36 @@ namespace Ralsanix.Tests
 
             // 2A 00 | 01 00 | 'R' 00 | empty name 00 | 'O' 00 | odd total 9 gets one pad byte
             Assert.Equal(new byte[] { 0x2A, 0, 1, 0, (byte)'R', 0, 0, (byte)'O', 0, 0 }, record);
+        }
+    
+
+        [Fact]
+        public void J1939CopyHangsItsPgnsUnderItself()
+        {
+            var feature = new J1939Feature("CAN1");
+            feature.TransmitPGNs = new TransmitPGNs("Transmit", feature);
+            feature.ReceivePGNs = new ReceivePGNs("Receive", feature);
+            feature.TransmitPGNs.PGNs.Add(new TransmitPGN("PGN", feature.TransmitPGNs) { SPNs = new List<SPN>() });
+
+            // AddPGN and the record builder read the device description through these links
+            var copy = (J1939Feature)feature.Clone();
+            Assert.Same(copy, copy.TransmitPGNs.Parent);
+            Assert.Same(copy, copy.ReceivePGNs.Parent);
+            Assert.Same(copy.TransmitPGNs, ((TransmitPGN)copy.TransmitPGNs.PGNs[0]).Parent);
+        }
+
+        [Fact]
+        public void EmergencyConsumerEntriesUseTheConsumersIdentifiers()
+        {
+            var emergency = new Emergency("EMCY", null)
+            {
+                CANID = "0x85", InhibitTime = "0", ProducerEnabled = true, ConsumerEnabled = true,
+                ConsumerItems = new List<EmergencyConsumerItem> { new EmergencyConsumerItem { CANID = "0x81" }, new EmergencyConsumerItem { CANID = "0x82", Option29bit = true } }
+            };
+
+            var consumers = emergency.GetODEntries()[0x1028].SubEntries;
+            Assert.Equal(0x81u, consumers[1].DefaultValue);
+            Assert.Equal(0x82u + (1u << 29), consumers[2].DefaultValue);
         }
     }
 }
