@@ -79,7 +79,6 @@ namespace Ralsanix.Tests
             // 2A 00 | 01 00 | 'R' 00 | empty name 00 | 'O' 00 | odd total 9 gets one pad byte
             Assert.Equal(new byte[] { 0x2A, 0, 1, 0, (byte)'R', 0, 0, (byte)'O', 0, 0 }, record);
         }
-    
 
         [Fact]
         public void J1939CopyHangsItsPgnsUnderItself()
